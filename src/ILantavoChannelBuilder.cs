@@ -9,3 +9,13 @@ namespace De.Lantavo.Client.Common
         TServiceInterface BuildChannelWithSetting(ILantavoClientConnectionSettingReadOnly setting);
     }
 }
+
+namespace De.Lantavo.Client.Common
+{
+    /// <summary>
+    /// The channel builder for the main service and its callbacks.
+    /// </summary>
+    public interface ILantavoChannelBuilder : ILantavoChannelBuilder<De.Lantavo.Common.ILantavoService, De.Lantavo.Common.ILantavoServiceCallback>
+    {
+    }
+}

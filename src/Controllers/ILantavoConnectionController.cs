@@ -11,7 +11,7 @@ namespace De.Lantavo.Client.Common.Controllers
     /// Manages logon, logoff and reconnection for one connection setting, and receives service
     /// callbacks.
     /// </summary>
-    public interface ILantavoConnectionController : ILantavoController, ILantavoServiceCallbackConnection
+    public interface ILantavoConnectionController : ILantavoController, ILantavoServiceCallbackConnection, System.ComponentModel.INotifyPropertyChanged
     {
         ILantavoClientConnectionSettingReadOnly ConnectionSetting
         {

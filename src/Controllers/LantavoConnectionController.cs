@@ -307,7 +307,8 @@ namespace De.Lantavo.Client.Common.Controllers
 
       private void HandleConnectionClosed(object sender, EventArgs e)
       {
-         if (_disposed)
+         // A close by this controller's own log-on or log-off is handled there and must not reconnect.
+         if (_disposed || _pendingOperation)
          {
             return;
          }
@@ -532,6 +533,7 @@ namespace De.Lantavo.Client.Common.Controllers
          if (_connectionFailed)
          {
             LantavoTracer.TraceInfo("Connection failed.");
+            OnLogOnFailed();
          }
          else
          {

@@ -5,9 +5,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using De.Lantavo.Common.Entities;
 using System.ComponentModel;
-using De.Lantavo.Common.ClientFramework;
 namespace De.Lantavo.Client.Common.Controllers
 {
     /// <summary>

@@ -1,0 +1,125 @@
+using System;
+using System.ComponentModel;
+using System.Globalization;
+using System.Linq;
+using System.Linq.Expressions;
+
+namespace De.Lantavo.Common
+{
+    /// <summary>
+    /// Small helpers shared by client and server: member names, formatting, arrays and events.
+    /// </summary>
+    public static class LantavoNewToolsPortable
+    {
+        public static string GetMemberName<T>(Expression<Func<T>> expression)
+        {
+            return GetMemberName(expression.Body);
+        }
+
+        public static string GetMemberName<TObject, TProperty>(Expression<Func<TObject, TProperty>> expression)
+        {
+            return GetMemberName(expression.Body);
+        }
+
+        private static string GetMemberName(Expression body)
+        {
+            if (body is UnaryExpression unary)
+            {
+                body = unary.Operand;
+            }
+            if (body is MemberExpression member)
+            {
+                return member.Member.Name;
+            }
+            if (body is MethodCallExpression call)
+            {
+                return call.Method.Name;
+            }
+            throw new ArgumentException("The expression does not name a member: " + body);
+        }
+
+        /// <summary>
+        /// The name of the object's type, or "null".
+        /// </summary>
+        public static string GetTypeName(object instance)
+        {
+            return instance == null ? "null" : instance.GetType().Name;
+        }
+
+        public static string ExceptionFormat(this string format, params object[] args)
+        {
+            return InvariantGuardedFormat(format, args);
+        }
+
+        public static string InvariantFormat(string format, params object[] args)
+        {
+            return string.Format(CultureInfo.InvariantCulture, format, args);
+        }
+
+        /// <summary>
+        /// Like InvariantFormat, but a null format or one that does not fit its arguments gives
+        /// the format itself instead of an exception.
+        /// </summary>
+        public static string InvariantGuardedFormat(string format, params object[] args)
+        {
+            if (format == null || args == null || args.Length == 0)
+            {
+                return format;
+            }
+            try
+            {
+                return InvariantFormat(format, args);
+            }
+            catch (FormatException)
+            {
+                return format + " [" + string.Join(", ", args) + "]";
+            }
+        }
+
+        public static string MessageAndType(this Exception exception)
+        {
+            return exception == null ? "null" : exception.Message + " [" + exception.GetType().FullName + "]";
+        }
+
+        public static bool ArraysEqual<T>(this T[] first, T[] second)
+        {
+            if (ReferenceEquals(first, second))
+            {
+                return true;
+            }
+            if (first == null || second == null)
+            {
+                return false;
+            }
+            return first.SequenceEqual(second);
+        }
+
+        public static T[] ArrayCopy<T>(T[] source)
+        {
+            return source == null ? null : (T[])source.Clone();
+        }
+
+        public static string ByteArrayToHexString(this byte[] bytes, string separator)
+        {
+            return bytes == null ? null : string.Join(separator, bytes.Select(x => x.ToString("X2", CultureInfo.InvariantCulture)));
+        }
+
+        /// <summary>
+        /// True for the server types of the local offline server.
+        /// </summary>
+        public static bool IsOffline(LantavoServerType serverType)
+        {
+            return serverType == LantavoServerType.Full || serverType == LantavoServerType.Scan;
+        }
+
+        public static void Raise(this PropertyChangedEventHandler handler, object sender, PropertyChangedEventArgs e)
+        {
+            handler?.Invoke(sender, e);
+        }
+
+        public static void Raise<TEventArgs>(this EventHandler<TEventArgs> handler, object sender, TEventArgs e)
+        {
+            handler?.Invoke(sender, e);
+        }
+    }
+}

@@ -1,0 +1,35 @@
+using System;
+using System.Threading.Tasks;
+
+namespace De.Lantavo.Common
+{
+    public static class LantavoTaskExtensions
+    {
+        public static Task CreateCompletedTask()
+        {
+            return Task.FromResult(true);
+        }
+
+        public static Task<T> CreateCompletedTask<T>(T result)
+        {
+            return Task.FromResult(result);
+        }
+
+        /// <summary>
+        /// Lets the task run on without waiting; a fault is traced under the given name.
+        /// </summary>
+        public static void WaitNot(this Task task, string name)
+        {
+            task?.ContinueWith(t => LantavoTracer.TraceExceptionOrWarning<TaskCanceledException>(t.Exception.GetBaseException(), false, true, "Task '{0}' failed.", name),
+                TaskContinuationOptions.OnlyOnFaulted);
+        }
+
+        /// <summary>
+        /// Blocks until the task has ended and rethrows its exception.
+        /// </summary>
+        public static void WaitSync(this Task task)
+        {
+            task?.GetAwaiter().GetResult();
+        }
+    }
+}

@@ -1,0 +1,107 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using De.Lantavo.Client.Common;
+using De.Lantavo.Client.Example;
+using De.Lantavo.Common;
+using De.Lantavo.Exceptions;
+using Xunit;
+
+namespace De.Lantavo.Client.Tests
+{
+    /// <summary>
+    /// Jobs 1 and 2: log on and off, server status, change notifications.
+    /// </summary>
+    [Collection("server")]
+    public sealed class ConnectionTests
+    {
+        private readonly LantavoServerFixture _server;
+
+        public ConnectionTests(LantavoServerFixture server)
+        {
+            _server = server;
+        }
+
+        [Fact]
+        public async Task LogOnGivesTheVersionClaimAndLogOffEndsTheSession()
+        {
+            using var client = _server.NewClient();
+            var claims = client.ConnectionController.LogOn();
+
+            Assert.True(client.ConnectionController.IsLoggedOn);
+            var version = Assert.Single(claims, c => c.ClaimType == LantavoClaim.VersionClaimType);
+            Assert.Equal(typeof(ILantavoService).Assembly.GetName().Version.ToString(), version.Resource);
+            Assert.True(await LantavoExampleClient.WaitForAsync(() => client.ConnectionController.ServerStatusTextTuple?.Item1 == "ServerStatus_LoggedOn_Format"));
+
+            client.ConnectionController.LogOff();
+            await Task.Delay(1500);
+            Assert.False(client.ConnectionController.IsLoggedOn);
+        }
+
+        [Fact]
+        public async Task ServerChangeReachesTheRegisteredHelperThroughTheCallback()
+        {
+            using var first = _server.NewClient();
+            first.ConnectionController.LogOn();
+            Assert.True(await LantavoExampleClient.WaitForAsync(() => StatusText(first).Contains("client(s)")));
+            var before = StatusText(first);
+
+            using var second = _server.NewClient();
+            second.ConnectionController.LogOn();
+
+            // The second log-on changes the server's status; the server calls back UpdateView and
+            // the first client's status helper asks the server again.
+            Assert.True(await LantavoExampleClient.WaitForAsync(() => StatusText(first) != before), before);
+        }
+
+        [Fact]
+        public void NothingListeningFailsTheLogOn()
+        {
+            using var client = new LantavoExampleClient("localhost", LantavoServerFixture.FreePort(), Guid.NewGuid());
+            var failed = false;
+            client.ConnectionController.LogOnFailed += (s, e) => failed = true;
+
+            client.ConnectionController.LogOn();
+
+            Assert.False(client.ConnectionController.IsLoggedOn);
+            Assert.True(failed);
+            Assert.Equal("ServerStatus_Disconnected_Format", client.ConnectionController.ServerStatusTextTuple.Item1);
+        }
+
+        [Fact]
+        public void SecondLogOnOfTheSameClientIdIsRefused()
+        {
+            var clientId = Guid.NewGuid();
+            using var first = _server.NewClient(clientId);
+            first.ConnectionController.LogOn();
+            using var second = _server.NewClient(clientId);
+            var failed = false;
+            second.ConnectionController.LogOnFailed += (s, e) => failed = true;
+
+            second.ConnectionController.LogOn();
+
+            Assert.True(first.ConnectionController.IsLoggedOn);
+            Assert.False(second.ConnectionController.IsLoggedOn);
+            Assert.True(failed);
+            Assert.Equal("ServerStatus_DefaultLogOnException_Format", second.ConnectionController.ServerStatusTextTuple.Item1);
+            Assert.Throws<LantavoConcurrentLogOnException>(() =>
+                second.CommunicationContext.ExecuteNoCatch(s => s.ServiceLogOn(clientId, LantavoClientTypes.Windows), "ServiceLogOn"));
+        }
+
+        [Fact]
+        public void ConnectionTypeWithoutAddressGivesNoChannel()
+        {
+            using var client = _server.NewClient();
+            var setting = new LantavoClientConnectionSetting(client.ClientSetting.ActiveConnectionSetting) { ClientConnectionType = LantavoClientConnectionType.None };
+
+            Assert.Null(client.ChannelBuilder.BuildChannelWithSetting(setting));
+            Assert.False(client.CommunicationContext.UpdateCommunicationLayerViaExistingChannelBuilderAndNewSetting(setting, true));
+        }
+
+        private static string StatusText(LantavoExampleClient client)
+        {
+            var status = client.ConnectionController.ServerStatusTextTuple;
+            return status?.Item2 == null ? "" : string.Join(" ", status.Item2);
+        }
+    }
+}
