@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Globalization;
 using System.Linq;
@@ -120,6 +122,95 @@ namespace De.Lantavo.Common
         public static void Raise<TEventArgs>(this EventHandler<TEventArgs> handler, object sender, TEventArgs e)
         {
             handler?.Invoke(sender, e);
+        }
+
+        /// <summary>
+        /// Makes target hold the items of source in source's order: items that are not in source
+        /// go, new ones are added and the items kept are updated from their source item. Returns
+        /// whether target or one of its items changed.
+        /// </summary>
+        public static bool UpdateFrom<T>(this ObservableCollection<T> target, IEnumerable<T> source, IEqualityComparer<T> comparer, Func<T, T, bool> update,
+            Action<T> added = null, Action<T> removed = null)
+        {
+            var items = source.ToList();
+            var changed = false;
+            foreach (var item in target.Where(x => !items.Contains(x, comparer)).ToList())
+            {
+                target.Remove(item);
+                removed?.Invoke(item);
+                changed = true;
+            }
+            for (var index = 0; index < items.Count; index++)
+            {
+                var item = items[index];
+                var existingIndex = IndexOf(target, item, comparer);
+                if (existingIndex < 0)
+                {
+                    target.Insert(index, item);
+                    added?.Invoke(item);
+                    changed = true;
+                    continue;
+                }
+                if (existingIndex != index)
+                {
+                    target.Move(existingIndex, index);
+                    changed = true;
+                }
+                if (update != null)
+                {
+                    changed |= update(target[index], item);
+                }
+            }
+            return changed;
+        }
+
+        /// <summary>
+        /// As UpdateFrom with an update that does not tell whether it changed anything.
+        /// </summary>
+        public static bool UpdateFrom<T>(this ObservableCollection<T> target, IEnumerable<T> source, IEqualityComparer<T> comparer, Action<T, T> update,
+            Action<T> added = null, Action<T> removed = null)
+        {
+            return UpdateFrom(target, source, comparer, (x, y) =>
+            {
+                update(x, y);
+                return false;
+            }, added, removed);
+        }
+
+        /// <summary>
+        /// Makes target hold the items of source, keeping the items it has.
+        /// </summary>
+        public static bool UpdateCollectionFrom<T>(this ObservableCollection<T> target, IEnumerable<T> source, IEqualityComparer<T> comparer)
+        {
+            return UpdateFrom(target, source, comparer, (Func<T, T, bool>)null);
+        }
+
+        /// <summary>
+        /// Sorts the collection in place, stable, by moving its items.
+        /// </summary>
+        public static void ReorderCollection<T>(this ObservableCollection<T> collection, IComparer<T> comparer)
+        {
+            var sorted = collection.OrderBy(x => x, comparer).ToList();
+            for (var index = 0; index < sorted.Count; index++)
+            {
+                var current = collection.IndexOf(sorted[index]);
+                if (current != index)
+                {
+                    collection.Move(current, index);
+                }
+            }
+        }
+
+        private static int IndexOf<T>(IList<T> list, T item, IEqualityComparer<T> comparer)
+        {
+            for (var index = 0; index < list.Count; index++)
+            {
+                if (comparer.Equals(list[index], item))
+                {
+                    return index;
+                }
+            }
+            return -1;
         }
     }
 }

@@ -29,7 +29,7 @@ namespace De.Lantavo.Common
             Write("Error", format, args);
         }
 
-        public static void TraceException(Exception exception)
+        public static void TraceException(this Exception exception)
         {
             Write("Exception", "{0}", exception);
         }

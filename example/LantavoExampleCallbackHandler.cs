@@ -1,3 +1,4 @@
+using System;
 using De.Lantavo.Client.Common;
 using De.Lantavo.Common;
 
@@ -13,6 +14,8 @@ namespace De.Lantavo.Client.Example
 
         public ILantavoServiceCallbackChanges Changes { get; set; }
 
+        public ILantavoServiceCallbackSetting Setting { get; set; }
+
         public void ServiceCallbackInformAboutServerShutdown(LantavoShutdownReason reason)
         {
             Connection?.ServiceCallbackInformAboutServerShutdown(reason);
@@ -21,6 +24,11 @@ namespace De.Lantavo.Client.Example
         public void ServiceInformChanges(LantavoChanges changes)
         {
             Changes?.ServiceInformChanges(changes);
+        }
+
+        public void ServiceCallbackReportTestEmailResult(Guid interactionId, int smtpResult)
+        {
+            Setting?.ServiceCallbackReportTestEmailResult(interactionId, smtpResult);
         }
     }
 }

@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using De.Lantavo.Client.Common;
 using De.Lantavo.Client.Common.Controllers;
 using De.Lantavo.Common;
+using De.Lantavo.Common.Model;
 
 namespace De.Lantavo.Client.Example
 {
@@ -34,6 +35,10 @@ namespace De.Lantavo.Client.Example
             ConnectionController = new LantavoConnectionController<LantavoExampleClientSetting>(CommunicationContext, ClientSettingController, null, ChangesManager);
             CallbackHandler.Connection = ConnectionController;
             CallbackHandler.Changes = ChangesManager;
+            Providers = new LantavoProviders();
+            SettingController = new LantavoSettingController(CommunicationContext, ChangesManager, ConnectionController, Providers);
+            CallbackHandler.Setting = SettingController;
+            UserAccountingController = new LantavoUserAccountingController(CommunicationContext, ChangesManager, ConnectionController, SettingController, Providers);
         }
 
         public LantavoExampleCallbackHandler CallbackHandler { get; }
@@ -49,6 +54,20 @@ namespace De.Lantavo.Client.Example
         public LantavoExampleClientSettingController ClientSettingController { get; }
 
         public LantavoConnectionController<LantavoExampleClientSetting> ConnectionController { get; }
+
+        public LantavoProviders Providers { get; }
+
+        public LantavoSettingController SettingController { get; }
+
+        public LantavoUserAccountingController UserAccountingController { get; }
+
+        /// <summary>
+        /// Waits until every controller has read the server's data after the log-on.
+        /// </summary>
+        public Task WaitForControllersAsync()
+        {
+            return Task.WhenAny(Task.WhenAll(SettingController.ConnectionFinalizationTask, UserAccountingController.ConnectionFinalizationTask), Task.Delay(30000));
+        }
 
         /// <summary>
         /// Waits until the condition holds, for at most the given seconds.
@@ -74,6 +93,7 @@ namespace De.Lantavo.Client.Example
                 ConnectionController.LogOff();
             }
             ConnectionController.Dispose();
+            CommunicationContext.CommunicationChannel?.Abort();
         }
     }
 }

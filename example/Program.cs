@@ -14,7 +14,7 @@ namespace De.Lantavo.Client.Example
         {
             if (args.Length < 3 || !int.TryParse(args[1], out var port))
             {
-                Console.Error.WriteLine("usage: HOST PORT COMMAND [ARGUMENTS]; commands: logon");
+                Console.Error.WriteLine("usage: HOST PORT COMMAND [ARGUMENTS]; commands: see README.md");
                 return 2;
             }
             using (var client = new LantavoExampleClient(args[0], port, Guid.NewGuid()))
@@ -25,11 +25,19 @@ namespace De.Lantavo.Client.Example
                     Console.WriteLine("Log-on failed: " + string.Join(" ", client.ConnectionController.ServerStatusTextTuple?.Item1));
                     return 1;
                 }
-                return await RunAsync(client, args[2], args.Skip(3).ToArray(), claims);
+                await client.WaitForControllersAsync();
+                var result = await RunAsync(client, args[2], args.Skip(3).ToArray(), claims)
+                    ?? await RunUserCommandAsync(client, args[2], args.Skip(3).ToArray())
+                    ?? await RunSettingCommandAsync(client, args[2], args.Skip(3).ToArray());
+                if (result == null)
+                {
+                    Console.Error.WriteLine("unknown command: " + args[2]);
+                }
+                return result ?? 2;
             }
         }
 
-        private static async Task<int> RunAsync(LantavoExampleClient client, string command, string[] arguments, System.Collections.Generic.IEnumerable<LantavoClaim> claims)
+        private static async Task<int?> RunAsync(LantavoExampleClient client, string command, string[] arguments, System.Collections.Generic.IEnumerable<LantavoClaim> claims)
         {
             switch (command)
             {
@@ -43,8 +51,7 @@ namespace De.Lantavo.Client.Example
                     Console.WriteLine("Server status (" + status.Item1 + "): " + string.Join(" ", status.Item2 ?? new object[0]));
                     return 0;
                 default:
-                    Console.Error.WriteLine("unknown command: " + command);
-                    return 2;
+                    return null;
             }
         }
     }

@@ -28,6 +28,11 @@ namespace De.Lantavo.Client.Common
             Forward(h => h.ServiceInformChanges(changes));
         }
 
+        public void ServiceCallbackReportTestEmailResult(Guid interactionId, int smtpResult)
+        {
+            Forward(h => h.ServiceCallbackReportTestEmailResult(interactionId, smtpResult));
+        }
+
         private void Forward(Action<ILantavoServiceCallback> callback)
         {
             try

@@ -12,8 +12,7 @@ namespace De.Lantavo.Client.Tests
     /// <summary>
     /// Jobs 1 and 2: log on and off, server status, change notifications.
     /// </summary>
-    [Collection("server")]
-    public sealed class ConnectionTests
+    public sealed class ConnectionTests : IClassFixture<LantavoServerFixture>
     {
         private readonly LantavoServerFixture _server;
 
@@ -26,9 +25,8 @@ namespace De.Lantavo.Client.Tests
         public async Task LogOnGivesTheVersionClaimAndLogOffEndsTheSession()
         {
             using var client = _server.NewClient();
-            var claims = client.ConnectionController.LogOn();
-
-            Assert.True(client.ConnectionController.IsLoggedOn);
+            var claims = await LantavoServerFixture.LogOnAsync(client);
+            await client.WaitForControllersAsync();
             var version = Assert.Single(claims, c => c.ClaimType == LantavoClaim.VersionClaimType);
             Assert.Equal(typeof(ILantavoService).Assembly.GetName().Version.ToString(), version.Resource);
             Assert.True(await LantavoExampleClient.WaitForAsync(() => client.ConnectionController.ServerStatusTextTuple?.Item1 == "ServerStatus_LoggedOn_Format"));
@@ -41,13 +39,11 @@ namespace De.Lantavo.Client.Tests
         [Fact]
         public async Task ServerChangeReachesTheRegisteredHelperThroughTheCallback()
         {
-            using var first = _server.NewClient();
-            first.ConnectionController.LogOn();
+            using var first = await _server.LoggedOnClientAsync();
             Assert.True(await LantavoExampleClient.WaitForAsync(() => StatusText(first).Contains("client(s)")));
             var before = StatusText(first);
 
-            using var second = _server.NewClient();
-            second.ConnectionController.LogOn();
+            using var second = await _server.LoggedOnClientAsync();
 
             // The second log-on changes the server's status; the server calls back UpdateView and
             // the first client's status helper asks the server again.
@@ -69,16 +65,19 @@ namespace De.Lantavo.Client.Tests
         }
 
         [Fact]
-        public void SecondLogOnOfTheSameClientIdIsRefused()
+        public async Task SecondLogOnOfTheSameClientIdIsRefused()
         {
-            var clientId = Guid.NewGuid();
-            using var first = _server.NewClient(clientId);
-            first.ConnectionController.LogOn();
+            using var first = await _server.LoggedOnClientAsync();
+            var clientId = first.ClientSetting.ActiveConnectionSetting.ClientId;
             using var second = _server.NewClient(clientId);
             var failed = false;
             second.ConnectionController.LogOnFailed += (s, e) => failed = true;
 
-            second.ConnectionController.LogOn();
+            // A second try only when Mono's listener lost the connection (see LogOnAsync).
+            for (var attempt = 0; attempt < 2 && second.ConnectionController.ServerStatusTextTuple?.Item1 != "ServerStatus_DefaultLogOnException_Format"; attempt++)
+            {
+                second.ConnectionController.LogOn();
+            }
 
             Assert.True(first.ConnectionController.IsLoggedOn);
             Assert.False(second.ConnectionController.IsLoggedOn);

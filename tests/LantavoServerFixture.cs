@@ -1,16 +1,21 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading.Tasks;
 using De.Lantavo.Client.Example;
+using De.Lantavo.Common;
 using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace De.Lantavo.Client.Tests
 {
     /// <summary>
-    /// Starts the stand-in server with mono on a free loopback port for the tests of a collection.
+    /// Starts the stand-in server with mono on a free loopback port for the tests of a class.
     /// </summary>
     public sealed class LantavoServerFixture : IDisposable
     {
@@ -30,10 +35,15 @@ namespace De.Lantavo.Client.Tests
             {
                 RedirectStandardInput = true,
                 RedirectStandardOutput = true,
+                RedirectStandardError = true,
                 UseShellExecute = false
             });
-            var line = _server.StandardOutput.ReadLine();
-            Assert.Contains("listening", line ?? "server ended");
+            // Both outputs are read to their end, so that the server never waits for a full pipe.
+            var listening = new TaskCompletionSource<bool>();
+            _server.OutputDataReceived += (s, e) => listening.TrySetResult(e.Data?.Contains("listening") == true);
+            _server.BeginOutputReadLine();
+            _server.BeginErrorReadLine();
+            Assert.True(listening.Task.Wait(TimeSpan.FromSeconds(30)) && listening.Task.Result, "The stand-in server did not start.");
         }
 
         public int Port { get; }
@@ -41,6 +51,34 @@ namespace De.Lantavo.Client.Tests
         public LantavoExampleClient NewClient(Guid? clientId = null)
         {
             return new LantavoExampleClient("localhost", Port, clientId ?? Guid.NewGuid());
+        }
+
+        /// <summary>
+        /// A client that is logged on and whose controllers have read the server's data.
+        /// </summary>
+        public async Task<LantavoExampleClient> LoggedOnClientAsync()
+        {
+            var client = NewClient();
+            await LogOnAsync(client);
+            await client.WaitForControllersAsync();
+            return client;
+        }
+
+        /// <summary>
+        /// Logs the client on. Mono's net.tcp listener now and then accepts a connection without
+        /// ever reading it; the client's open then times out, and a second connection is served.
+        /// </summary>
+        public static async Task<IEnumerable<LantavoClaim>> LogOnAsync(LantavoExampleClient client)
+        {
+            IEnumerable<LantavoClaim> claims = null;
+            client.ConnectionController.LogOnSuccessful += (s, e) => claims = e.Claims;
+            for (var attempt = 0; attempt < 3 && !client.ConnectionController.IsLoggedOn; attempt++)
+            {
+                client.ConnectionController.LogOn();
+                await LantavoExampleClient.WaitForAsync(() => claims != null, 5);
+            }
+            Assert.True(client.ConnectionController.IsLoggedOn);
+            return claims;
         }
 
         public static int FreePort()
@@ -60,10 +98,5 @@ namespace De.Lantavo.Client.Tests
                 _server.Kill();
             }
         }
-    }
-
-    [CollectionDefinition("server")]
-    public sealed class LantavoServerCollection : ICollectionFixture<LantavoServerFixture>
-    {
     }
 }

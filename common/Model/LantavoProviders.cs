@@ -4,10 +4,21 @@ using System.Threading.Tasks;
 namespace De.Lantavo.Common.Model
 {
     /// <summary>
-    /// Process-wide providers that the model reaches without a controller.
+    /// The providers of one client; the static part is shared by the whole process.
     /// </summary>
-    public static class LantavoProviders
+    public sealed class LantavoProviders : ILantavoProviders
     {
+        public ILantavoAccountingValidationProvider AccountingValidationProvider { get; set; }
+
+        public ILantavoSecurePrintingValidationProvider SecurePrintingValidationProvider { get; set; }
+
+        public ILantavoUserAccountingProvider UserAccountingProvider { get; set; }
+
+        public ILantavoWorkflowSettingsProvider WorkflowSettingProvider { get; set; }
+
+        /// <summary>
+        /// Shared by the whole process: set once the client's dispatcher is known.
+        /// </summary>
         public static LantavoWorkAroundPseudoUserProvider WorkAroundPseudoUserProvider { get; set; }
     }
 

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
-using De.Lantavo.Client.Common.Spooling;
 using De.Lantavo.Common;
 using De.Lantavo.Common.Model;
 using JetBrains.Annotations;
@@ -19,7 +18,7 @@ namespace De.Lantavo.Client.Common.Controllers
 	/// 	This controller collects information about users and roles from the server
 	/// 	and manages the currently connected user and its authentication to the server.
 	/// </summary>
-	public sealed class LantavoUserAccountingController : LantavoController, ILantavoUserAccountingController
+	public sealed class LantavoUserAccountingController : LantavoController, ILantavoUserAccountingController, ILantavoAccountingValidationProvider, ILantavoUserAccountingProvider
 	{
 		/// <summary>
 		///		This executor updates the list of users and roles.
@@ -661,22 +660,21 @@ namespace De.Lantavo.Client.Common.Controllers
 				}
 			}
 
+			// The combined flag needs all three conditions: server allows, client allows, and
+			// secured print is not enforced. For example, server true, client true and enforce
+			// false gives true, while server true, client true and enforce true gives false.
+			// It is recomputed on every call, so a change of EnforceSecuredPrint alone counts too.
+			// PropertyChanged for the combined flag is raised only when the result actually
+			// flips.
+			value = _isAnonymousUsageAllowedByServer && _isAnonymousUsageAllowedByClient && !_enforceSecuredPrint;
+			if (_isAnonymousUsageAllowed != value)
+			{
+				_isAnonymousUsageAllowed = value;
+				OnPropertyChanged(IsAnonymousUsageAllowedPropertyName);
+			}
 			if (dependentPropertyNameSuffix != null)
 			{
-				// The combined flag needs all three conditions: server allows, client allows, and
-				// secured print is not enforced. For example, server true, client true and enforce
-				// false gives true, while server true, client true and enforce true gives false.
-				// PropertyChanged for the combined flag is raised only when the result actually
-				// flips.
-				value = _isAnonymousUsageAllowedByServer && _isAnonymousUsageAllowedByClient && !_enforceSecuredPrint;
-				if (_isAnonymousUsageAllowed != value)
-				{
-					_isAnonymousUsageAllowed = value;
-					OnPropertyChanged(IsAnonymousUsageAllowedPropertyName);
-				}
-				// Change notification is raised only for the side whose stored flag changed. When
-				// the passed value equals the stored one, nothing is recomputed and no event is
-				// raised.
+				// Change notification is raised only for the side whose stored flag changed.
 				OnPropertyChanged(dependentPropertyNameSuffix.Value ? IsAnonymousUsageAllowedByServerPropertyName : IsAnonymousUsageAllowedByClientPropertyName);
 			}
 		}
@@ -876,7 +874,7 @@ namespace De.Lantavo.Client.Common.Controllers
                         else
                         {
                             var mergeResult = field.Merge(accountingField);
-                            lHelperResult2.ContainerResults.Add(new Tuple<LantavoAccountingFieldContainer, LantavoAccountingFieldContainerMergeResult>(accountingField, mergeResult));
+                            lHelperResult2.ContainerResults.Add(new Tuple<LantavoAccountingFieldContainer, LantavoAccountingFieldContainerMergeResult>(field, mergeResult));
                             lHelperResult2.AccountingFieldsUpdated = lHelperResult2.AccountingFieldsUpdated || mergeResult.ContainerUpdated;
                         }
                     }

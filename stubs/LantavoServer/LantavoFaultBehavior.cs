@@ -31,12 +31,14 @@ namespace De.Lantavo.StandIn
 
         public bool HandleError(Exception error)
         {
-            Console.Error.WriteLine("fault: " + error.Message);
+            Console.Error.WriteLine("fault: " + error.GetBaseException());
             return true;
         }
 
         public void ProvideFault(Exception error, MessageVersion version, ref Message fault)
         {
+            // Mono hands in the exception of a service method wrapped in a TargetInvocationException.
+            error = (error as System.Reflection.TargetInvocationException)?.InnerException ?? error;
             var detail = (error as FaultException<LantavoServiceFaultDetail>)?.Detail
                 ?? new LantavoServiceFaultDetail { TypeFullName = error.GetType().FullName, Message = error.Message };
             var messageFault = MessageFault.CreateFault(new FaultCode("Sender", "http://www.w3.org/2003/05/soap-envelope"),

@@ -2,6 +2,7 @@
 // state in memory. Not the real server; it exists so that the client library can be run and tested.
 using System;
 using System.ServiceModel;
+using System.ServiceModel.Description;
 using De.Lantavo.Common;
 
 namespace De.Lantavo.StandIn
@@ -31,6 +32,7 @@ namespace De.Lantavo.StandIn
             var host = new ServiceHost(typeof(LantavoServiceStandIn));
             host.AddServiceEndpoint(typeof(ILantavoService), binding, address);
             host.Description.Behaviors.Add(new LantavoFaultBehavior());
+            host.Description.Behaviors.Add(new ServiceThrottlingBehavior { MaxConcurrentSessions = 1000, MaxConcurrentCalls = 1000, MaxConcurrentInstances = 1000 });
             host.Open();
             Console.WriteLine("Lantavo stand-in server listening at " + address);
             string line;

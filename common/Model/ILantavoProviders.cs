@@ -1,0 +1,42 @@
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+
+namespace De.Lantavo.Common.Model
+{
+    /// <summary>
+    /// The providers through which model objects reach what the client's controllers know. The
+    /// controllers fill the slots when they are built.
+    /// </summary>
+    public interface ILantavoProviders
+    {
+        ILantavoAccountingValidationProvider AccountingValidationProvider { get; set; }
+
+        ILantavoSecurePrintingValidationProvider SecurePrintingValidationProvider { get; set; }
+
+        ILantavoUserAccountingProvider UserAccountingProvider { get; set; }
+
+        ILantavoWorkflowSettingsProvider WorkflowSettingProvider { get; set; }
+    }
+
+    public interface ILantavoAccountingValidationProvider
+    {
+        IEnumerable<LantavoAccountingTag> Tags { get; }
+
+        bool AccountingValueValid(string value, int tagId);
+    }
+
+    public interface ILantavoSecurePrintingValidationProvider
+    {
+        ObservableCollection<LantavoSecurePrintingMode> AllowedSecurePrintingModes { get; }
+    }
+
+    public interface ILantavoUserAccountingProvider
+    {
+        LantavoUser GetUserById(int userId);
+    }
+
+    public interface ILantavoWorkflowSettingsProvider
+    {
+        LantavoWorkflowSetting WorkflowSetting { get; }
+    }
+}
