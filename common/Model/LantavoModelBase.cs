@@ -62,7 +62,7 @@ namespace De.Lantavo.Common.Model
         /// Equality of values: simple values by Equals, sequences element by element, other
         /// objects by their data members.
         /// </summary>
-        public static bool ValueEquals(object first, object second)
+        private static bool ValueEquals(object first, object second)
         {
             if (ReferenceEquals(first, second))
             {
