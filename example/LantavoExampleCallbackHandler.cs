@@ -8,7 +8,7 @@ namespace De.Lantavo.Client.Example
     /// The client program's callback handler: forwards each server callback to the part that
     /// handles it. The parts are set once they are built, after the channel builder.
     /// </summary>
-    public sealed partial class LantavoExampleCallbackHandler : ILantavoServiceCallback
+    public sealed class LantavoExampleCallbackHandler : ILantavoServiceCallback
     {
         public ILantavoServiceCallbackConnection Connection { get; set; }
 

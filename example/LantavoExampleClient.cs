@@ -11,7 +11,7 @@ namespace De.Lantavo.Client.Example
     /// <summary>
     /// Wires the library's parts the way a client program does, for one server.
     /// </summary>
-    public sealed partial class LantavoExampleClient : IDisposable
+    public sealed class LantavoExampleClient : IDisposable
     {
         public LantavoExampleClient(string host, int port, Guid clientId, LantavoClientConnectionType connectionType = LantavoClientConnectionType.NetTcp)
         {

@@ -9,7 +9,7 @@ namespace De.Lantavo.Client.Common
     /// callback handler and traces what the handler throws.
     /// </summary>
     [CallbackBehavior(ConcurrencyMode = ConcurrencyMode.Multiple, UseSynchronizationContext = false)]
-    public sealed partial class LantavoServiceCallbackListener : ILantavoServiceCallback
+    public sealed class LantavoServiceCallbackListener : ILantavoServiceCallback
     {
         private readonly ILantavoServiceCallback _handler;
 
