@@ -34,12 +34,26 @@ namespace De.Lantavo.Common
             Write("Exception", "{0}", exception);
         }
 
+        public static void TraceException(this Exception exception, string format, params object[] args)
+        {
+            Write("Exception", "{0} {1}", Format(format, args), exception);
+        }
+
+        /// <summary>
+        /// Ends the process after an error it cannot go on from.
+        /// </summary>
+        public static void ShutdownApplication()
+        {
+            Write("Error", "Shutting down the application.");
+            Environment.Exit(1);
+        }
+
         public static void TraceException(string format, params object[] args)
         {
             Write("Exception", format, args);
         }
 
-        public static void TraceExceptionMessageAndType(Exception exception, string format, params object[] args)
+        public static void TraceExceptionMessageAndType(Exception exception, string format = null, params object[] args)
         {
             Write("Exception", "{0} ({1})", Format(format, args), exception.MessageAndType());
         }
@@ -61,6 +75,15 @@ namespace De.Lantavo.Common
                 details += " <- " + exception.InnerException.MessageAndType();
             }
             Write(exception is TWarning ? "Warning" : "Exception", "{0} {1}", Format(format, args), details);
+        }
+
+        /// <summary>
+        /// Traces a caught exception of type TWarning as a warning and any other one as an exception.
+        /// </summary>
+        public static void TraceExceptionOrCaughtWarning<TWarning>(Exception exception)
+            where TWarning : Exception
+        {
+            TraceExceptionOrWarning<TWarning>(exception, false, true, "Caught:");
         }
 
         /// <summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.ServiceModel;
 using System.Threading.Tasks;
 using De.Lantavo.Client.Common;
@@ -41,6 +42,24 @@ namespace De.Lantavo.Client.Example
             UserAccountingController = new LantavoUserAccountingController(CommunicationContext, ChangesManager, ConnectionController, SettingController, Providers);
         }
 
+        /// <summary>
+        /// Builds the controllers of targets, media and page sizes; the example does this after the
+        /// log-on, when a command needs them.
+        /// </summary>
+        public async Task StartTargetControllersAsync()
+        {
+            TargetController = new LantavoTargetController(CommunicationContext, ChangesManager, ConnectionController, Providers);
+            await WaitForControllersAsync();
+            PrinterInfoController = new LantavoPrinterInfoController(CommunicationContext, ChangesManager, ConnectionController);
+            await WaitForControllersAsync();
+            MediaInfoController = new LantavoMediaInfoController(CommunicationContext, ChangesManager, ConnectionController, TargetController, new LantavoMediaInfoSubsetCache(), Providers);
+            await WaitForControllersAsync();
+            MediaTagController = new LantavoMediaTagController(CommunicationContext, ChangesManager, ConnectionController, PrinterInfoController, Providers);
+            await WaitForControllersAsync();
+            PageSizeController = new LantavoPageSizeController(CommunicationContext, ChangesManager, ConnectionController, Providers);
+            await WaitForControllersAsync();
+        }
+
         public LantavoExampleCallbackHandler CallbackHandler { get; }
 
         public LantavoStandardChannelBuilder ChannelBuilder { get; }
@@ -61,12 +80,24 @@ namespace De.Lantavo.Client.Example
 
         public LantavoUserAccountingController UserAccountingController { get; }
 
+        public LantavoTargetController TargetController { get; private set; }
+
+        public LantavoPrinterInfoController PrinterInfoController { get; private set; }
+
+        public LantavoMediaInfoController MediaInfoController { get; private set; }
+
+        public LantavoMediaTagController MediaTagController { get; private set; }
+
+        public LantavoPageSizeController PageSizeController { get; private set; }
+
         /// <summary>
         /// Waits until every controller has read the server's data after the log-on.
         /// </summary>
         public Task WaitForControllersAsync()
         {
-            return Task.WhenAny(Task.WhenAll(SettingController.ConnectionFinalizationTask, UserAccountingController.ConnectionFinalizationTask), Task.Delay(30000));
+            var controllers = new LantavoController[] { SettingController, UserAccountingController, TargetController, PrinterInfoController, MediaInfoController, MediaTagController,
+                (LantavoController)PageSizeController?.PageSizeHelperController, (LantavoController)PageSizeController?.PageSizeGroupHelperController, (LantavoController)PageSizeController?.PageSizeMainGroupController };
+            return Task.WhenAny(Task.WhenAll(controllers.Where(x => x != null).Select(x => x.ConnectionFinalizationTask)), Task.Delay(30000));
         }
 
         /// <summary>

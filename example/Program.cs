@@ -28,7 +28,8 @@ namespace De.Lantavo.Client.Example
                 await client.WaitForControllersAsync();
                 var result = await RunAsync(client, args[2], args.Skip(3).ToArray(), claims)
                     ?? await RunUserCommandAsync(client, args[2], args.Skip(3).ToArray())
-                    ?? await RunSettingCommandAsync(client, args[2], args.Skip(3).ToArray());
+                    ?? await RunSettingCommandAsync(client, args[2], args.Skip(3).ToArray())
+                    ?? await RunTargetCommandAsync(client, args[2], args.Skip(3).ToArray());
                 if (result == null)
                 {
                     Console.Error.WriteLine("unknown command: " + args[2]);

@@ -40,14 +40,14 @@ namespace De.Lantavo.Client.Common
         /// Runs a call on the service layer with error handling. callerName is filled by the
         /// compiler for tracing.
         /// </summary>
-        void Execute(Action<TServiceInterface> method, string methodName, [CallerMemberName] string callerName = null);
+        void Execute(Action<TServiceInterface> method, string methodName = null, [CallerMemberName] string callerName = null);
 
         /// <summary>
         /// Same call, but exceptions reach the caller instead of being handled here.
         /// </summary>
         void ExecuteNoCatch(Action<TServiceInterface> method, string methodName, [CallerMemberName] string callerName = null);
 
-        TReturnType Execute<TReturnType>(Func<TServiceInterface, TReturnType> method, string methodName, [CallerMemberName] string callerName = null);
+        TReturnType Execute<TReturnType>(Func<TServiceInterface, TReturnType> method, string methodName = null, [CallerMemberName] string callerName = null);
 
         TReturnType ExecuteNoCatch<TReturnType>(Func<TServiceInterface, TReturnType> method, string methodName, [CallerMemberName] string callerName = null);
 

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using De.Lantavo.Printer;
 
 namespace De.Lantavo.Common.Model
 {
@@ -16,6 +17,16 @@ namespace De.Lantavo.Common.Model
         ILantavoUserAccountingProvider UserAccountingProvider { get; set; }
 
         ILantavoWorkflowSettingsProvider WorkflowSettingProvider { get; set; }
+
+        ILantavoTargetProvider TargetProvider { get; set; }
+
+        ILantavoMediaSizeProvider MediaSizeProvider { get; set; }
+
+        ILantavoMediaInfoSubsetProvider MediaInfoSubsetProvider { get; set; }
+
+        ILantavoMediaTagProvider MediaTagProvider { get; set; }
+
+        ILantavoPageSizeProvider PageSizeProvider { get; set; }
     }
 
     public interface ILantavoAccountingValidationProvider

@@ -40,6 +40,7 @@ namespace De.Lantavo.Common.Model
     /// </summary>
     public class LantavoPageSizeHelper : LantavoPageSize
     {
+        public LantavoPageSizeGroupHelper PageSizeGroupHelper { get; set; }
     }
 
     /// <summary>
@@ -47,6 +48,13 @@ namespace De.Lantavo.Common.Model
     /// </summary>
     public class LantavoPageSizeGroupHelper : LantavoPageSizeGroup
     {
+        /// <summary>
+        /// Whether the group is visible and active, and of the tag type when one is given.
+        /// </summary>
+        public bool IsActiveVisibleGroup(LantavoTagType? tagType)
+        {
+            return IsVisible && IsActive && (tagType == null || TagType == tagType);
+        }
     }
 
     /// <summary>

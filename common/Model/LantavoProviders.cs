@@ -1,5 +1,6 @@
 using System;
 using System.Threading.Tasks;
+using De.Lantavo.Printer;
 
 namespace De.Lantavo.Common.Model
 {
@@ -15,6 +16,16 @@ namespace De.Lantavo.Common.Model
         public ILantavoUserAccountingProvider UserAccountingProvider { get; set; }
 
         public ILantavoWorkflowSettingsProvider WorkflowSettingProvider { get; set; }
+
+        public ILantavoTargetProvider TargetProvider { get; set; }
+
+        public ILantavoMediaSizeProvider MediaSizeProvider { get; set; }
+
+        public ILantavoMediaInfoSubsetProvider MediaInfoSubsetProvider { get; set; }
+
+        public ILantavoMediaTagProvider MediaTagProvider { get; set; }
+
+        public ILantavoPageSizeProvider PageSizeProvider { get; set; }
 
         /// <summary>
         /// Shared by the whole process: set once the client's dispatcher is known.

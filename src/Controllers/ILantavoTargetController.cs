@@ -3,6 +3,8 @@ using System.ComponentModel;
 using De.Lantavo.Common;
 using De.Lantavo.Printer;
 using System.Collections.ObjectModel;
+using De.Lantavo.Client.Common.View;
+using De.Lantavo.Client.Common.ViewModel;
 
 namespace De.Lantavo.Client.Common.Controllers
 {
@@ -60,6 +62,17 @@ namespace De.Lantavo.Client.Common.Controllers
         ObservableCollection<LantavoPrintServiceInfo> PrintServices
         {
             get;
+        }
+
+        LantavoSynchronizedCollectionHolder<LantavoRollSizeInfoHelper, LantavoCheckableRollSizeInfoHelper> RollSizesWrapper
+        {
+            get;
+        }
+
+        string MediaIdAsString
+        {
+            get;
+            set;
         }
 
         /// <summary>

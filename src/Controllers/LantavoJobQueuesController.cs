@@ -1,13 +1,11 @@
 using System;
 using System.Threading.Tasks;
 using De.Lantavo.Common.Model;
-using De.Lantavo.ScanService.Interface.Model;
 using System.Collections.ObjectModel;
 using De.Lantavo.Common;
 using System.Threading;
 using System.Collections.Generic;
 using System.Linq;
-using De.Lantavo.Common.Logging;
 
 namespace De.Lantavo.Client.Common.Controllers
 {

@@ -13,7 +13,7 @@ namespace De.Lantavo.Client.Common.Controllers
     /// Keeps three views of one server list: all entries, visible ones (IsVisible and not excluded)
     /// and active ones among the visible, refreshed when the update change is signalled.
     /// </summary>
-    public abstract class LantavoListEntryController<T> : LantavoController, ILantavoListEntryController<T>
+    public abstract class LantavoListEntryController<T> : LantavoController, ILantavoListEntryController<T>, ILantavoListEntryProvider<T>
         where T : class, ILantavoListEntry
     {
         #region Fields
@@ -82,8 +82,8 @@ namespace De.Lantavo.Client.Common.Controllers
         }
 
         protected override Boolean FinalizeConstructor(
-            Func<Task> doSomethingAsync,
-            ChangeDictionary changeDictionary,
+            Func<Task> doSomethingAsync = null,
+            ChangeDictionary changeDictionary = null,
             params LantavoTaskExecutionHelper[] additionalExecutionHelpers)
         {
             // The controller's own update change is always mapped to its refresh worker; a

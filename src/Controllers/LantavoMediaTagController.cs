@@ -64,7 +64,7 @@ namespace De.Lantavo.Client.Common.Controllers
 			FinalizeConstructor(async () =>	{
 														await _mediaTagSubController.ConstructorFinalizationTask;
 														await _printModeTagSubController.ConstructorFinalizationTask;
-													} );
+													}, null);
 		}
 
 		/// <summary>

@@ -8,7 +8,7 @@ namespace De.Lantavo.Client.Common.Controllers
     /// Groups the three page size list controllers and registers itself as the providers' page size
     /// provider before creating them.
     /// </summary>
-    public class LantavoPageSizeController : ILantavoPageSizeController
+    public class LantavoPageSizeController : ILantavoPageSizeController, ILantavoPageSizeProvider
     {
         private LantavoListEntryController<LantavoPageSizeHelper> _pageSizeHelperController;
         private LantavoListEntryController<LantavoPageSizeGroupHelper> _pageSizeGroupHelperController;

@@ -1,78 +1,14 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using De.Lantavo.Client.Common.Tasks;
 using De.Lantavo.Client.Common.View;
 using De.Lantavo.Client.Common.ViewModel;
 using De.Lantavo.Common;
 using De.Lantavo.Common.Model;
-using De.Lantavo.Common.LantavoController;
 using De.Lantavo.Printer;
 
 namespace De.Lantavo.Client.Common.Controllers
 {
-    /// <summary>
-    /// Interface for LantavoTargetController
-    /// </summary>
-    public interface ILantavoTargetController : ILantavoController
-    {
-        /// <summary>
-        /// Normally the printer related to the server.
-        /// </summary>
-        LantavoInstalledPrinter HostPrinter
-        {
-            get;
-        }
-
-        /// <summary>
-        /// Printers which aren't related to the server.
-        /// </summary>
-        System.Collections.ObjectModel.ObservableCollection<LantavoInstalledPrinter> GuestPrinters
-        {
-            get;
-        }
-
-        /// <summary>
-        /// Printers and Copiers
-        /// </summary>
-        System.Collections.ObjectModel.ObservableCollection<ILantavoTarget> Targets
-        {
-            get;
-        }
-
-        /// <summary>
-        /// Only Printers
-        /// </summary>
-        System.Collections.ObjectModel.ObservableCollection<LantavoInstalledPrinter> InstalledPrinters
-        {
-            get;
-        }
-
-        /// <summary>
-        /// Contains the PrintServiceInfos.
-        /// </summary>
-        System.Collections.ObjectModel.ObservableCollection<LantavoPrintServiceInfo> PrintServices 
-        {
-            get;
-        }
-
-        LantavoSynchronizedCollectionHolder<LantavoRollSizeInfoHelper, LantavoCheckableRollSizeInfoHelper> RollSizesWrapper
-        {
-            get;
-        }
-
-        string MediaIdAsString
-        {
-            get;
-            set;
-        }
-
-	    /// <summary>
-	    /// Occurs after the targets collection has got updated.
-	    /// </summary>
-	    event EventHandler<EventArgs> TargetsCollectionChanged;
-    }
-
     /// <summary>
     /// Central access class to synchronize the local available targets and
     /// the server. Targets are printers and copiers.
@@ -679,11 +615,11 @@ namespace De.Lantavo.Client.Common.Controllers
             }
             set
             {
-                // The field is assigned before PropertyChanged is raised, so handlers already read
-                // the new value.
+                // The printer is registered (which assigns the field) before PropertyChanged is
+                // raised, so handlers already read the new value.
                 if (_hostPrinter != value)
                 {
-                    _hostPrinter = value;
+                    RegisterHostPrinter(value);
                     OnPropertyChanged(HostPrinterPropertyName);
                 }
             }
