@@ -99,8 +99,6 @@ namespace De.Lantavo.Common.Model
 
         public long Id { get; set; }
 
-        public string JobTitle { get; set; }
-
         public bool IsOnHold { get; set; }
 
         public List<LantavoJobFileSubset> JobFileSubsets { get; set; }
@@ -115,8 +113,6 @@ namespace De.Lantavo.Common.Model
 
     public class LantavoJobFileSubset : LantavoJobSubsetBase
     {
-        public string OriginalFileName { get; set; }
-
         public List<LantavoJobPageSubset> JobPageSubsets { get; set; }
 
         protected override IEnumerable<LantavoJobSubsetBase> Children => JobPageSubsets ?? Enumerable.Empty<LantavoJobSubsetBase>();

@@ -148,17 +148,9 @@ namespace De.Lantavo.Common.Model
 
     public interface ILantavoMediaTagProvider
     {
-        ObservableCollection<LantavoTag> MediaTags { get; }
-
-        ObservableCollection<LantavoPrintModeTag> PrintModeTags { get; }
     }
 
     public interface ILantavoPageSizeProvider
     {
-        ILantavoListEntryProvider<LantavoPageSizeHelper> PageSizeHelperProvider { get; }
-
-        ILantavoListEntryProvider<LantavoPageSizeGroupHelper> PageSizeGroupHelperProvider { get; }
-
-        ILantavoListEntryProvider<LantavoPageSizeMainGroup> PageSizeMainGroupProvider { get; }
     }
 }
