@@ -20,7 +20,7 @@ namespace De.Lantavo.Client.Example
             CallbackHandler = new LantavoExampleCallbackHandler();
             var locator = new LantavoDefaultBindingConfiguratorLocator();
             locator.Register<NetTcpBinding, LantavoNetTcpConfigurator>();
-            ChannelBuilder = new LantavoStandardChannelBuilder(CallbackHandler, new LantavoStandardBindingFactory(locator));
+            ChannelBuilder = new LantavoStandardChannelBuilder(CallbackHandler, new LantavoExampleBindingFactory(new LantavoStandardBindingFactory(locator)));
             CommunicationContext = new LantavoStandardCommunicationContext(null, ChannelBuilder);
             ChangesManager = new LantavoChangesManager();
             ClientSetting = new LantavoExampleClientSetting(new LantavoClientConnectionSetting
@@ -40,24 +40,11 @@ namespace De.Lantavo.Client.Example
             SettingController = new LantavoSettingController(CommunicationContext, ChangesManager, ConnectionController, Providers);
             CallbackHandler.Setting = SettingController;
             UserAccountingController = new LantavoUserAccountingController(CommunicationContext, ChangesManager, ConnectionController, SettingController, Providers);
-        }
-
-        /// <summary>
-        /// Builds the controllers of targets, media and page sizes; the example does this after the
-        /// log-on, when a command needs them.
-        /// </summary>
-        public async Task StartTargetControllersAsync()
-        {
             TargetController = new LantavoTargetController(CommunicationContext, ChangesManager, ConnectionController, Providers);
-            await WaitForControllersAsync();
             PrinterInfoController = new LantavoPrinterInfoController(CommunicationContext, ChangesManager, ConnectionController);
-            await WaitForControllersAsync();
             MediaInfoController = new LantavoMediaInfoController(CommunicationContext, ChangesManager, ConnectionController, TargetController, new LantavoMediaInfoSubsetCache(), Providers);
-            await WaitForControllersAsync();
             MediaTagController = new LantavoMediaTagController(CommunicationContext, ChangesManager, ConnectionController, PrinterInfoController, Providers);
-            await WaitForControllersAsync();
             PageSizeController = new LantavoPageSizeController(CommunicationContext, ChangesManager, ConnectionController, Providers);
-            await WaitForControllersAsync();
         }
 
         public LantavoExampleCallbackHandler CallbackHandler { get; }
@@ -80,24 +67,25 @@ namespace De.Lantavo.Client.Example
 
         public LantavoUserAccountingController UserAccountingController { get; }
 
-        public LantavoTargetController TargetController { get; private set; }
+        public LantavoTargetController TargetController { get; }
 
-        public LantavoPrinterInfoController PrinterInfoController { get; private set; }
+        public LantavoPrinterInfoController PrinterInfoController { get; }
 
-        public LantavoMediaInfoController MediaInfoController { get; private set; }
+        public LantavoMediaInfoController MediaInfoController { get; }
 
-        public LantavoMediaTagController MediaTagController { get; private set; }
+        public LantavoMediaTagController MediaTagController { get; }
 
-        public LantavoPageSizeController PageSizeController { get; private set; }
+        public LantavoPageSizeController PageSizeController { get; }
 
         /// <summary>
-        /// Waits until every controller has read the server's data after the log-on.
+        /// Waits until every controller has read the server's data after the log-on. The media tag
+        /// controller reads nothing itself (its two lists refresh on their own), so it is not waited for.
         /// </summary>
         public Task WaitForControllersAsync()
         {
-            var controllers = new LantavoController[] { SettingController, UserAccountingController, TargetController, PrinterInfoController, MediaInfoController, MediaTagController,
-                (LantavoController)PageSizeController?.PageSizeHelperController, (LantavoController)PageSizeController?.PageSizeGroupHelperController, (LantavoController)PageSizeController?.PageSizeMainGroupController };
-            return Task.WhenAny(Task.WhenAll(controllers.Where(x => x != null).Select(x => x.ConnectionFinalizationTask)), Task.Delay(30000));
+            var controllers = new LantavoController[] { SettingController, UserAccountingController, TargetController, PrinterInfoController, MediaInfoController,
+                (LantavoController)PageSizeController.PageSizeHelperController, (LantavoController)PageSizeController.PageSizeGroupHelperController, (LantavoController)PageSizeController.PageSizeMainGroupController };
+            return Task.WhenAny(Task.WhenAll(controllers.Select(x => x.ConnectionFinalizationTask)), Task.Delay(30000));
         }
 
         /// <summary>

@@ -14,10 +14,6 @@ namespace De.Lantavo.Client.Example
     {
         private static async Task<int?> RunTargetCommandAsync(LantavoExampleClient client, string command, string[] arguments)
         {
-            if (client.TargetController == null)
-            {
-                await client.StartTargetControllersAsync();
-            }
             var targets = client.TargetController;
             switch (command)
             {
