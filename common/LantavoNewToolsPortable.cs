@@ -201,6 +201,33 @@ namespace De.Lantavo.Common
             }
         }
 
+        /// <summary>
+        /// The first item that fits the predicate, or the default when none does; each further
+        /// item that fits is handed to onDuplicate.
+        /// </summary>
+        public static T SingleOrFirstOrDefault<T>(this IEnumerable<T> source, Func<T, bool> predicate, Action<T> onDuplicate)
+        {
+            var fitting = source.Where(predicate).ToList();
+            foreach (var duplicate in fitting.Skip(1))
+            {
+                onDuplicate(duplicate);
+            }
+            return fitting.FirstOrDefault();
+        }
+
+        /// <summary>
+        /// The number of bits set in value.
+        /// </summary>
+        public static int NumberOfSetBits(this uint value)
+        {
+            var count = 0;
+            for (; value != 0; value &= value - 1)
+            {
+                count++;
+            }
+            return count;
+        }
+
         private static int IndexOf<T>(IList<T> list, T item, IEqualityComparer<T> comparer)
         {
             for (var index = 0; index < list.Count; index++)

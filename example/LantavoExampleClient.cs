@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.ServiceModel;
 using System.Threading.Tasks;
 using De.Lantavo.Client.Common;
 using De.Lantavo.Client.Common.Controllers;
+using De.Lantavo.Client.Common.Controllers.ListEntriesAdministration;
 using De.Lantavo.Common;
 using De.Lantavo.Common.Model;
 
@@ -17,6 +19,9 @@ namespace De.Lantavo.Client.Example
         public LantavoExampleClient(string host, int port, Guid clientId, LantavoClientConnectionType connectionType = LantavoClientConnectionType.NetTcp)
         {
             LantavoDispatcherHelper.Initialize(new LantavoMimicDispatcherWrapper());
+            // At each log-on every controller reads the server with a blocking call on a pool
+            // thread; with too few threads they wait for the pool to grow.
+            System.Threading.ThreadPool.SetMinThreads(64, 64);
             CallbackHandler = new LantavoExampleCallbackHandler();
             var locator = new LantavoDefaultBindingConfiguratorLocator();
             locator.Register<NetTcpBinding, LantavoNetTcpConfigurator>();
@@ -45,6 +50,38 @@ namespace De.Lantavo.Client.Example
             MediaInfoController = new LantavoMediaInfoController(CommunicationContext, ChangesManager, ConnectionController, TargetController, new LantavoMediaInfoSubsetCache(), Providers);
             MediaTagController = new LantavoMediaTagController(CommunicationContext, ChangesManager, ConnectionController, PrinterInfoController, Providers);
             PageSizeController = new LantavoPageSizeController(CommunicationContext, ChangesManager, ConnectionController, Providers);
+            var context = CommunicationContext;
+            var folding = new LantavoFoldingPresetController(context, ChangesManager, ConnectionController, Providers);
+            var hpgl = new LantavoHpglPresetController(context, ChangesManager, ConnectionController, Providers);
+            var printQuality = new LantavoPrintQualityPresetController(context, ChangesManager, ConnectionController, Providers);
+            var ps = new LantavoPsPresetController(context, ChangesManager, ConnectionController, Providers);
+            var scalingPlacement = new LantavoScalingPlacementPresetController(context, ChangesManager, ConnectionController, Providers);
+            var scanQuality = new LantavoScanQualityPresetController(context, ChangesManager, ConnectionController, Providers);
+            var stamp = new LantavoStampPresetController(context, ChangesManager, ConnectionController, Providers);
+            var stampProvider = new LantavoStampPresetProvider(stamp, UserAccountingController, Providers);
+            var fileFormatOutput = new LantavoFileFormatOutputPresetController(context, ChangesManager, ConnectionController, Providers);
+            PresetKinds = new Dictionary<string, ILantavoExamplePresetKind>
+            {
+                ["color-profile"] = new LantavoExamplePresetKind<LantavoColorProfile>(new LantavoColorProfileController(context, ChangesManager, ConnectionController)),
+                ["email-print"] = new LantavoExamplePresetKind<LantavoEmailPrintPreset>(new LantavoEmailPrintPresetController(context, ChangesManager, ConnectionController)),
+                ["hot-folder"] = new LantavoExamplePresetKind<LantavoHotFolderPreset>(new LantavoHotFolderPresetController(context, ChangesManager, ConnectionController)),
+                ["image"] = new LantavoExamplePresetKind<LantavoImageEntry>(new LantavoImagePresetController(context, ChangesManager, ConnectionController)),
+                ["font"] = new LantavoExamplePresetKind<LantavoFontEntry>(new LantavoFontPresetController(context, ChangesManager, ConnectionController, Providers), describe: x => x.FontSource.ToString()),
+                ["folding"] = new LantavoExamplePresetKind<LantavoFoldingPreset>(folding, new LantavoFoldingPresetProvider(folding, UserAccountingController, Providers)),
+                ["hpgl"] = new LantavoExamplePresetKind<LantavoHpglPreset>(hpgl, new LantavoHpglPresetProvider(hpgl, UserAccountingController, Providers),
+                    name => new LantavoHpglPreset { Setting = new LantavoHpglSetting() }),
+                ["print-quality"] = new LantavoExamplePresetKind<LantavoPrintQualityPreset>(printQuality, new LantavoPrintQualityPresetProvider(printQuality, UserAccountingController, Providers),
+                    name => new LantavoPrintQualityPreset { Setting = new LantavoPrintQualitySetting() }),
+                ["ps"] = new LantavoExamplePresetKind<LantavoPsPreset>(ps, new LantavoPsPresetProvider(ps, UserAccountingController, Providers),
+                    name => new LantavoPsPreset { Setting = new LantavoPsSetting() }),
+                ["scaling-placement"] = new LantavoExamplePresetKind<LantavoScalingPlacementPreset>(scalingPlacement, new LantavoScalingPlacementPresetProvider(scalingPlacement, UserAccountingController, Providers),
+                    name => new LantavoScalingPlacementPreset { Setting = new LantavoScalingPlacementSetting { ScalingSetting = new LantavoScalingSetting(), PlacementSetting = new LantavoPlacementSetting() } }),
+                ["scan-quality"] = new LantavoExamplePresetKind<LantavoScanQualityPreset>(scanQuality, new LantavoScanQualityPresetProvider(scanQuality, UserAccountingController)),
+                ["stamp"] = new LantavoExamplePresetKind<LantavoStampPreset>(stamp, stampProvider,
+                    name => new LantavoStampPreset { ImageSubpathName = name + ".png" }, x => "image " + stampProvider.ResolveImagePath(x.ImageSubpathName)),
+                ["file-format-output"] = new LantavoExamplePresetKind<LantavoFileFormatOutputPreset>(fileFormatOutput, null,
+                    name => new LantavoFileFormatOutputPreset { Setting = fileFormatOutput.CreateDefaultSetting() }, x => x.Setting?.ImageDataOutputFormat.ToString())
+            };
         }
 
         public LantavoExampleCallbackHandler CallbackHandler { get; }
@@ -78,13 +115,19 @@ namespace De.Lantavo.Client.Example
         public LantavoPageSizeController PageSizeController { get; }
 
         /// <summary>
+        /// The presets of each kind, by the kind's name in the example's commands.
+        /// </summary>
+        public Dictionary<string, ILantavoExamplePresetKind> PresetKinds { get; }
+
+        /// <summary>
         /// Waits until every controller has read the server's data after the log-on. The media tag
         /// controller reads nothing itself (its two lists refresh on their own), so it is not waited for.
         /// </summary>
         public Task WaitForControllersAsync()
         {
             var controllers = new LantavoController[] { SettingController, UserAccountingController, TargetController, PrinterInfoController, MediaInfoController,
-                (LantavoController)PageSizeController.PageSizeHelperController, (LantavoController)PageSizeController.PageSizeGroupHelperController, (LantavoController)PageSizeController.PageSizeMainGroupController };
+                (LantavoController)PageSizeController.PageSizeHelperController, (LantavoController)PageSizeController.PageSizeGroupHelperController, (LantavoController)PageSizeController.PageSizeMainGroupController }
+                .Concat(PresetKinds.Values.Select(x => x.Controller));
             return Task.WhenAny(Task.WhenAll(controllers.Select(x => x.ConnectionFinalizationTask)), Task.Delay(30000));
         }
 

@@ -29,7 +29,8 @@ namespace De.Lantavo.Client.Example
                 var result = await RunAsync(client, args[2], args.Skip(3).ToArray(), claims)
                     ?? await RunUserCommandAsync(client, args[2], args.Skip(3).ToArray())
                     ?? await RunSettingCommandAsync(client, args[2], args.Skip(3).ToArray())
-                    ?? await RunTargetCommandAsync(client, args[2], args.Skip(3).ToArray());
+                    ?? await RunTargetCommandAsync(client, args[2], args.Skip(3).ToArray())
+                    ?? await RunPresetCommandAsync(client, args[2], args.Skip(3).ToArray());
                 if (result == null)
                 {
                     Console.Error.WriteLine("unknown command: " + args[2]);

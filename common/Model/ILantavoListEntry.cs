@@ -18,6 +18,13 @@ namespace De.Lantavo.Common.Model
         bool IsActive { get; }
 
         /// <summary>
+        /// A private entry is shown only to the user it belongs to.
+        /// </summary>
+        bool IsPrivate { get; }
+
+        int UserId { get; }
+
+        /// <summary>
         /// Copies the content of other, of this or another entry type, into this entry. Without
         /// force only what differs is copied. Returns whether this entry changed.
         /// </summary>
@@ -56,6 +63,10 @@ namespace De.Lantavo.Common.Model
         public bool IsVisible { get; set; } = true;
 
         public bool IsActive { get; set; } = true;
+
+        public bool IsPrivate { get; set; }
+
+        public int UserId { get; set; }
 
         public bool CopyContentFrom(ILantavoListEntry other, bool force)
         {

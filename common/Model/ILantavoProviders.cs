@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using De.Lantavo.Common.ListEntriesAdministration;
 using De.Lantavo.Printer;
 
 namespace De.Lantavo.Common.Model
@@ -27,6 +28,24 @@ namespace De.Lantavo.Common.Model
         ILantavoMediaTagProvider MediaTagProvider { get; set; }
 
         ILantavoPageSizeProvider PageSizeProvider { get; set; }
+
+        ILantavoFoldingPresetProvider FoldingPresetProvider { get; set; }
+
+        ILantavoFontPresetProvider FontPresetProvider { get; set; }
+
+        ILantavoHpglPresetProvider HpglPresetProvider { get; set; }
+
+        ILantavoPrintQualityPresetProvider PrintQualityPresetProvider { get; set; }
+
+        ILantavoPsPresetProvider PsPresetProvider { get; set; }
+
+        ILantavoScalingPlacementPresetProvider ScalingPlacementPresetProvider { get; set; }
+
+        ILantavoScanQualityPresetProvider ScanQualityPresetProvider { get; set; }
+
+        ILantavoStampPresetProvider StampPresetProvider { get; set; }
+
+        ILantavoListEntryProvider<LantavoFileFormatOutputPreset> FileFormatOutputPresetProvider { get; set; }
     }
 
     public interface ILantavoAccountingValidationProvider

@@ -1,5 +1,6 @@
 using System;
 using System.Threading.Tasks;
+using De.Lantavo.Common.ListEntriesAdministration;
 using De.Lantavo.Printer;
 
 namespace De.Lantavo.Common.Model
@@ -26,6 +27,24 @@ namespace De.Lantavo.Common.Model
         public ILantavoMediaTagProvider MediaTagProvider { get; set; }
 
         public ILantavoPageSizeProvider PageSizeProvider { get; set; }
+
+        public ILantavoFoldingPresetProvider FoldingPresetProvider { get; set; }
+
+        public ILantavoFontPresetProvider FontPresetProvider { get; set; }
+
+        public ILantavoHpglPresetProvider HpglPresetProvider { get; set; }
+
+        public ILantavoPrintQualityPresetProvider PrintQualityPresetProvider { get; set; }
+
+        public ILantavoPsPresetProvider PsPresetProvider { get; set; }
+
+        public ILantavoScalingPlacementPresetProvider ScalingPlacementPresetProvider { get; set; }
+
+        public ILantavoScanQualityPresetProvider ScanQualityPresetProvider { get; set; }
+
+        public ILantavoStampPresetProvider StampPresetProvider { get; set; }
+
+        public ILantavoListEntryProvider<LantavoFileFormatOutputPreset> FileFormatOutputPresetProvider { get; set; }
 
         /// <summary>
         /// Shared by the whole process: set once the client's dispatcher is known.

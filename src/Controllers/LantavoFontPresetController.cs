@@ -12,8 +12,8 @@ namespace De.Lantavo.Client.Common.Controllers
     public class LantavoFontPresetController : LantavoListEntryController<LantavoFontEntry>, ILantavoFontPresetProvider
     {
         public LantavoFontPresetController(ILantavoCommunicationContext communicationContext, ILantavoChangesManager changesManager, ILantavoConnectionController connectionController, ILantavoProviders providers)
-            : base(communicationContext, changesManager, connectionController, changeType: LantavoChanges.FontPreset,
-                getAllItems: context => context.Execute(service => service.ServiceGetFontPresets(), "service.ServiceGetFontPresets()"))
+            : base(communicationContext, changesManager, connectionController, updateChange: LantavoChanges.FontPreset,
+                retrieveListEntries: context => context.Execute(service => service.ServiceGetFontPresets(), "service.ServiceGetFontPresets()"), transmitListEntries: null)
         {
             if (providers == null) throw new ArgumentNullException(nameof(providers));
 

@@ -1,10 +1,11 @@
 using System;
 using De.Lantavo.Common;
+using De.Lantavo.Common.ListEntriesAdministration;
 using De.Lantavo.Common.Model;
 
 namespace De.Lantavo.Client.Common.Controllers
 {
-    public class LantavoStampPresetController : LantavoListEntryController<LantavoStampPreset>, ILantavoStampPresetController
+    public class LantavoStampPresetController : LantavoListEntryController<LantavoStampPreset>, ILantavoStampPresetController, ILantavoStampPresetProvider
     {
         public LantavoStampPresetController(ILantavoCommunicationContext communicationContext, ILantavoChangesManager changesManager, ILantavoConnectionController connectionController, ILantavoProviders providers)
             : base(
