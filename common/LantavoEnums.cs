@@ -92,7 +92,8 @@ namespace De.Lantavo.Common
         JobQueueStatusOfStoredJobsQueue = 1L << 30,
         UpdateTemplateSubsets = 1L << 31,
         ScannerFirmwareAndSerialNumber = 1L << 32,
-        ScannerScannerStatsision = 1L << 33
+        ScannerScannerStatsision = 1L << 33,
+        Mailboxes = 1L << 34
     }
 
     /// <summary>

@@ -58,9 +58,9 @@ namespace De.Lantavo.Common
             Write("Exception", "{0} ({1})", Format(format, args), exception.MessageAndType());
         }
 
-        public static void TraceThisCannotHappen(string message)
+        public static void TraceThisCannotHappen(string format, params object[] args)
         {
-            Write("Error", "This cannot happen: {0}", message);
+            Write("Error", "This cannot happen: {0}", Format(format, args));
         }
 
         /// <summary>

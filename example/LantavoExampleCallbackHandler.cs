@@ -1,6 +1,7 @@
 using System;
 using De.Lantavo.Client.Common;
 using De.Lantavo.Common;
+using De.Lantavo.Common.FileSystem;
 
 namespace De.Lantavo.Client.Example
 {
@@ -16,6 +17,10 @@ namespace De.Lantavo.Client.Example
 
         public ILantavoServiceCallbackSetting Setting { get; set; }
 
+        public ILantavoServiceCallbackFileTransfer FileTransfer { get; set; }
+
+        public ILantavoServiceCallbackMailbox Mailbox { get; set; }
+
         public void ServiceCallbackInformAboutServerShutdown(LantavoShutdownReason reason)
         {
             Connection?.ServiceCallbackInformAboutServerShutdown(reason);
@@ -29,6 +34,51 @@ namespace De.Lantavo.Client.Example
         public void ServiceCallbackReportTestEmailResult(Guid interactionId, int smtpResult)
         {
             Setting?.ServiceCallbackReportTestEmailResult(interactionId, smtpResult);
+        }
+
+        public void ServiceCallbackProcessFileInteractionReply(Guid interactionId, Guid? customId, bool transferNeeded)
+        {
+            FileTransfer?.ServiceCallbackProcessFileInteractionReply(interactionId, customId, transferNeeded);
+        }
+
+        public void ServiceCallbackInitiateFileInteraction(Guid interactionId, Guid? customId, LantavoInteractionCategory interactionCategory, LantavoFileInfoBasic fileInfoBasic, LantavoFileDetectionOption fileDetectionOption)
+        {
+            FileTransfer?.ServiceCallbackInitiateFileInteraction(interactionId, customId, interactionCategory, fileInfoBasic, fileDetectionOption);
+        }
+
+        public void ServiceCallbackBeginSaveFile(Guid interactionId, Guid? customId)
+        {
+            FileTransfer?.ServiceCallbackBeginSaveFile(interactionId, customId);
+        }
+
+        public void ServiceCallbackEndSaveFile(Guid interactionId, Guid? customId)
+        {
+            FileTransfer?.ServiceCallbackEndSaveFile(interactionId, customId);
+        }
+
+        public void ServiceCallbackCancelSaveFile(Guid interactionId, Guid? customId)
+        {
+            FileTransfer?.ServiceCallbackCancelSaveFile(interactionId, customId);
+        }
+
+        public void ServiceCallbackSaveFilePackage(Guid interactionId, Guid? customId, byte[] package)
+        {
+            FileTransfer?.ServiceCallbackSaveFilePackage(interactionId, customId, package);
+        }
+
+        public void ServiceCallbackNotifyUpdatePackageStatus(Guid updateId, LantavoUpdatePackageStatus status)
+        {
+            FileTransfer?.ServiceCallbackNotifyUpdatePackageStatus(updateId, status);
+        }
+
+        public void ServiceCallbackNotifyPackageInstallationStatus(Guid packageId, LantavoPackageInstallationStatus status)
+        {
+            FileTransfer?.ServiceCallbackNotifyPackageInstallationStatus(packageId, status);
+        }
+
+        public void ServiceCallbackServerFileUploadFinished(Guid requestId, bool success)
+        {
+            Mailbox?.ServiceCallbackServerFileUploadFinished(requestId, success);
         }
     }
 }

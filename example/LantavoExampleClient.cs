@@ -7,6 +7,7 @@ using De.Lantavo.Client.Common;
 using De.Lantavo.Client.Common.Controllers;
 using De.Lantavo.Client.Common.Controllers.ListEntriesAdministration;
 using De.Lantavo.Common;
+using De.Lantavo.Common.FileSystem;
 using De.Lantavo.Common.Model;
 
 namespace De.Lantavo.Client.Example
@@ -51,6 +52,7 @@ namespace De.Lantavo.Client.Example
             MediaTagController = new LantavoMediaTagController(CommunicationContext, ChangesManager, ConnectionController, PrinterInfoController, Providers);
             PageSizeController = new LantavoPageSizeController(CommunicationContext, ChangesManager, ConnectionController, Providers);
             var context = CommunicationContext;
+            var images = new LantavoImagePresetController(context, ChangesManager, ConnectionController);
             var folding = new LantavoFoldingPresetController(context, ChangesManager, ConnectionController, Providers);
             var hpgl = new LantavoHpglPresetController(context, ChangesManager, ConnectionController, Providers);
             var printQuality = new LantavoPrintQualityPresetController(context, ChangesManager, ConnectionController, Providers);
@@ -65,7 +67,7 @@ namespace De.Lantavo.Client.Example
                 ["color-profile"] = new LantavoExamplePresetKind<LantavoColorProfile>(new LantavoColorProfileController(context, ChangesManager, ConnectionController)),
                 ["email-print"] = new LantavoExamplePresetKind<LantavoEmailPrintPreset>(new LantavoEmailPrintPresetController(context, ChangesManager, ConnectionController)),
                 ["hot-folder"] = new LantavoExamplePresetKind<LantavoHotFolderPreset>(new LantavoHotFolderPresetController(context, ChangesManager, ConnectionController)),
-                ["image"] = new LantavoExamplePresetKind<LantavoImageEntry>(new LantavoImagePresetController(context, ChangesManager, ConnectionController)),
+                ["image"] = new LantavoExamplePresetKind<LantavoImageEntry>(images),
                 ["font"] = new LantavoExamplePresetKind<LantavoFontEntry>(new LantavoFontPresetController(context, ChangesManager, ConnectionController, Providers), describe: x => x.FontSource.ToString()),
                 ["folding"] = new LantavoExamplePresetKind<LantavoFoldingPreset>(folding, new LantavoFoldingPresetProvider(folding, UserAccountingController, Providers)),
                 ["hpgl"] = new LantavoExamplePresetKind<LantavoHpglPreset>(hpgl, new LantavoHpglPresetProvider(hpgl, UserAccountingController, Providers),
@@ -82,6 +84,11 @@ namespace De.Lantavo.Client.Example
                 ["file-format-output"] = new LantavoExamplePresetKind<LantavoFileFormatOutputPreset>(fileFormatOutput, null,
                     name => new LantavoFileFormatOutputPreset { Setting = fileFormatOutput.CreateDefaultSetting() }, x => x.Setting?.ImageDataOutputFormat.ToString())
             };
+            FileSystemFactory = new LantavoFileSystemFactory();
+            MailboxController = new LantavoMailboxController(context, ChangesManager, ConnectionController, FileSystemFactory);
+            FileTransferController = new LantavoFileTransferController(context, ConnectionController, null, null, FileSystemFactory, MailboxController, null, null, images);
+            CallbackHandler.FileTransfer = FileTransferController;
+            CallbackHandler.Mailbox = MailboxController;
         }
 
         public LantavoExampleCallbackHandler CallbackHandler { get; }
@@ -119,6 +126,12 @@ namespace De.Lantavo.Client.Example
         /// </summary>
         public Dictionary<string, ILantavoExamplePresetKind> PresetKinds { get; }
 
+        public LantavoFileSystemFactory FileSystemFactory { get; }
+
+        public LantavoMailboxController MailboxController { get; }
+
+        public LantavoFileTransferController FileTransferController { get; }
+
         /// <summary>
         /// Waits until every controller has read the server's data after the log-on. The media tag
         /// controller reads nothing itself (its two lists refresh on their own), so it is not waited for.
@@ -126,7 +139,7 @@ namespace De.Lantavo.Client.Example
         public Task WaitForControllersAsync()
         {
             var controllers = new LantavoController[] { SettingController, UserAccountingController, TargetController, PrinterInfoController, MediaInfoController,
-                (LantavoController)PageSizeController.PageSizeHelperController, (LantavoController)PageSizeController.PageSizeGroupHelperController, (LantavoController)PageSizeController.PageSizeMainGroupController }
+                (LantavoController)PageSizeController.PageSizeHelperController, (LantavoController)PageSizeController.PageSizeGroupHelperController, (LantavoController)PageSizeController.PageSizeMainGroupController, MailboxController }
                 .Concat(PresetKinds.Values.Select(x => x.Controller));
             return Task.WhenAny(Task.WhenAll(controllers.Select(x => x.ConnectionFinalizationTask)), Task.Delay(30000));
         }

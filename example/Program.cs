@@ -30,7 +30,8 @@ namespace De.Lantavo.Client.Example
                     ?? await RunUserCommandAsync(client, args[2], args.Skip(3).ToArray())
                     ?? await RunSettingCommandAsync(client, args[2], args.Skip(3).ToArray())
                     ?? await RunTargetCommandAsync(client, args[2], args.Skip(3).ToArray())
-                    ?? await RunPresetCommandAsync(client, args[2], args.Skip(3).ToArray());
+                    ?? await RunPresetCommandAsync(client, args[2], args.Skip(3).ToArray())
+                    ?? await RunFileCommandAsync(client, args[2], args.Skip(3).ToArray());
                 if (result == null)
                 {
                     Console.Error.WriteLine("unknown command: " + args[2]);

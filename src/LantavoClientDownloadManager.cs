@@ -95,14 +95,14 @@ namespace De.Lantavo.Client.Common
         /// file, the fingerprint-named pool file, a background copy, then a download. A null pool
         /// path returns false and informs nobody.
         /// </summary>
-        public bool DownloadCommitFileInfo(Guid interactionId, Guid? customId, LantavoInteractionCategory interactionCategory, LantavoFileInfoBasic fileInfoBasic, string filePoolFilePath, bool forceFileUpload)
+        public bool DownloadCommitFileInfo(Guid interactionId, Guid? customId, LantavoInteractionCategory interactionCategory, LantavoFileInfoBasic fileInfoBasic, string filePoolFilePath, bool forceFileUpload, out string pathForAcceptor)
         {
             if (fileInfoBasic == null)
                 throw new ArgumentNullException(LantavoNewToolsPortable.GetMemberName(() => fileInfoBasic));
 
+            pathForAcceptor = null;
             if (filePoolFilePath != null)
             {
-                string pathForAcceptor;
                 bool downloadFile;
 
                 var filePoolPath = Path.GetDirectoryName(filePoolFilePath);

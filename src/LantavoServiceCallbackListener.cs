@@ -1,6 +1,7 @@
 using System;
 using System.ServiceModel;
 using De.Lantavo.Common;
+using De.Lantavo.Common.FileSystem;
 
 namespace De.Lantavo.Client.Common
 {
@@ -31,6 +32,51 @@ namespace De.Lantavo.Client.Common
         public void ServiceCallbackReportTestEmailResult(Guid interactionId, int smtpResult)
         {
             Forward(h => h.ServiceCallbackReportTestEmailResult(interactionId, smtpResult));
+        }
+
+        public void ServiceCallbackProcessFileInteractionReply(Guid interactionId, Guid? customId, bool transferNeeded)
+        {
+            Forward(h => h.ServiceCallbackProcessFileInteractionReply(interactionId, customId, transferNeeded));
+        }
+
+        public void ServiceCallbackInitiateFileInteraction(Guid interactionId, Guid? customId, LantavoInteractionCategory interactionCategory, LantavoFileInfoBasic fileInfoBasic, LantavoFileDetectionOption fileDetectionOption)
+        {
+            Forward(h => h.ServiceCallbackInitiateFileInteraction(interactionId, customId, interactionCategory, fileInfoBasic, fileDetectionOption));
+        }
+
+        public void ServiceCallbackBeginSaveFile(Guid interactionId, Guid? customId)
+        {
+            Forward(h => h.ServiceCallbackBeginSaveFile(interactionId, customId));
+        }
+
+        public void ServiceCallbackEndSaveFile(Guid interactionId, Guid? customId)
+        {
+            Forward(h => h.ServiceCallbackEndSaveFile(interactionId, customId));
+        }
+
+        public void ServiceCallbackCancelSaveFile(Guid interactionId, Guid? customId)
+        {
+            Forward(h => h.ServiceCallbackCancelSaveFile(interactionId, customId));
+        }
+
+        public void ServiceCallbackSaveFilePackage(Guid interactionId, Guid? customId, byte[] package)
+        {
+            Forward(h => h.ServiceCallbackSaveFilePackage(interactionId, customId, package));
+        }
+
+        public void ServiceCallbackNotifyUpdatePackageStatus(Guid updateId, LantavoUpdatePackageStatus status)
+        {
+            Forward(h => h.ServiceCallbackNotifyUpdatePackageStatus(updateId, status));
+        }
+
+        public void ServiceCallbackNotifyPackageInstallationStatus(Guid packageId, LantavoPackageInstallationStatus status)
+        {
+            Forward(h => h.ServiceCallbackNotifyPackageInstallationStatus(packageId, status));
+        }
+
+        public void ServiceCallbackServerFileUploadFinished(Guid requestId, bool success)
+        {
+            Forward(h => h.ServiceCallbackServerFileUploadFinished(requestId, success));
         }
 
         private void Forward(Action<ILantavoServiceCallback> callback)

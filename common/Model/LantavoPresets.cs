@@ -289,13 +289,6 @@ namespace De.Lantavo.Common.Model
         }
     }
 
-    /// <summary>
-    /// A mailbox of the server.
-    /// </summary>
-    public class LantavoMailboxInfo : LantavoListEntry
-    {
-    }
-
     public interface ILantavoColorProfileProvider : ILantavoListEntryProvider<LantavoColorProfile>
     {
     }

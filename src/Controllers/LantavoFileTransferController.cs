@@ -145,7 +145,7 @@ namespace De.Lantavo.Client.Common.Controllers
             }
             else
             {
-                transferNeeded = _clientDownloadManager.DownloadCommitFileInfo(interactionId, customId, interactionCategory, fileInfoBasic, downloadInfoIfFileCompleted.Item1, downloadInfoIfFileCompleted.Item2);
+                transferNeeded = _clientDownloadManager.DownloadCommitFileInfo(interactionId, customId, interactionCategory, fileInfoBasic, downloadInfoIfFileCompleted.Item1, downloadInfoIfFileCompleted.Item2, out var downloadFilePath);
                 if (transferNeeded)
                 {
                     // The category must be stored before the transfer starts, because
@@ -157,8 +157,8 @@ namespace De.Lantavo.Client.Common.Controllers
 
                     // The completion callback captures the ids, so FinishSaveFile can report back
                     // to the download manager whether the transfer completed or was canceled.
-                    Action<bool> finishSaveFile = canceled => FinishSaveFile(interactionId, customId, canceled);
-                    _fileTransferAssistant.HandleInitiateSaveFile(interactionId, customId, downloadInfoIfFileCompleted.Item1, fileInfoBasic.Size, finishSaveFile);
+                    Action<bool> finishSaveFile = canceled => FinishSaveFile(interactionId, customId, canceled, downloadFilePath);
+                    _fileTransferAssistant.HandleInitiateSaveFile(interactionId, customId, downloadFilePath, fileInfoBasic.Size, finishSaveFile);
                 }
             }
 
@@ -262,7 +262,7 @@ namespace De.Lantavo.Client.Common.Controllers
         /// Runs once a download ends, either completed or canceled. TryRemove ensures the category
         /// entry is taken out only once for each interaction.
         /// </summary>
-        private void FinishSaveFile(Guid interactionId, Guid? customId, bool canceled)
+        private void FinishSaveFile(Guid interactionId, Guid? customId, bool canceled, string finalFilePath)
         {
             var cancelInitiateFileInteraction = false;
             LantavoInteractionCategory interactionCategory;
@@ -272,7 +272,7 @@ namespace De.Lantavo.Client.Common.Controllers
             }
             else
             {
-                cancelInitiateFileInteraction = _clientDownloadManager.AcceptorInformDownloadFinished(interactionId, customId, interactionCategory, canceled);
+                cancelInitiateFileInteraction = _clientDownloadManager.AcceptorInformDownloadFinished(interactionId, customId, interactionCategory, canceled, finalFilePath);
             }
         }
 

@@ -41,6 +41,7 @@ namespace De.Lantavo.StandIn
             }
             LantavoServiceStandIn.InformShutdown(LantavoShutdownReason.ServiceStop);
             host.Abort();
+            LantavoServiceStandIn.DeleteStore();
             return 0;
         }
     }
