@@ -216,6 +216,14 @@ namespace De.Lantavo.Common
         }
 
         /// <summary>
+        /// Disposes instance if it is disposable.
+        /// </summary>
+        public static void DisposeIfDisposable(this object instance)
+        {
+            (instance as IDisposable)?.Dispose();
+        }
+
+        /// <summary>
         /// The number of bits set in value.
         /// </summary>
         public static int NumberOfSetBits(this uint value)

@@ -10,7 +10,7 @@ namespace De.Lantavo.Common
             return Task.FromResult(true);
         }
 
-        public static Task<T> CreateCompletedTask<T>(T result)
+        public static Task<T> CreateCompletedTask<T>(this T result)
         {
             return Task.FromResult(result);
         }

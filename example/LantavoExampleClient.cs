@@ -87,6 +87,9 @@ namespace De.Lantavo.Client.Example
             FileSystemFactory = new LantavoFileSystemFactory();
             MailboxController = new LantavoMailboxController(context, ChangesManager, ConnectionController, FileSystemFactory);
             FileTransferController = new LantavoFileTransferController(context, ConnectionController, null, null, FileSystemFactory, MailboxController, null, null, images);
+            ScannerController = new LantavoScannerController(context, ChangesManager, ConnectionController, SettingController);
+            ScanAccountingController = new LantavoScanAccountingController(context, ChangesManager, ConnectionController);
+            PreviewManager = new LantavoExamplePreviewManager();
             CallbackHandler.FileTransfer = FileTransferController;
             CallbackHandler.Mailbox = MailboxController;
         }
@@ -132,6 +135,23 @@ namespace De.Lantavo.Client.Example
 
         public LantavoFileTransferController FileTransferController { get; }
 
+        public LantavoScannerController ScannerController { get; }
+
+        public LantavoScanAccountingController ScanAccountingController { get; }
+
+        public LantavoExamplePreviewManager PreviewManager { get; }
+
+        /// <summary>
+        /// A scan controller with the scan service in this process (the scanner stand-in, writing
+        /// into outputFolder), or reaching the scan service at its address on this machine.
+        /// </summary>
+        public LantavoScanControllerBase CreateScanController(bool external, string outputFolder)
+        {
+            return external
+                ? new LantavoScanControllerExternal(PreviewManager, ScannerController, new LantavoExampleServiceHelper())
+                : new LantavoScanControllerInternal(PreviewManager, ScannerController, new De.Lantavo.StandIn.LantavoScanServiceStandIn(outputFolder, "FW 1.0-internal", "SN-internal"));
+        }
+
         /// <summary>
         /// Waits until every controller has read the server's data after the log-on. The media tag
         /// controller reads nothing itself (its two lists refresh on their own), so it is not waited for.
@@ -139,7 +159,7 @@ namespace De.Lantavo.Client.Example
         public Task WaitForControllersAsync()
         {
             var controllers = new LantavoController[] { SettingController, UserAccountingController, TargetController, PrinterInfoController, MediaInfoController,
-                (LantavoController)PageSizeController.PageSizeHelperController, (LantavoController)PageSizeController.PageSizeGroupHelperController, (LantavoController)PageSizeController.PageSizeMainGroupController, MailboxController }
+                (LantavoController)PageSizeController.PageSizeHelperController, (LantavoController)PageSizeController.PageSizeGroupHelperController, (LantavoController)PageSizeController.PageSizeMainGroupController, MailboxController, ScannerController }
                 .Concat(PresetKinds.Values.Select(x => x.Controller));
             return Task.WhenAny(Task.WhenAll(controllers.Select(x => x.ConnectionFinalizationTask)), Task.Delay(30000));
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using De.Lantavo.Common;
 using De.Lantavo.Client.Common.Controllers.ListEntriesAdministration;
 using De.Lantavo.Common.Model;
 using De.Lantavo.Printer;

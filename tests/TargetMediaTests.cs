@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using De.Lantavo.Client.Common.Controllers.ListEntriesAdministration;
 using De.Lantavo.Client.Example;
+using De.Lantavo.Common;
 using De.Lantavo.Common.Model;
 using De.Lantavo.Printer;
 using Xunit;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace De.Lantavo.Common.Model
 {
@@ -6,6 +7,16 @@ namespace De.Lantavo.Common.Model
     /// A job of the server's queues.
     /// </summary>
     public class LantavoJobItem : LantavoModelBase
+    {
+        public long Id { get; set; }
+
+        public IList<LantavoJobFile> JobFiles { get; set; } = new List<LantavoJobFile>();
+    }
+
+    /// <summary>
+    /// A file of a job.
+    /// </summary>
+    public class LantavoJobFile : LantavoModelBase
     {
     }
 

@@ -3,6 +3,7 @@ using System.Collections;
 using System.ComponentModel;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Runtime.Serialization;
 
 namespace De.Lantavo.Common.Model
@@ -18,6 +19,18 @@ namespace De.Lantavo.Common.Model
         protected void OnPropertyChanged(string propertyName)
         {
             PropertyChanged.Raise(this, new PropertyChangedEventArgs(propertyName));
+        }
+
+        /// <summary>
+        /// Sets field to value and raises PropertyChanged when it changes.
+        /// </summary>
+        protected void Set<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
+        {
+            if (!Equals(field, value))
+            {
+                field = value;
+                OnPropertyChanged(propertyName);
+            }
         }
 
         /// <summary>

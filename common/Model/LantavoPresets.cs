@@ -18,11 +18,6 @@ namespace De.Lantavo.Common.Model
         }
     }
 
-    public class LantavoScanSetting : LantavoModelBase
-    {
-        public int Resolution { get; set; }
-    }
-
     /// <summary>
     /// A font of the controller. Its display name is its font string: the font name, then,
     /// after a comma, its properties (e.g. "Arial,Bold").

@@ -13,12 +13,16 @@ namespace De.Lantavo.Common.Model
 
         public LantavoWorkflowSetting WorkflowSetting { get; set; } = new LantavoWorkflowSetting();
 
+        public LantavoScannerSetting ScannerSetting { get; set; } = new LantavoScannerSetting();
+
         /// <summary>
-        /// Takes the values of other into this object.
+        /// Takes the values of other into this object; the scanner setting keeps its instance,
+        /// which the scanner controller watches.
         /// </summary>
         public void Merge(LantavoSystemSetting other)
         {
-            CopyMembersFrom(other);
+            CopyMembersFrom(other, nameof(ScannerSetting));
+            ScannerSetting.Merge(other.ScannerSetting ?? new LantavoScannerSetting());
         }
     }
 

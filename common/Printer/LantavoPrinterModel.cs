@@ -83,27 +83,6 @@ namespace De.Lantavo.Printer
         }
     }
 
-    public class LantavoMillimeterSizePlain
-    {
-        public LantavoMillimeterSizePlain()
-        {
-        }
-
-        public LantavoMillimeterSizePlain(double width, double height)
-        {
-            Width = width;
-            Height = height;
-        }
-
-        public int Id { get; set; }
-
-        public double Width { get; set; }
-
-        public double Height { get; set; }
-
-        public string DisplayName { get; set; }
-    }
-
     public class LantavoMillimeterBorderPlain
     {
         public double Top { get; set; }

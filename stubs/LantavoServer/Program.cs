@@ -35,12 +35,15 @@ namespace De.Lantavo.StandIn
             host.Description.Behaviors.Add(new ServiceThrottlingBehavior { MaxConcurrentSessions = 1000, MaxConcurrentCalls = 1000, MaxConcurrentInstances = 1000 });
             host.Open();
             Console.WriteLine("Lantavo stand-in server listening at " + address);
+            var scanHost = LantavoServiceStandIn.HostScanService();
+
             string line;
             while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
             {
             }
             LantavoServiceStandIn.InformShutdown(LantavoShutdownReason.ServiceStop);
             host.Abort();
+            scanHost?.Abort();
             LantavoServiceStandIn.DeleteStore();
             return 0;
         }

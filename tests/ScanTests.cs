@@ -1,0 +1,106 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using De.Lantavo.Client.Common.Controllers;
+using De.Lantavo.Client.Example;
+using De.Lantavo.Common.Model;
+using De.Lantavo.Scanner;
+using Xunit;
+
+namespace De.Lantavo.Client.Tests
+{
+    /// <summary>
+    /// Job 13: scanners and scans.
+    /// </summary>
+    public sealed class ScanTests : IClassFixture<LantavoServerFixture>, IDisposable
+    {
+        private readonly LantavoServerFixture _server;
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "lantavo-scans-" + Guid.NewGuid().ToString("N"));
+
+        public ScanTests(LantavoServerFixture server)
+        {
+            _server = server;
+        }
+
+        public void Dispose()
+        {
+            if (Directory.Exists(_folder))
+            {
+                Directory.Delete(_folder, true);
+            }
+        }
+
+        private static LantavoScanSetting Setting(int resolution) => new LantavoScanSetting { Resolution = resolution, Width = 50, Height = 40, ColorMode = LantavoColorMode.Color };
+
+        [Fact]
+        public async Task ScannerIsSelectedAndAScanIsCountedOnTheServer()
+        {
+            using var client = await _server.LoggedOnClientAsync();
+            var scanners = client.ScannerController;
+            Assert.True(await LantavoExampleClient.WaitForAsync(() => scanners.AvailableScanners.Count == 1));
+            scanners.SetActiveScanner(scanners.AvailableScanners[0]);
+            Assert.True(await LantavoExampleClient.WaitForAsync(() => scanners.ActiveScanner?.ScannerIndex == 1));
+            var scan = client.CreateScanController(false, _folder);
+            try
+            {
+                Assert.True(await LantavoExampleClient.WaitForAsync(() => scanners.ScannerSerialNumber == "SN-internal" && scan.ScannerInformation.DisplayName == "Stand-in scanner"));
+                var count = scanners.ScanCounter.Count;
+
+                var result = await scan.StartScanAsync(Setting(100), false, LantavoDocumentFormatType.Bmp, LantavoScanSpeed.Fast, 0.5);
+
+                Assert.True(result.ScanSuccessful);
+                // 50 x 40 mm at half of 100 dpi: 98 x 79 pixels of 3 bytes, rows padded to 4 bytes.
+                Assert.Equal(54 + 296 * 79, new FileInfo(result.FilePath).Length);
+                Assert.True(await LantavoExampleClient.WaitForAsync(() => scanners.ScanCounter.Count == count + 1));
+                Assert.Equal(LantavoScannerHardwareStatus.Ready, scan.ScannerHardwareStatus);
+                scan.ResetScanner();
+                Assert.False(scan.ScanInProgress);
+            }
+            finally
+            {
+                scan.Dispose();
+            }
+            Assert.Throws<ArgumentNullException>(() => client.ScanAccountingController.DoScanAccounting(null));
+            client.ScanAccountingController.DoScanAccounting(new LantavoJobItem { Id = 7, JobFiles = { new LantavoJobFile() } });
+        }
+
+        [Fact]
+        public async Task ScansWaitForEachOtherAndARefusedScanIsNotSuccessful()
+        {
+            using var client = await _server.LoggedOnClientAsync();
+            var scan = client.CreateScanController(false, _folder);
+            try
+            {
+                // The scanner refuses a request while a scan is open, so the second scan succeeds only by waiting.
+                var scans = await Task.WhenAll(Task.Run(() => scan.StartScanAsync(Setting(100), false, LantavoDocumentFormatType.Pnm, LantavoScanSpeed.Slow, 0)),
+                    Task.Run(() => scan.StartScanAsync(Setting(100), false, LantavoDocumentFormatType.Pnm, LantavoScanSpeed.Slow, 0)));
+                Assert.All(scans, x => Assert.True(x.ScanSuccessful));
+                Assert.NotEqual(scans[0].FilePath, scans[1].FilePath);
+
+                Assert.False((await scan.StartScanAsync(Setting(0), false, LantavoDocumentFormatType.Pnm, LantavoScanSpeed.Fast, 0)).ScanSuccessful);
+            }
+            finally
+            {
+                scan.Dispose();
+            }
+        }
+
+        [Fact]
+        public async Task ExternalScanControllerThatCannotReachItsServiceStaysDisconnected()
+        {
+            using var client = await _server.LoggedOnClientAsync();
+            var scan = client.CreateScanController(true, _folder);
+            try
+            {
+                Assert.Equal(ConnectionStatus.Disconnected, scan.ScanServiceConnectionStatus);
+                Assert.False((await scan.StartScanAsync(Setting(100), false, LantavoDocumentFormatType.Pnm, LantavoScanSpeed.Fast, 0)).ScanSuccessful);
+                Assert.Equal(ConnectionStatus.Disconnected, scan.ScanServiceConnectionStatus);
+            }
+            finally
+            {
+                scan.Dispose();
+            }
+        }
+    }
+}
