@@ -121,4 +121,22 @@ namespace De.Lantavo.Common
     public interface ILantavoServiceCallbackPrintServiceJob
     {
     }
+
+    public interface ILantavoServiceCallbackPowerManagement
+    {
+    }
+
+    public interface ILantavoServiceCallbackSoftwareUpdate
+    {
+    }
+
+    /// <summary>
+    /// The power state of the host printer.
+    /// </summary>
+    public enum LantavoPrinterPowerState
+    {
+        On,
+        PowerSave,
+        Off
+    }
 }

@@ -216,6 +216,38 @@ namespace De.Lantavo.Common
         }
 
         /// <summary>
+        /// Whether value has any of the flags.
+        /// </summary>
+        public static bool HasAny<T>(this T value, T flags) where T : struct, Enum
+        {
+            return (Convert.ToInt64(value) & Convert.ToInt64(flags)) != 0;
+        }
+
+        /// <summary>
+        /// The text on one line: its line breaks become spaces.
+        /// </summary>
+        public static string FlatLine(this string text)
+        {
+            return text?.Replace("\r\n", " ").Replace('\n', ' ').Replace('\r', ' ').Trim();
+        }
+
+        /// <summary>
+        /// The keys whose values fit the predicate.
+        /// </summary>
+        public static IEnumerable<TKey> GetKeys<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, Func<TValue, bool> predicate)
+        {
+            return dictionary.Where(x => predicate(x.Value)).Select(x => x.Key).ToList();
+        }
+
+        /// <summary>
+        /// "Name=value" of the member, for traces.
+        /// </summary>
+        public static string GetMemberNameAndValue<T, TProperty>(this T instance, Expression<Func<T, TProperty>> member)
+        {
+            return GetMemberName(member) + "=" + member.Compile()(instance);
+        }
+
+        /// <summary>
         /// Disposes instance if it is disposable.
         /// </summary>
         public static void DisposeIfDisposable(this object instance)

@@ -25,11 +25,24 @@ namespace De.Lantavo.Common
         }
 
         /// <summary>
+        /// Leaves the task running; its exception is observed and not traced.
+        /// </summary>
+        public static void WaitNotWithoutTracing(this Task task)
+        {
+            task?.ContinueWith(t => t.Exception, TaskContinuationOptions.OnlyOnFaulted);
+        }
+
+        /// <summary>
         /// Blocks until the task has ended and rethrows its exception.
         /// </summary>
         public static void WaitSync(this Task task)
         {
             task?.GetAwaiter().GetResult();
+        }
+
+        public static T WaitSync<T>(this Task<T> task)
+        {
+            return task.GetAwaiter().GetResult();
         }
     }
 }

@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using De.Lantavo.Client.Common;
 using De.Lantavo.Common;
 using De.Lantavo.Common.FileSystem;
+using De.Lantavo.Common.Model;
 
 namespace De.Lantavo.Client.Example
 {
@@ -20,6 +22,10 @@ namespace De.Lantavo.Client.Example
         public ILantavoServiceCallbackFileTransfer FileTransfer { get; set; }
 
         public ILantavoServiceCallbackMailbox Mailbox { get; set; }
+
+        public ILantavoServiceCallbackJobManagement JobManagement { get; set; }
+
+        public ILantavoServiceCallbackFileDetail FileDetail { get; set; }
 
         public void ServiceCallbackInformAboutServerShutdown(LantavoShutdownReason reason)
         {
@@ -79,6 +85,46 @@ namespace De.Lantavo.Client.Example
         public void ServiceCallbackServerFileUploadFinished(Guid requestId, bool success)
         {
             Mailbox?.ServiceCallbackServerFileUploadFinished(requestId, success);
+        }
+
+        public void ServiceCallbackHandleJobItemResult(LantavoJobItemResult result, Guid customId, LantavoJobItem jobItem, Guid templateId, LantavoJobItem templateJob)
+        {
+            JobManagement?.ServiceCallbackHandleJobItemResult(result, customId, jobItem, templateId, templateJob);
+        }
+
+        public void ServiceCallbackHandleJobFileConstructed(Guid interactionId, Guid? customId, LantavoJobFile jobFile)
+        {
+            FileDetail?.ServiceCallbackHandleJobFileConstructed(interactionId, customId, jobFile);
+        }
+
+        public void ServiceCallbackHandleFileDetailInitialized(Guid interactionId, Guid? customId, LantavoJobFile jobFile)
+        {
+            FileDetail?.ServiceCallbackHandleFileDetailInitialized(interactionId, customId, jobFile);
+        }
+
+        public void ServiceCallbackHandleFileDetailFinished(Guid interactionId, Guid? customId, LantavoJobFile jobFile)
+        {
+            FileDetail?.ServiceCallbackHandleFileDetailFinished(interactionId, customId, jobFile);
+        }
+
+        public void ServiceCallbackHandlePageDetailFinished(Guid interactionId, Guid? customId, LantavoJobPage jobPage, LantavoPageDetail pageDetail, int indexWithinPageDetails)
+        {
+            FileDetail?.ServiceCallbackHandlePageDetailFinished(interactionId, customId, jobPage, pageDetail, indexWithinPageDetails);
+        }
+
+        public void ServiceCallbackRequestFileDetailDetection(Guid interactionId, Guid? customId, LantavoFileInfoBasic fileInfoBasic, bool isExtended, bool detectColor)
+        {
+            FileDetail?.ServiceCallbackRequestFileDetailDetection(interactionId, customId, fileInfoBasic, isExtended, detectColor);
+        }
+
+        public void ServiceCallbackRequestFileDetailDetection(Guid interactionId, Guid? customId, ILantavoFileInfoBasic fileInfoBasic, bool isExtended, bool detectColor)
+        {
+            FileDetail?.ServiceCallbackRequestFileDetailDetection(interactionId, customId, fileInfoBasic, isExtended, detectColor);
+        }
+
+        public void ServiceCallbackCancelFileDetailDetection(IEnumerable<Guid> interactionIds)
+        {
+            FileDetail?.ServiceCallbackCancelFileDetailDetection(interactionIds);
         }
     }
 }

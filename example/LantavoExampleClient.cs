@@ -90,6 +90,11 @@ namespace De.Lantavo.Client.Example
             ScannerController = new LantavoScannerController(context, ChangesManager, ConnectionController, SettingController);
             ScanAccountingController = new LantavoScanAccountingController(context, ChangesManager, ConnectionController);
             PreviewManager = new LantavoExamplePreviewManager();
+            JobQueuesController = new LantavoJobQueuesController(context, ChangesManager, ConnectionController, MediaInfoController, TargetController, Providers);
+            JobItemsController = new LantavoJobItemsController(context, ChangesManager, ConnectionController, SettingController, TargetController, FileTransferController,
+                UserAccountingController, MediaInfoController, FileSystemFactory, null, null, ScanAccountingController, false, Providers);
+            CallbackHandler.JobManagement = JobItemsController;
+            CallbackHandler.FileDetail = JobItemsController;
             CallbackHandler.FileTransfer = FileTransferController;
             CallbackHandler.Mailbox = MailboxController;
         }
@@ -141,6 +146,10 @@ namespace De.Lantavo.Client.Example
 
         public LantavoExamplePreviewManager PreviewManager { get; }
 
+        public LantavoJobQueuesController JobQueuesController { get; }
+
+        public LantavoJobItemsController JobItemsController { get; }
+
         /// <summary>
         /// A scan controller with the scan service in this process (the scanner stand-in, writing
         /// into outputFolder), or reaching the scan service at its address on this machine.
@@ -159,7 +168,7 @@ namespace De.Lantavo.Client.Example
         public Task WaitForControllersAsync()
         {
             var controllers = new LantavoController[] { SettingController, UserAccountingController, TargetController, PrinterInfoController, MediaInfoController,
-                (LantavoController)PageSizeController.PageSizeHelperController, (LantavoController)PageSizeController.PageSizeGroupHelperController, (LantavoController)PageSizeController.PageSizeMainGroupController, MailboxController, ScannerController }
+                (LantavoController)PageSizeController.PageSizeHelperController, (LantavoController)PageSizeController.PageSizeGroupHelperController, (LantavoController)PageSizeController.PageSizeMainGroupController, MailboxController, ScannerController, JobQueuesController, JobItemsController }
                 .Concat(PresetKinds.Values.Select(x => x.Controller));
             return Task.WhenAny(Task.WhenAll(controllers.Select(x => x.ConnectionFinalizationTask)), Task.Delay(30000));
         }

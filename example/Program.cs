@@ -32,7 +32,8 @@ namespace De.Lantavo.Client.Example
                     ?? await RunTargetCommandAsync(client, args[2], args.Skip(3).ToArray())
                     ?? await RunPresetCommandAsync(client, args[2], args.Skip(3).ToArray())
                     ?? await RunFileCommandAsync(client, args[2], args.Skip(3).ToArray())
-                    ?? await RunScanCommandAsync(client, args[2], args.Skip(3).ToArray());
+                    ?? await RunScanCommandAsync(client, args[2], args.Skip(3).ToArray())
+                    ?? await RunJobCommandAsync(client, args[2], args.Skip(3).ToArray());
                 if (result == null)
                 {
                     Console.Error.WriteLine("unknown command: " + args[2]);

@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.ServiceModel;
 using De.Lantavo.Common;
 using De.Lantavo.Common.FileSystem;
+using De.Lantavo.Common.Model;
 
 namespace De.Lantavo.Client.Common
 {
@@ -77,6 +79,46 @@ namespace De.Lantavo.Client.Common
         public void ServiceCallbackServerFileUploadFinished(Guid requestId, bool success)
         {
             Forward(h => h.ServiceCallbackServerFileUploadFinished(requestId, success));
+        }
+
+        public void ServiceCallbackHandleJobItemResult(LantavoJobItemResult result, Guid customId, LantavoJobItem jobItem, Guid templateId, LantavoJobItem templateJob)
+        {
+            Forward(h => h.ServiceCallbackHandleJobItemResult(result, customId, jobItem, templateId, templateJob));
+        }
+
+        public void ServiceCallbackHandleJobFileConstructed(Guid interactionId, Guid? customId, LantavoJobFile jobFile)
+        {
+            Forward(h => h.ServiceCallbackHandleJobFileConstructed(interactionId, customId, jobFile));
+        }
+
+        public void ServiceCallbackHandleFileDetailInitialized(Guid interactionId, Guid? customId, LantavoJobFile jobFile)
+        {
+            Forward(h => h.ServiceCallbackHandleFileDetailInitialized(interactionId, customId, jobFile));
+        }
+
+        public void ServiceCallbackHandleFileDetailFinished(Guid interactionId, Guid? customId, LantavoJobFile jobFile)
+        {
+            Forward(h => h.ServiceCallbackHandleFileDetailFinished(interactionId, customId, jobFile));
+        }
+
+        public void ServiceCallbackHandlePageDetailFinished(Guid interactionId, Guid? customId, LantavoJobPage jobPage, LantavoPageDetail pageDetail, int indexWithinPageDetails)
+        {
+            Forward(h => h.ServiceCallbackHandlePageDetailFinished(interactionId, customId, jobPage, pageDetail, indexWithinPageDetails));
+        }
+
+        public void ServiceCallbackRequestFileDetailDetection(Guid interactionId, Guid? customId, LantavoFileInfoBasic fileInfoBasic, bool isExtended, bool detectColor)
+        {
+            Forward(h => h.ServiceCallbackRequestFileDetailDetection(interactionId, customId, fileInfoBasic, isExtended, detectColor));
+        }
+
+        public void ServiceCallbackCancelFileDetailDetection(IEnumerable<Guid> interactionIds)
+        {
+            Forward(h => h.ServiceCallbackCancelFileDetailDetection(interactionIds));
+        }
+
+        void ILantavoServiceCallbackFileDetail.ServiceCallbackRequestFileDetailDetection(Guid interactionId, Guid? customId, ILantavoFileInfoBasic fileInfoBasic, bool isExtended, bool detectColor)
+        {
+            ServiceCallbackRequestFileDetailDetection(interactionId, customId, LantavoFileInfoBasic.CreateFrom(fileInfoBasic), isExtended, detectColor);
         }
 
         private void Forward(Action<ILantavoServiceCallback> callback)

@@ -14,6 +14,11 @@ namespace De.Lantavo.Common.FileSystem
         string FullPath { get; }
 
         /// <summary>
+        /// The path as the user is shown it.
+        /// </summary>
+        string DisplayFullPath { get; }
+
+        /// <summary>
         /// The hash of the file's content, by which client and server know a file.
         /// </summary>
         string Fingerprint { get; }
@@ -62,7 +67,26 @@ namespace De.Lantavo.Common.FileSystem
     /// </summary>
     public class LantavoFileInfoBasic : ILantavoFileInfoBasic
     {
+        public LantavoFileInfoBasic()
+        {
+        }
+
+        /// <summary>
+        /// A file of the given type at path, shown with its original name.
+        /// </summary>
+        public LantavoFileInfoBasic(De.Lantavo.Common.Model.LantavoScanFileType fileType, string path, long size, string originalFileName)
+        {
+            FileType = fileType;
+            FullPath = path;
+            Size = size;
+            DisplayFullPath = originalFileName;
+        }
+
+        public De.Lantavo.Common.Model.LantavoScanFileType FileType { get; set; }
+
         public string FullPath { get; set; }
+
+        public string DisplayFullPath { get; set; }
 
         public string Fingerprint { get; set; }
 
@@ -70,7 +94,7 @@ namespace De.Lantavo.Common.FileSystem
 
         public static LantavoFileInfoBasic CreateFrom(ILantavoFileInfoBasic fileInfo)
         {
-            return new LantavoFileInfoBasic { FullPath = fileInfo.FullPath, Fingerprint = fileInfo.Fingerprint, Size = fileInfo.Size };
+            return new LantavoFileInfoBasic { FullPath = fileInfo.FullPath, DisplayFullPath = fileInfo.DisplayFullPath, Fingerprint = fileInfo.Fingerprint, Size = fileInfo.Size };
         }
     }
 
@@ -128,6 +152,8 @@ namespace De.Lantavo.Common.FileSystem
         }
 
         public string FullPath => _file.FullName;
+
+        public string DisplayFullPath => _file.FullName;
 
         public string Fingerprint
         {
@@ -194,5 +220,19 @@ namespace De.Lantavo.Common.FileSystem
                 throw new LantavoPathException(ex.Message, ex);
             }
         }
+    }
+
+    /// <summary>
+    /// A folder of the local file system.
+    /// </summary>
+    public interface ILantavoDirectoryInfo
+    {
+    }
+
+    /// <summary>
+    /// The access of the file system to one mailbox.
+    /// </summary>
+    public interface ILantavoMailboxModule
+    {
     }
 }

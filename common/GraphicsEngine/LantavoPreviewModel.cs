@@ -16,6 +16,10 @@ namespace De.Lantavo.GraphicsEngine
     {
     }
 
+    public class LantavoPixelSize
+    {
+    }
+
     public class LantavoPixelSizeWithScaling
     {
     }

@@ -46,6 +46,10 @@ namespace De.Lantavo.Common.Model
         ILantavoStampPresetProvider StampPresetProvider { get; set; }
 
         ILantavoListEntryProvider<LantavoFileFormatOutputPreset> FileFormatOutputPresetProvider { get; set; }
+
+        ILantavoFileDetailsProvider FileDetailsProvider { get; set; }
+
+        ILantavoPreviewProvider PreviewProvider { get; set; }
     }
 
     public interface ILantavoAccountingValidationProvider
@@ -68,5 +72,23 @@ namespace De.Lantavo.Common.Model
     public interface ILantavoWorkflowSettingsProvider
     {
         LantavoWorkflowSetting WorkflowSetting { get; }
+    }
+
+    /// <summary>
+    /// Detects the extended details of a job's files.
+    /// </summary>
+    public interface ILantavoFileDetailsProvider
+    {
+        void RequestExtendedFileDetails(LantavoJobFile jobFile);
+
+        void RequestExtendedFileDetails(LantavoJobPage jobPage);
+    }
+
+    /// <summary>
+    /// Makes the previews of files, known by their hash codes.
+    /// </summary>
+    public interface ILantavoPreviewProvider
+    {
+        void CancelPreviewRequest(IEnumerable<string> hashCodes);
     }
 }

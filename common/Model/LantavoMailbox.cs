@@ -17,6 +17,36 @@ namespace De.Lantavo.Common.Model
     }
 
     /// <summary>
+    /// A file or folder in a mailbox. Path is relative to the mailbox's folder, empty for the
+    /// mailbox's root, with '/' between its parts.
+    /// </summary>
+    public class LantavoMailboxObject
+    {
+        public int MailboxId { get; set; }
+
+        public string Name { get; set; }
+
+        public string Path { get; set; }
+
+        public bool IsDirectory { get; set; }
+
+        public long Size { get; set; }
+    }
+
+    public class LantavoMailboxException : Exception
+    {
+        public LantavoMailboxException(string message)
+            : base(message)
+        {
+        }
+    }
+}
+
+namespace De.Lantavo.Common
+{
+    using De.Lantavo.Common.Model;
+
+    /// <summary>
     /// A mailbox of the server: a folder of the server that holds files for clients.
     /// </summary>
     public class LantavoMailboxInfo : LantavoListEntry
@@ -41,31 +71,6 @@ namespace De.Lantavo.Common.Model
         {
             var expanded = Regex.Replace(schema, "#+", match => counter.ToString().PadLeft(match.Length, '0'));
             return Tuple.Create(expanded, expanded != schema);
-        }
-    }
-
-    /// <summary>
-    /// A file or folder in a mailbox. Path is relative to the mailbox's folder, empty for the
-    /// mailbox's root, with '/' between its parts.
-    /// </summary>
-    public class LantavoMailboxObject
-    {
-        public int MailboxId { get; set; }
-
-        public string Name { get; set; }
-
-        public string Path { get; set; }
-
-        public bool IsDirectory { get; set; }
-
-        public long Size { get; set; }
-    }
-
-    public class LantavoMailboxException : Exception
-    {
-        public LantavoMailboxException(string message)
-            : base(message)
-        {
         }
     }
 }

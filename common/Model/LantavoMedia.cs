@@ -19,6 +19,12 @@ namespace De.Lantavo.Common.Model
 
         public long MediaGroupId { get; set; }
 
+        public void UpdateFrom(LantavoMediaIdentifier other)
+        {
+            MediaId = other?.MediaId ?? 0;
+            MediaGroupId = other?.MediaGroupId ?? 0;
+        }
+
         public bool IsSameMedia(LantavoMediaIdentifier other)
         {
             return other != null && other.MediaId == MediaId && other.MediaGroupId == MediaGroupId;
@@ -71,6 +77,12 @@ namespace De.Lantavo.Common.Model
         public LantavoMediaIdentifier MediaIdentifier { get; set; }
 
         public int PrintModeId { get; set; }
+
+        public void UpdateFrom(LantavoMediaPrintModeIdentifier other)
+        {
+            MediaIdentifier = other?.MediaIdentifier;
+            PrintModeId = other?.PrintModeId ?? 0;
+        }
     }
 
     /// <summary>
@@ -109,6 +121,8 @@ namespace De.Lantavo.Common.Model
     public class LantavoPrinterDescription
     {
         public string DisplayName { get; set; }
+
+        public bool SupportsColor { get; set; }
     }
 
     /// <summary>

@@ -219,6 +219,13 @@ namespace De.Lantavo.Common.Model
         public int? Resolution { get; set; }
 
         public int? Passes { get; set; }
+
+        /// <summary>
+        /// The setting holds no values calculated for a medium; all of its values are chosen.
+        /// </summary>
+        public void ClearCalculatedAdaptiveValues()
+        {
+        }
     }
 
     public class LantavoUnitaryPrintQualitySetting : LantavoUnitarySetting<LantavoPrintQualitySetting>

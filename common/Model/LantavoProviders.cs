@@ -46,6 +46,10 @@ namespace De.Lantavo.Common.Model
 
         public ILantavoListEntryProvider<LantavoFileFormatOutputPreset> FileFormatOutputPresetProvider { get; set; }
 
+        public ILantavoFileDetailsProvider FileDetailsProvider { get; set; }
+
+        public ILantavoPreviewProvider PreviewProvider { get; set; }
+
         /// <summary>
         /// Shared by the whole process: set once the client's dispatcher is known.
         /// </summary>

@@ -15,6 +15,10 @@ namespace De.Lantavo.Common.Model
 
         public LantavoScannerSetting ScannerSetting { get; set; } = new LantavoScannerSetting();
 
+        public LantavoFileFormatSetting FileFormatSetting { get; set; } = new LantavoFileFormatSetting();
+
+        public LantavoHistoryQueueSetting HistoryQueueSetting { get; set; } = new LantavoHistoryQueueSetting();
+
         /// <summary>
         /// Takes the values of other into this object; the scanner setting keeps its instance,
         /// which the scanner controller watches.
@@ -150,5 +154,23 @@ namespace De.Lantavo.Common.Model
         {
             CopyMembersFrom(other);
         }
+    }
+
+    /// <summary>
+    /// Which files jobs take: extensions (".exe") that are left out, and whether colour is detected.
+    /// </summary>
+    public class LantavoFileFormatSetting : LantavoModelBase
+    {
+        public List<string> ExcludedFileExtensions { get; set; } = new List<string>();
+
+        public bool DetectColor { get; set; }
+    }
+
+    /// <summary>
+    /// How the server keeps finished jobs: with secure shredding their files are overwritten when removed.
+    /// </summary>
+    public class LantavoHistoryQueueSetting : LantavoModelBase
+    {
+        public bool SecureFileShredding { get; set; }
     }
 }

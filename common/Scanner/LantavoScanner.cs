@@ -91,6 +91,18 @@ namespace De.Lantavo.Common.Model
         public double Width { get; set; }
 
         public double Height { get; set; }
+
+        public void CopyContentFrom(LantavoScanSetting other)
+        {
+            CopyMembersFrom(other);
+        }
+
+        /// <summary>
+        /// The setting holds no values calculated from a scan; all of its values are chosen.
+        /// </summary>
+        public void ClearCalculatedAdaptiveValues()
+        {
+        }
     }
 
     /// <summary>

@@ -3,7 +3,6 @@
 using De.Lantavo.Common;
 using De.Lantavo.Common.Model;
 using System;
-using De.Lantavo.Common.Entities;
 using System.Collections.Generic;
 
 #endregion

@@ -15,7 +15,7 @@ using De.Lantavo.Printer;
 
 namespace De.Lantavo.Client.Common.Controllers
 {
-	public class LantavoJobItemsController : LantavoController, ILantavoJobItemsController
+	public class LantavoJobItemsController : LantavoController, ILantavoJobItemsController, ILantavoFileDetailsProvider
 	{
 		#region Variables
 
@@ -472,8 +472,8 @@ namespace De.Lantavo.Client.Common.Controllers
 						}
 						else
 						{
-							_filesAddingTask.ContinueWith(completedTask =>
-								_filesAddingTask = InitiateFilesAddingAsync(jobKey, filteredFileInfos, templateId, neighborJobPage));
+							_filesAddingTask = _filesAddingTask.ContinueWith(completedTask =>
+								InitiateFilesAddingAsync(jobKey, filteredFileInfos, templateId, neighborJobPage)).Unwrap();
 						}
 					}
 				}

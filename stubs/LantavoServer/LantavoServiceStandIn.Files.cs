@@ -8,6 +8,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using De.Lantavo.Common;
 using De.Lantavo.Common.FileSystem;
+using De.Lantavo.Common.Model;
 
 namespace De.Lantavo.StandIn
 {
@@ -65,11 +66,26 @@ namespace De.Lantavo.StandIn
                         {
                             FilesByFingerprint[fingerprint] = path;
                         }
+                        SendJobFileOfJob(interactionId, customId, interactionCategory, path, fileInfoBasic);
                     }
                 });
             }
             var callback = _callback;
-            Task.Run(() => callback.ServiceCallbackProcessFileInteractionReply(interactionId, customId, transferNeeded));
+            Task.Run(() =>
+            {
+                if (IsJobFile(customId, interactionCategory))
+                {
+                    callback.ServiceCallbackHandleJobFileConstructed(interactionId, customId, new LantavoJobFile { OriginalFileName = fileInfoBasic.DisplayFullPath ?? fileInfoBasic.FullPath, HashCode = fileInfoBasic.Fingerprint });
+                }
+                callback.ServiceCallbackProcessFileInteractionReply(interactionId, customId, transferNeeded);
+                if (!transferNeeded)
+                {
+                    lock (Sync)
+                    {
+                        SendJobFileOfJob(interactionId, customId, interactionCategory, FilesByFingerprint[fileInfoBasic.Fingerprint], fileInfoBasic);
+                    }
+                }
+            });
         }
 
         public void ServiceProcessFileInteractionReply(Guid interactionId, bool transferNeeded) => Transfers.HandleProcessFileInteractionReply(interactionId, transferNeeded);
@@ -85,6 +101,23 @@ namespace De.Lantavo.StandIn
         public void ServiceConfirmUpdateInstall(Guid updateId, bool doInstall)
         {
             Console.WriteLine($"No update {updateId} to install.");
+        }
+
+        /// <summary>
+        /// A file added to a job is constructed as a job file when it is offered, and detected
+        /// once the server has it.
+        /// </summary>
+        private void SendJobFileOfJob(Guid interactionId, Guid? customId, LantavoInteractionCategory category, string path, ILantavoFileInfoBasic fileInfo)
+        {
+            if (IsJobFile(customId, category))
+            {
+                SendJobFileDetail(interactionId, customId, path, fileInfo);
+            }
+        }
+
+        private static bool IsJobFile(Guid? customId, LantavoInteractionCategory category)
+        {
+            return customId.HasValue && (category == LantavoInteractionCategory.AddInitialData || category == LantavoInteractionCategory.AddExtendedData);
         }
 
         internal static void DeleteStore()

@@ -24,7 +24,7 @@ namespace De.Lantavo.StandIn
         {
             lock (Sync)
             {
-                return Queues.Values.SelectMany(x => x).FirstOrDefault(x => x.Id == id);
+                return Queues.Values.SelectMany(x => x).FirstOrDefault(x => x.Id == id) ?? new LantavoJobItemSubset();
             }
         }
 
@@ -55,6 +55,7 @@ namespace De.Lantavo.StandIn
         {
             _pendingJobsQueueStatus = set ? _pendingJobsQueueStatus | flag : _pendingJobsQueueStatus & ~flag;
             InformChanges(LantavoChanges.JobQueueStatusOfPendingJobsQueue);
+            PrintPendingJobsLater();
         }
 
         public void ServiceMovePendingJobs(IEnumerable<long> jobItemIds, int value, bool moveRelative)
@@ -99,6 +100,7 @@ namespace De.Lantavo.StandIn
                 }
             }
             InformChanges(LantavoChanges.JobsOnPendingJobsQueue);
+            PrintPendingJobsLater();
         }
 
         public void ServiceReleasePendingJobsWithSecurityToken(string securityToken)
