@@ -44,7 +44,7 @@ namespace De.Lantavo.Client.Example
                     return 0;
                 case "job":
                     var subset = queues.GetJobItemSubset(long.Parse(arguments[0]));
-                    Console.WriteLine(subset == null ? "No job " + arguments[0] : "Job " + Describe(subset) + ": " + string.Join(", ", subset.JobFileSubsets.Select(f => f.JobPageSubsets.Count + " page(s) on target " + string.Join("/", f.JobPageSubsets.SelectMany(p => p.JobAreaSubsets).Select(a => a.TargetId).Distinct()))));
+                    Console.WriteLine(subset == null || subset.Id == 0 ? "No job " + arguments[0] : "Job " + Describe(subset) + ": " + string.Join(", ", subset.JobFileSubsets.Select(f => f.JobPageSubsets.Count + " page(s) on target " + string.Join("/", f.JobPageSubsets.SelectMany(p => p.JobAreaSubsets).Select(a => a.TargetId).Distinct()))));
                     return 0;
                 case "job-submit":
                 case "job-from":
@@ -77,7 +77,7 @@ namespace De.Lantavo.Client.Example
                     {
                         return 0;
                     }
-                    var pending = queues.PendingJobs.Concat(queues.StoredJobs).Select(x => x.Id).ToList();
+                    var pending = queues.PendingJobs.Concat(queues.StoredJobs).Concat(queues.FinishedJobs).Select(x => x.Id).ToList();
                     var mode = arguments.Contains("store") ? LantavoSubmissionMode.StoreInQueue : LantavoSubmissionMode.Print;
                     if (!jobs.SubmitJobItem(jobKey, mode, Guid.Empty))
                     {
