@@ -47,10 +47,18 @@ namespace De.Lantavo.Client.Example
                     Console.WriteLine(subset == null || subset.Id == 0 ? "No job " + arguments[0] : "Job " + Describe(subset) + ": " + string.Join(", ", subset.JobFileSubsets.Select(f => f.JobPageSubsets.Count + " page(s) on target " + string.Join("/", f.JobPageSubsets.SelectMany(p => p.JobAreaSubsets).Select(a => a.TargetId).Distinct()))));
                     return 0;
                 case "job-submit":
+                case "job-template":
                 case "job-from":
                 case "job-open":
                     var jobKey = Guid.NewGuid();
-                    if (command == "job-submit")
+                    if (command == "job-template")
+                    {
+                        await LantavoExampleClient.WaitForAsync(() => jobs.JobTemplateSubsets.Any(x => x.DisplayName == arguments[0]));
+                        jobs.ResetJobItem(jobKey, LantavoJobTypes.PrintMono, jobs.JobTemplateSubsets.First(x => x.DisplayName == arguments[0]).Id);
+                        await LantavoExampleClient.WaitForAsync(() => jobs.GetJobItemOrNullByKey(jobKey) != null);
+                        arguments = arguments.Skip(1).ToArray();
+                    }
+                    if (command == "job-submit" || command == "job-template")
                     {
                         await jobs.TriggerAddFilesToJobItemAsync(jobKey, LantavoJobTypes.PrintMono, jobs.CreateFileInfosFromFilePaths(arguments.TakeWhile(x => x != "store")), null);
                     }
@@ -63,7 +71,7 @@ namespace De.Lantavo.Client.Example
                         jobs.OpenJobItem(jobKey, long.Parse(arguments[0]), null);
                     }
                     var ready = await LantavoExampleClient.WaitForAsync(() => jobs.GetJobInfoOrNullByKey(jobKey) is ILantavoClientJobInfoReadOnly info && info.JobItem != null
-                        && info.JobItem.JobFiles.Count >= (command == "job-submit" ? arguments.TakeWhile(x => x != "store").Count() : 1)
+                        && info.JobItem.JobFiles.Count >= (command == "job-submit" || command == "job-template" ? arguments.TakeWhile(x => x != "store").Count() : 1)
                         && info.JobItem.JobFiles.All(f => f.PreparationStatus == LantavoPreparationStatuses.Finished || f.PreparationStatus == LantavoPreparationStatuses.QualificationDone), 30);
                     var jobInfo = jobs.GetJobInfoOrNullByKey(jobKey);
                     if (!ready)

@@ -80,7 +80,7 @@ namespace De.Lantavo.Client.Tests
         }
 
         [Fact]
-        public async Task JobIsBuiltFromFilesFromAnExistingJobAndGivesATemplate()
+        public async Task JobIsBuiltFromFilesFromATemplateAndFromAnExistingJob()
         {
             using var client = await _server.LoggedOnClientAsync();
             var jobs = client.JobItemsController;
@@ -103,6 +103,10 @@ namespace De.Lantavo.Client.Tests
             var provider = new LantavoJobTemplateSubsetProvider(jobs, client.UserAccountingController);
             Assert.True(await LantavoExampleClient.WaitForAsync(() => provider.JobTemplateSubsets.Any(x => x.Id == templateId)));
             Assert.DoesNotContain(provider.JobTemplateSubsets, x => x.Id == privateId);
+
+            var fromTemplate = Guid.NewGuid();
+            jobs.ResetJobItem(fromTemplate, LantavoJobTypes.PrintMono, templateId);
+            Assert.True(await LantavoExampleClient.WaitForAsync(() => jobs.GetJobItemOrNullByKey(fromTemplate)?.JobTitle == "template-" + jobKey));
 
             var queues = client.JobQueuesController;
             var known = queues.StoredJobs.Select(x => x.Id).ToList();
