@@ -83,9 +83,14 @@ namespace De.Lantavo.Client.Example
                         + string.Join(", ", jobInfo.JobItem.JobFiles.Select(f => $"{f.OriginalFileName} ({f.FileDetail?.FileType}, {f.JobPages.Count} page(s), {f.PreparationStatus})")) + $"; {jobInfo.JobItem.JobPages.Count} page(s), submittable {jobInfo.IsSubmittable}");
                     if (command == "job-open")
                     {
-                        return 0;
+                        if (arguments.Length < 2)
+                        {
+                            return 0;
+                        }
+                        jobs.SetTargetForJobItemByKey(jobKey, long.Parse(arguments[1]));
+                        Console.WriteLine("Target of its areas: " + string.Join(", ", jobInfo.JobItem.AllJobAreas().Select(x => x.TargetId).Distinct()));
                     }
-                    var pending = queues.PendingJobs.Concat(queues.StoredJobs).Concat(queues.FinishedJobs).Select(x => x.Id).ToList();
+                    var pending = queues.PendingJobs.Concat(queues.StoredJobs).Concat(queues.FinishedJobs).Select(x => x.Id).Where(x => x != jobInfo.JobItem.Id).ToList();
                     var mode = arguments.Contains("store") ? LantavoSubmissionMode.StoreInQueue : LantavoSubmissionMode.Print;
                     if (!jobs.SubmitJobItem(jobKey, mode, Guid.Empty))
                     {

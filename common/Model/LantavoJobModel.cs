@@ -204,12 +204,15 @@ namespace De.Lantavo.Common.Model
         }
 
         /// <summary>
-        /// The name of the first file, or of the job type when there is none.
+        /// A job without title takes the name of its first file, or of its job type when it has none.
         /// </summary>
-        public string CalculateDefaultJobTitle()
+        public void CalculateDefaultJobTitle()
         {
-            var name = JobFiles.Select(x => x.OriginalFileName).FirstOrDefault(x => !string.IsNullOrEmpty(x));
-            return name == null ? JobType.ToString() : System.IO.Path.GetFileNameWithoutExtension(name);
+            if (string.IsNullOrEmpty(JobTitle))
+            {
+                var name = JobFiles.Select(x => x.OriginalFileName).FirstOrDefault(x => !string.IsNullOrEmpty(x));
+                JobTitle = name == null ? JobType.ToString() : System.IO.Path.GetFileNameWithoutExtension(name);
+            }
         }
 
         /// <summary>

@@ -65,6 +65,10 @@ namespace De.Lantavo.StandIn
             {
                 jobItem.Id = jobItem.Id > 0 ? jobItem.Id : ++_lastJobId;
                 Jobs[jobItem.Id] = jobItem;
+                foreach (var queue in Queues.Values)
+                {
+                    queue.RemoveAll(x => x.Id == jobItem.Id);
+                }
                 var subset = new LantavoJobItemSubset
                 {
                     Id = jobItem.Id,
@@ -211,7 +215,7 @@ namespace De.Lantavo.StandIn
         /// </summary>
         private static LantavoJobItem NewJob(LantavoJobTypes jobType, int pages)
         {
-            var job = new LantavoJobItem { JobType = jobType, JobTitle = "Job", AccountingSetting = new LantavoAccountingSetting(), SecurePrintingMode = LantavoSecurePrintingMode.AccountInfoAndId };
+            var job = new LantavoJobItem { JobType = jobType, AccountingSetting = new LantavoAccountingSetting(), SecurePrintingMode = LantavoSecurePrintingMode.AccountInfoAndId };
             if (pages > 0)
             {
                 job.JobFiles.Add(new LantavoJobFile
