@@ -273,7 +273,7 @@ namespace De.Lantavo.StandIn
         }
 
         /// <summary>
-        /// The host printer prints the pending jobs that are not held a second later, unless the
+        /// The pending jobs that are not held are printed a second later, unless the
         /// queue is paused.
         /// </summary>
         private static void PrintPendingJobsLater()
@@ -293,7 +293,7 @@ namespace De.Lantavo.StandIn
                 }
                 if (printed.Count > 0)
                 {
-                    Console.WriteLine("Host printer printed job(s) " + string.Join(", ", printed.Select(x => x.Id)));
+                    Console.WriteLine("Printed job(s) " + string.Join(", ", printed.Select(x => x.Id)));
                     InformChanges(LantavoChanges.JobsOnPendingJobsQueue | LantavoChanges.JobsOnFinishedJobsQueue | LantavoChanges.JobQueueStatusOfPendingJobsQueue);
                 }
             });
