@@ -80,7 +80,7 @@ namespace De.Lantavo.Client.Tests
         }
 
         [Fact]
-        public async Task JobIsBuiltFromFilesFromATemplateAndFromAnExistingJob()
+        public async Task JobIsBuiltFromFilesFromATemplateAndFromAnExistingJobAndReopened()
         {
             using var client = await _server.LoggedOnClientAsync();
             var jobs = client.JobItemsController;
@@ -120,6 +120,13 @@ namespace De.Lantavo.Client.Tests
             var copy = await JobWithFilesAsync(client, copyKey, 3);
             Assert.Equal(4, copy.JobItem.JobPages.Count);
             Assert.Equal(0, copy.JobItem.Id);
+
+            var openKey = Guid.NewGuid();
+            jobs.OpenJobItem(openKey, stored, null);
+            Assert.Equal(stored, (await JobWithFilesAsync(client, openKey, 3)).JobItem.Id);
+            jobs.SetTargetForJobItemByKey(openKey, 77);
+            Assert.True(jobs.SubmitJobItem(openKey, LantavoSubmissionMode.StoreInQueue, Guid.Empty));
+            Assert.True(await LantavoExampleClient.WaitForAsync(() => queues.GetJobItemSubset(stored).JobFileSubsets.SelectMany(f => f.JobPageSubsets).SelectMany(p => p.JobAreaSubsets).All(a => a.TargetId == 77)));
         }
     }
 }
