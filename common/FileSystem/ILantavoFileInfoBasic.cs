@@ -164,7 +164,7 @@ namespace De.Lantavo.Common.FileSystem
                     using (var stream = OpenRead())
                     using (var sha = SHA256.Create())
                     {
-                        _fingerprint = BitConverter.ToString(sha.ComputeHash(stream)).Replace("-", string.Empty);
+                        _fingerprint = sha.ComputeHash(stream).ByteArrayToHexString(string.Empty);
                     }
                 }
                 return _fingerprint;

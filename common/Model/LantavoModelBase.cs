@@ -100,7 +100,7 @@ namespace De.Lantavo.Common.Model
             return members.Count == 0 ? first.Equals(second) : members.All(p => ValueEquals(p.GetValue(first), p.GetValue(second)));
         }
 
-        private static PropertyInfo[] DataMembers(Type type)
+        protected static PropertyInfo[] DataMembers(Type type)
         {
             return type.GetProperties(BindingFlags.Public | BindingFlags.Instance)
                 .Where(p => p.CanRead && p.CanWrite && p.GetSetMethod() != null && p.GetIndexParameters().Length == 0 && p.GetCustomAttribute<IgnoreDataMemberAttribute>() == null)

@@ -168,7 +168,7 @@ namespace De.Lantavo.Common.Model
 
         internal string[] UnsetMembers()
         {
-            return GetType().GetProperties().Where(p => p.GetValue(this) == null).Select(p => p.Name).ToArray();
+            return DataMembers(GetType()).Where(p => p.GetValue(this) == null).Select(p => p.Name).ToArray();
         }
     }
 
@@ -207,7 +207,6 @@ namespace De.Lantavo.Common.Model
 
     public class LantavoPsSetting : LantavoSettingBase
     {
-        public bool? UseEmbeddedProfiles { get; set; }
     }
 
     public class LantavoUnitaryPsSetting : LantavoUnitarySetting<LantavoPsSetting>
