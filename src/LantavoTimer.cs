@@ -36,7 +36,8 @@ namespace De.Lantavo.Client.Common
         public long IterationNumber => Interlocked.Read(ref _iterationNumber);
 
         /// <summary>
-        /// Starts the calls unless they run already.
+        /// Starts the calls on the thread pool unless they run already; no call runs on the
+        /// caller's thread, even without a start delay.
         /// </summary>
         public void Start()
         {
@@ -48,7 +49,8 @@ namespace De.Lantavo.Client.Common
                 }
                 _cancellation = new CancellationTokenSource();
                 Interlocked.Exchange(ref _iterationNumber, 0);
-                RunAsync(_cancellation.Token).WaitNot(_name);
+                var token = _cancellation.Token;
+                Task.Run(() => RunAsync(token)).WaitNot(_name);
             }
         }
 

@@ -44,7 +44,6 @@ namespace De.Lantavo.Client.Tests
             var scan = client.CreateScanController(false, _folder);
             try
             {
-                Assert.True(await LantavoExampleClient.WaitForAsync(() => scanners.ScannerSerialNumber == "SN-internal" && scan.ScannerInformation.DisplayName == "Stand-in scanner"));
                 var count = scanners.ScanCounter.Count;
 
                 var result = await scan.StartScanAsync(Setting(100), false, LantavoDocumentFormatType.Bmp, LantavoScanSpeed.Fast, 0.5);
@@ -53,7 +52,7 @@ namespace De.Lantavo.Client.Tests
                 // 50 x 40 mm at half of 100 dpi: 98 x 79 pixels of 3 bytes, rows padded to 4 bytes.
                 Assert.Equal(54 + 296 * 79, new FileInfo(result.FilePath).Length);
                 Assert.True(await LantavoExampleClient.WaitForAsync(() => scanners.ScanCounter.Count == count + 1));
-                Assert.Equal(LantavoScannerHardwareStatus.Ready, scan.ScannerHardwareStatus);
+                Assert.True(await LantavoExampleClient.WaitForAsync(() => scan.ScannerHardwareStatus == LantavoScannerHardwareStatus.Ready));
                 scan.ResetScanner();
                 Assert.False(scan.ScanInProgress);
             }
@@ -61,12 +60,18 @@ namespace De.Lantavo.Client.Tests
             {
                 scan.Dispose();
             }
+            // The status poll that ran before the service was set must not leave empty values on the server.
+            using (var other = await _server.LoggedOnClientAsync())
+            {
+                Assert.True(await LantavoExampleClient.WaitForAsync(() => other.ScannerController.ScannerSerialNumber == "SN-internal"));
+                Assert.Equal("FW 1.0-internal", other.ScannerController.ScannerFirmware);
+            }
             Assert.Throws<ArgumentNullException>(() => client.ScanAccountingController.DoScanAccounting(null));
             client.ScanAccountingController.DoScanAccounting(new LantavoJobItem { Id = 7, JobFiles = { new LantavoJobFile() } });
         }
 
         [Fact]
-        public async Task ScansWaitForEachOtherAndARefusedScanIsNotSuccessful()
+        public async Task ScansWaitForEachOtherAndARefusedOrFailedScanIsNotSuccessful()
         {
             using var client = await _server.LoggedOnClientAsync();
             var scan = client.CreateScanController(false, _folder);
@@ -83,6 +88,19 @@ namespace De.Lantavo.Client.Tests
             finally
             {
                 scan.Dispose();
+            }
+            // A scan that fails in the device ends instead of polling on.
+            var notAFolder = _folder + ".txt";
+            File.WriteAllText(notAFolder, "not a folder");
+            var failing = client.CreateScanController(false, notAFolder);
+            try
+            {
+                Assert.False((await failing.StartScanAsync(Setting(100), false, LantavoDocumentFormatType.Pnm, LantavoScanSpeed.Fast, 0).WaitAsync(TimeSpan.FromSeconds(30))).ScanSuccessful);
+            }
+            finally
+            {
+                failing.Dispose();
+                File.Delete(notAFolder);
             }
         }
 

@@ -187,7 +187,6 @@ namespace De.Lantavo.Scanner
         Scanning,
         TransferImageData,
         ScanSuccessful,
-        ScanFailed,
         ScanCanceled
     }
 

@@ -159,11 +159,12 @@ namespace De.Lantavo.StandIn
             }
             catch (Exception ex)
             {
+                // A failed scan ends as canceled; RetrieveStateException gives the reason.
                 lock (_sync)
                 {
                     _stateException = ex;
                     _result = new LantavoScanResult { ScanSuccessful = false };
-                    _state = LantavoScanState.ScanFailed;
+                    _state = LantavoScanState.ScanCanceled;
                 }
             }
         }
