@@ -94,7 +94,11 @@ namespace De.Lantavo.Client.Example
                     return await WaitAndSayAsync(() => requests.Keys.All(results.ContainsKey),
                         () => string.Join(Environment.NewLine, requests.Select(x => $"{x.Value}: {(results[x.Key] ? "put into the mailbox" : "failed")}")));
                 case "mailbox-transfer":
-                    var source = mailboxes.AllMailboxes.Single(x => x.Id == int.Parse(arguments[0]));
+                    var source = mailboxes.AllMailboxes.SingleOrDefault(x => x.Id == int.Parse(arguments[0]));
+                    if (source == null)
+                    {
+                        return Unknown("mailbox", arguments[0]);
+                    }
                     var count = Directory.GetFiles(source.Path).Length;
                     if (arguments.Contains("download"))
                     {
@@ -114,7 +118,11 @@ namespace De.Lantavo.Client.Example
                     Console.WriteLine("Mailbox emptied: " + arguments[0]);
                     return 0;
                 case "naming-schema":
-                    var named = mailboxes.AllMailboxes.Single(x => x.Id == int.Parse(arguments[0]));
+                    var named = mailboxes.AllMailboxes.SingleOrDefault(x => x.Id == int.Parse(arguments[0]));
+                    if (named == null)
+                    {
+                        return Unknown("mailbox", arguments[0]);
+                    }
                     var counter = named.NamingSchemaCounter;
                     var expanded = new LantavoMailboxHelper(mailboxes, Guid.NewGuid()).ExpandNamingSchema(named, arguments[1]);
                     return await WaitAndSayAsync(() => mailboxes.AllMailboxes.Single(x => x.Id == named.Id).NamingSchemaCounter == counter + 1 || expanded == arguments[1],

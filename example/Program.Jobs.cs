@@ -53,7 +53,10 @@ namespace De.Lantavo.Client.Example
                     var jobKey = Guid.NewGuid();
                     if (command == "job-template")
                     {
-                        await LantavoExampleClient.WaitForAsync(() => jobs.JobTemplateSubsets.Any(x => x.DisplayName == arguments[0]));
+                        if (!await LantavoExampleClient.WaitForAsync(() => jobs.JobTemplateSubsets.Any(x => x.DisplayName == arguments[0])))
+                        {
+                            return Unknown("job template", arguments[0]);
+                        }
                         jobs.ResetJobItem(jobKey, LantavoJobTypes.PrintMono, jobs.JobTemplateSubsets.First(x => x.DisplayName == arguments[0]).Id);
                         await LantavoExampleClient.WaitForAsync(() => jobs.GetJobItemOrNullByKey(jobKey) != null);
                         arguments = arguments.Skip(1).ToArray();

@@ -37,7 +37,11 @@ namespace De.Lantavo.Client.Example
                     targets.UpdateTarget(update);
                     return await WaitAndSayAsync(() => (targets.GetTargetById(update.Id) as LantavoInstalledPrinter)?.DisplayName == arguments[1], "Printer updated: " + arguments[1]);
                 case "target-delete":
-                    targets.DeleteTarget(targets.GetTargetById(long.Parse(arguments[0])) as LantavoInstalledPrinter);
+                    if (!(targets.GetTargetById(long.Parse(arguments[0])) is LantavoInstalledPrinter deleted))
+                    {
+                        return Unknown("printer", arguments[0]);
+                    }
+                    targets.DeleteTarget(deleted);
                     return await WaitAndSayAsync(() => targets.GetTargetById(long.Parse(arguments[0])) == null, "Printer deleted: " + arguments[0]);
                 case "target-sizes":
                     var targetId = long.Parse(arguments[0]);
@@ -91,8 +95,11 @@ namespace De.Lantavo.Client.Example
                     return await WaitAndSayAsync(() => client.PageSizeController.PageSizeGroupHelperController.VisibleListEntries.Any(x => x.DisplayName == arguments[0]), "Page size group added: " + arguments[0]);
                 case "page-size-add":
                     var sizes = client.PageSizeController.PageSizeHelperController;
-                    var group = await LantavoExampleClient.WaitForAsync(() => client.PageSizeController.PageSizeGroupHelperController.AllListEntries.Any(x => x.DisplayName == arguments[1]))
-                        ? client.PageSizeController.PageSizeGroupHelperController.AllListEntries.First(x => x.DisplayName == arguments[1]) : null;
+                    if (!await LantavoExampleClient.WaitForAsync(() => client.PageSizeController.PageSizeGroupHelperController.AllListEntries.Any(x => x.DisplayName == arguments[1])))
+                    {
+                        return Unknown("page size group", arguments[1]);
+                    }
+                    var group = client.PageSizeController.PageSizeGroupHelperController.AllListEntries.First(x => x.DisplayName == arguments[1]);
                     sizes.AddOrUpdateListEntry(new LantavoPageSizeHelper { DisplayName = arguments[0], PageSizeGroupHelper = group });
                     return await WaitAndSayAsync(() => sizes.VisibleListEntries.Any(x => x.DisplayName == arguments[0]), "Page size added: " + arguments[0]);
                 default:
@@ -102,17 +109,25 @@ namespace De.Lantavo.Client.Example
 
         private static async Task<int> RunMediaPresetCommandAsync(LantavoExampleClient client, string command, string[] arguments)
         {
+            if (!(client.TargetController.GetTargetById(long.Parse(arguments[0])) is LantavoInstalledPrinter printer))
+            {
+                return Unknown("printer", arguments[0]);
+            }
             var presets = new LantavoMediaPresetController(client.MediaInfoController);
             try
             {
-                await presets.UpdatePrinterAsync((LantavoInstalledPrinter)client.TargetController.GetTargetById(long.Parse(arguments[0])));
+                await presets.UpdatePrinterAsync(printer);
                 switch (command)
                 {
                     case "media-preset-add":
                         presets.AddOrUpdateListEntry(new LantavoMediaPreset { DisplayName = arguments[1], MediaTypeParameter = presets.MediaTemplates.First().MediaType.MediaTypeParameter, MediaSubTypeParameter = "0", IsActive = true });
                         return await WaitAndSayAsync(() => presets.AllListEntries.Any(x => x.DisplayName == arguments[1]), "Media preset added: " + arguments[1]);
                     case "media-preset-edit":
-                        var preset = presets.AllListEntries.First(x => x.DisplayName == arguments[1]);
+                        var preset = presets.AllListEntries.FirstOrDefault(x => x.DisplayName == arguments[1]);
+                        if (preset == null)
+                        {
+                            return Unknown("media preset", arguments[1]);
+                        }
                         presets.AddOrUpdateListEntry(new LantavoMediaPreset { Id = preset.Id, DisplayName = arguments[2], MediaInfoSubset = preset.MediaInfoSubset, IsActive = preset.IsActive, Order = preset.Order });
                         return await WaitAndSayAsync(() => presets.AllListEntries.Any(x => x.DisplayName == arguments[2]), "Media preset renamed: " + arguments[2]);
                     default:

@@ -37,7 +37,12 @@ namespace De.Lantavo.Client.Example
                     users.SaveOrDeleteUsers(new[] { newUser }, null, false);
                     return await WaitAndSayAsync(() => users.AllUsers.Any(u => u.DisplayName == arguments[0]), "User added: " + arguments[0]);
                 case "user-delete":
-                    users.SaveOrDeleteUsers(null, users.AllUsers.Where(u => u.DisplayName == arguments[0]).ToList(), false);
+                    var deleted = users.AllUsers.Where(u => u.DisplayName == arguments[0]).ToList();
+                    if (deleted.Count == 0)
+                    {
+                        return Unknown("user", arguments[0]);
+                    }
+                    users.SaveOrDeleteUsers(null, deleted, false);
                     return await WaitAndSayAsync(() => users.AllUsers.All(u => u.DisplayName != arguments[0]), "User deleted: " + arguments[0]);
                 case "authenticate":
                     var credential = arguments.Length == 0 ? new LantavoCredential() : new LantavoCredential { Identifier = arguments[0], Password = arguments.ElementAtOrDefault(1) };
@@ -70,6 +75,15 @@ namespace De.Lantavo.Client.Example
                 default:
                     return null;
             }
+        }
+
+        /// <summary>
+        /// Says that the name or id is not known; nothing is sent.
+        /// </summary>
+        private static int Unknown(string what, string nameOrId)
+        {
+            Console.WriteLine($"Unknown {what}: {nameOrId}");
+            return 1;
         }
 
         /// <summary>
