@@ -156,14 +156,14 @@ namespace De.Lantavo.Client.Common
                             _fileSystemFactory.CreateFileInfo(finalFilePoolFilePath).Delete();
 
                             // A file that exists but may not be used in place is copied into the
-                            // pool in the background. The acceptor is informed only when the copy
-                            // task ends.
+                            // pool in the background, a bypassed pool file to the fingerprint path.
+                            // The acceptor is informed only when the copy task ends.
                             if (localFileExists || originalFileExists)
                             {
                                 var accessibleFilePath = localFileExists ? filePoolFilePath : fileInfoBasic.FullPath;
                                 pathForAcceptor = accessibleFilePath;
                                 downloadFile = false;
-                                InitializeFileCopy(filePoolFilePath, accessibleFilePath, interactionId, customId, interactionCategory);
+                                InitializeFileCopy(localFileExists ? finalFilePoolFilePath : filePoolFilePath, accessibleFilePath, interactionId, customId, interactionCategory);
                             }
                             else
                             {
@@ -269,13 +269,14 @@ namespace De.Lantavo.Client.Common
 
         #region Initial File Copying
 
-        private void StartCopy(string accessibleFilePath, string filePoolFilePath)
+        private bool StartCopy(string accessibleFilePath, string filePoolFilePath)
         {
             try
             {
                 // The copy never overwrites. The listed failures, including IOException when the
-                // target already exists, are swallowed.
+                // target already exists, are swallowed and give false.
                 _fileSystemFactory.CreateFileInfo(accessibleFilePath).CopyTo(filePoolFilePath, false);
+                return true;
             }
             catch (ArgumentNullException)
             {
@@ -289,16 +290,17 @@ namespace De.Lantavo.Client.Common
             catch (IOException)
             {
             }
+            return false;
         }
 
         private void InitializeFileCopy(string filePoolFilePath, string accessibleFilePath, Guid transferId, Guid? customId, LantavoInteractionCategory uploadCategory)
         {
             // The task is created cold so the continuation is attached before it starts.
-            var task = new Task(() => { StartCopy(accessibleFilePath, filePoolFilePath); });
+            var task = new Task<bool>(() => StartCopy(accessibleFilePath, filePoolFilePath));
 
-            // With TaskContinuationOptions.None the acceptor is informed on every outcome, always
-            // with canceled false and the pool path, even if the copy failed.
-            task.ContinueWith(x => AcceptorInformDownloadFinished(transferId, customId, uploadCategory, false, filePoolFilePath), TaskContinuationOptions.None);
+            // With TaskContinuationOptions.None the acceptor is informed on every outcome, with
+            // the pool path, and with canceled set when the copy failed or threw.
+            task.ContinueWith(x => AcceptorInformDownloadFinished(transferId, customId, uploadCategory, x.IsFaulted || !x.Result, filePoolFilePath), TaskContinuationOptions.None);
 
             task.Start();
         }

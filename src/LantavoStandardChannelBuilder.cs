@@ -4,6 +4,7 @@ using System.Reflection;
 using System.Resources;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
+using System.ServiceModel.Security;
 
 namespace De.Lantavo.Client.Common
 {
@@ -64,12 +65,8 @@ namespace De.Lantavo.Client.Common
                     _channelFactory = new DuplexChannelFactory<ILantavoService>(instanceContex, channelBinding, endpointAddress);
                     if (setting.UseSecuredConnection && setting.ClientConnectionType == LantavoClientConnectionType.NetTcpLocalMachineSecured)
                     {
-                        var credentials = _channelFactory.Credentials;
-                        var serviceCertificate = credentials.GetType().GetTypeInfo().GetDeclaredProperty("ServiceCertificate").GetValue(credentials);
-                        var authentication = serviceCertificate.GetType().GetTypeInfo().GetDeclaredProperty("Authentication").GetValue(serviceCertificate);
-                        authentication.GetType().GetTypeInfo().GetDeclaredField("certificateValidationMode").SetValue(authentication, 0);
-                        serviceCertificate.GetType().GetTypeInfo().GetDeclaredField("authentication").SetValue(serviceCertificate, authentication);
-                        _channelFactory.Credentials.GetType().GetTypeInfo().GetDeclaredField("serviceCertificate").SetValue(_channelFactory.Credentials, serviceCertificate);
+                        // The local machine's service certificate is accepted from the trusted people store or through a trusted chain.
+                        _channelFactory.Credentials.ServiceCertificate.Authentication.CertificateValidationMode = X509CertificateValidationMode.PeerOrChainTrust;
                     }
                     communicationLayer = _channelFactory.CreateChannel();
                     var requestChannel = communicationLayer as IRequestSessionChannel;

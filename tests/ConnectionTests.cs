@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.ServiceModel;
 using System.Threading.Tasks;
 using De.Lantavo.Client.Common;
 using De.Lantavo.Client.Example;
@@ -85,6 +86,33 @@ namespace De.Lantavo.Client.Tests
             Assert.Equal("ServerStatus_DefaultLogOnException_Format", second.ConnectionController.ServerStatusTextTuple.Item1);
             Assert.Throws<LantavoConcurrentLogOnException>(() =>
                 second.CommunicationContext.ExecuteNoCatch(s => s.ServiceLogOn(clientId, LantavoClientTypes.Windows), "ServiceLogOn"));
+        }
+
+        [Fact]
+        public async Task TimedOutLogOnAndLogOffFailAndLeaveNoOperationPending()
+        {
+            using var first = _server.NewClient();
+            first.CommunicationContext.RegisterOpenedCallback((s, e) => ((IContextChannel)s).OperationTimeout = TimeSpan.FromTicks(1));
+            var logOnFailures = 0;
+            first.ConnectionController.LogOnFailed += (s, e) => logOnFailures++;
+
+            first.ConnectionController.LogOn();
+            first.ConnectionController.LogOn();
+
+            Assert.Equal(2, logOnFailures);
+            Assert.False(first.ConnectionController.IsLoggedOn);
+            Assert.Equal("ServerStatus_DefaultLogOnException_Format", first.ConnectionController.ServerStatusTextTuple.Item1);
+
+            using var second = await _server.LoggedOnClientAsync();
+            var logOffFailed = false;
+            second.ConnectionController.LogOffFailed += (s, e) => logOffFailed = true;
+            ((IContextChannel)second.CommunicationContext.CommunicationChannel).OperationTimeout = TimeSpan.FromTicks(1);
+
+            second.ConnectionController.LogOff();
+
+            Assert.True(logOffFailed);
+            Assert.False(second.ConnectionController.IsLoggedOn);
+            Assert.Equal("ServerStatus_DefaultLogOffException_Format", second.ConnectionController.ServerStatusTextTuple.Item1);
         }
 
         [Fact]

@@ -503,10 +503,8 @@ namespace De.Lantavo.Client.Common.Controllers
       {
          IEnumerable<LantavoClaim> resultToReturn = null;
 
-         if (!IsLoggedOn && !_pendingOperation)
+         if (!IsLoggedOn && !Interlocked.Exchange(ref _pendingOperation, true))
          {
-            _pendingOperation = true;
-
             if (inNewThread)
                Task.Run(() => DoLogOnSync(true)).WaitNot("LantavoConnectionController.DoLogOn");
             else
@@ -550,9 +548,8 @@ namespace De.Lantavo.Client.Common.Controllers
                      "DoLogOnSync");
 
                   var serverVersionClaim = resultToReturn.FirstOrDefault(c => c.ClaimType.Equals(LantavoClaim.VersionClaimType));
-                  if (serverVersionClaim != null)
+                  if (serverVersionClaim != null && Version.TryParse(serverVersionClaim.Resource as string, out var serverVersion))
                   {
-                     var serverVersion = new Version((string)serverVersionClaim.Resource);
                      LantavoTracer.TraceInfo("The server assembly version for the login attempt is {0}", serverVersion);
                      LantavoTracer.TraceInfo("The own assembly version for the login attempt is {0}", ProgramVersion.Version);
                      _versionMismatch = new LantavoVersionMismatch(serverVersion, ProgramVersion.Version);
@@ -562,7 +559,7 @@ namespace De.Lantavo.Client.Common.Controllers
                   else
                   {
                      _versionMismatch = null;
-                     LantavoTracer.TraceError("The server did not sent a version information claim. The connection will be closed.");
+                     LantavoTracer.TraceError("The server did not sent a valid version information claim. The connection will be closed.");
                   }
 
                   var isLoggedOn = (_versionMismatch != null && !_versionMismatch.HasMismatch);
@@ -587,6 +584,12 @@ namespace De.Lantavo.Client.Common.Controllers
             {
                ex = ex2;
             }
+            catch (TimeoutException ex2)
+            {
+               // The server may have logged the client on; aborting the channel ends that session.
+               ex = ex2;
+               CommunicationContext.CommunicationChannel?.Abort();
+            }
 
             if (ex != null)
             {
@@ -602,8 +605,15 @@ namespace De.Lantavo.Client.Common.Controllers
                var channel = CommunicationContext.CommunicationChannel;
                if (channel != null && channel.State != CommunicationState.Faulted)
                {
-                  if (resultToReturn != null)
-                     CommunicationContext.ExecuteNoCatch(service => service.ServiceLogOff(), "service.ServiceLogOff()", "DoLogOnSync");
+                  try
+                  {
+                     if (resultToReturn != null)
+                        CommunicationContext.ExecuteNoCatch(service => service.ServiceLogOff(), "service.ServiceLogOff()", "DoLogOnSync");
+                  }
+                  catch (Exception logOffException) when (logOffException is CommunicationException || logOffException is TimeoutException)
+                  {
+                     LantavoTracer.TraceInfo("LogOff failed with exception: {0}.", logOffException.MessageAndType());
+                  }
 
                   LantavoTracer.TraceInfo("Closed the connection due to non matching version information.");
 
@@ -658,12 +668,11 @@ namespace De.Lantavo.Client.Common.Controllers
 
       private void DoLogOff(bool inNewThread)
       {
-         if (!IsLoggedOn || _pendingOperation)
+         if (!IsLoggedOn || Interlocked.Exchange(ref _pendingOperation, true))
          {
             return;
          }
 
-         _pendingOperation = true;
          if (inNewThread)
          {
             Task.Run(() => DoLogOffSync(true)).WaitNot("LantavoConnectionController.DoLogOff");
@@ -683,6 +692,10 @@ namespace De.Lantavo.Client.Common.Controllers
             CommunicationContext.ExecuteNoCatch(service => service.ServiceLogOff(), "service.ServiceLogOff()", "DoLogOffSync");
          }
          catch (CommunicationException ex)
+         {
+            exToRethrow = ex;
+         }
+         catch (TimeoutException ex)
          {
             exToRethrow = ex;
          }
@@ -859,6 +872,7 @@ namespace De.Lantavo.Client.Common.Controllers
 
          if (disposing)
          {
+            _clientSettingController.ClientSetting.ActiveConnectionSettingChanged -= ClientSetting_ActiveConnectionSettingChanged;
             _reconnectTimer.Stop();
          }
 

@@ -80,14 +80,13 @@ namespace De.Lantavo.Client.Common.Controllers
                                                    string reason)
         {
             // When reason is null, the message reads "does not handle". Otherwise it reads "could
-            // not handle" and adds the reason. The reason is put into the format string, so braces
-            // in it are read as format placeholders and can make formatting fail.
+            // not handle" and adds the reason as an argument, so braces in it are kept as text.
             LantavoTracer.TraceWarning(
                 reason == null
                     ? "{0} does not handle {1} '{2}'."
-                    : $"{{0}} could not handle {{1}} '{{2}}'. Reason: {reason}",
+                    : "{0} could not handle {1} '{2}'. Reason: {3}",
                 LantavoNewToolsPortable.GetTypeName(instance),
-                 typeof(LantavoInteractionCategory).Name, interactionCategory);
+                 typeof(LantavoInteractionCategory).Name, interactionCategory, reason);
         }
     }
 }
