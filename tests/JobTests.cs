@@ -80,6 +80,23 @@ namespace De.Lantavo.Client.Tests
         }
 
         [Fact]
+        public async Task UnknownTemplateLeavesTheJobAsItIsAndNoJobIsMadeLoggedOff()
+        {
+            using var client = await _server.LoggedOnClientAsync();
+            var jobs = client.JobItemsController;
+            var jobKey = Guid.NewGuid();
+            await jobs.TriggerAddFilesToJobItemAsync(jobKey, LantavoJobTypes.PrintMono, jobs.CreateFileInfosFromFilePaths(new[] { NewFile("a.txt", "a") }), null);
+            var info = await JobWithFilesAsync(client, jobKey, 1);
+            var templateId = info.TemplateId;
+
+            jobs.ApplyTemplate(jobKey, Guid.NewGuid(), info.JobItem.JobPages, false);
+
+            Assert.Equal(templateId, jobs.GetJobInfoOrNullByKey(jobKey).TemplateId);
+            client.ConnectionController.LogOff();
+            Assert.False(await jobs.TriggerAddFilesToJobItemAsync(Guid.NewGuid(), LantavoJobTypes.PrintMono, jobs.CreateFileInfosFromFilePaths(new[] { NewFile("b.txt", "b") }), null));
+        }
+
+        [Fact]
         public async Task JobIsBuiltFromFilesFromATemplateAndFromAnExistingJobAndReopened()
         {
             using var client = await _server.LoggedOnClientAsync();

@@ -105,8 +105,8 @@ namespace De.Lantavo.Client.Tests
             Assert.True(await LantavoExampleClient.WaitForAsync(() => presets.AllListEntries.Any(x => x.DisplayName == name)));
             var preset = presets.AllListEntries.Single(x => x.DisplayName == name);
             Assert.Equal(LantavoTagType.User, preset.TagType);
-            // Only favourite media are found by identifier or listed as the printer's media.
-            Assert.Null(media.GetMediaInfoSubsetForTargetByIdentifier(host.Id, preset.MediaInfoSubset.Identifier));
+            // Only favourite media are listed as the printer's media; every medium is found by identifier.
+            Assert.True(await LantavoExampleClient.WaitForAsync(() => media.GetMediaInfoSubsetForTargetByIdentifier(host.Id, preset.MediaInfoSubset.Identifier)?.DisplayName == name));
             Assert.DoesNotContain(media.GetMediaInfoSubsetsForTarget(host.Id), x => x.DisplayName == name);
 
             presets.AddOrUpdateListEntry(new LantavoMediaPreset { Id = preset.Id, DisplayName = name + "-fav", MediaInfoSubset = preset.MediaInfoSubset, IsActive = true });

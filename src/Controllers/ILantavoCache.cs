@@ -19,7 +19,7 @@ namespace De.Lantavo.Client.Common.Controllers
         /// <summary>
         /// Removes all cache entries for the specified key.
         /// </summary>
-        bool Remove(long key);
+        bool Remove(TKeyType key);
 
         /// <summary>
         /// Gets the cached instance that matches the given predicate.

@@ -442,6 +442,11 @@ namespace De.Lantavo.Client.Common.Controllers
 				}
 
 				jobItem = await ConstructNewJobItemAsync(jobKey, jobType);
+				if (jobItem == null)
+				{
+					LantavoTracer.TraceWarning("No new JobItem could be constructed. JobKey = {0}", jobKey);
+					return false;
+				}
 			}
 
 			if (fileInfos != null)
@@ -812,7 +817,7 @@ namespace De.Lantavo.Client.Common.Controllers
 						{
 							lock (jf)
 							{
-								var jobPage = jf.JobItem.JobPages.FirstOrDefault(x => x.PlaceholderSetting != null && x.PlaceholderSetting.FileIndex == jf.FileIndex);
+								var jobPage = jf.JobItem?.JobPages.FirstOrDefault(x => x.PlaceholderSetting != null && x.PlaceholderSetting.FileIndex == jf.FileIndex);
 								if (jobPage == null)
 								{
 									jf.JobItem = null;
@@ -1164,6 +1169,12 @@ namespace De.Lantavo.Client.Common.Controllers
 
 						return template;
 					}, "service.ServiceGetTemplate(templateId, createWorkingTemplate)", "ApplyTemplate");
+
+				if (jobTemplate == null)
+				{
+					LantavoTracer.TraceWarning("Template {0} not found, the job keeps its template. JobKey = {1}", templateId, jobKey);
+					return;
+				}
 
 				CommunicationContext.Execute(service => service.ServiceRetireWorkingTemplate(catalogJobInfo.TemplateId), "service.ServiceRetireWorkingTemplate(catalogJobInfo.TemplateId)", "ApplyTemplate");
 
@@ -1974,7 +1985,13 @@ namespace De.Lantavo.Client.Common.Controllers
 
 					// The new job blocks until the service delivers it. Its content is then
 					// restored from the backup and its files are uploaded again.
-					ConstructNewJobItemAsync(jobKey, type).WaitSync().CopyContentFrom(jobItem, LantavoCopyContentMode.Reconstruction, true);
+					var newJobItem = ConstructNewJobItemAsync(jobKey, type).WaitSync();
+					if (newJobItem == null)
+					{
+						LantavoTracer.TraceWarning("The backup job could not be reconstructed. JobKey = {0}", jobKey);
+						continue;
+					}
+					newJobItem.CopyContentFrom(jobItem, LantavoCopyContentMode.Reconstruction, true);
 
 					var filePaths = _jobTransferManager.GetFilesForUpload(jobKey);
 
@@ -2441,12 +2458,12 @@ namespace De.Lantavo.Client.Common.Controllers
 					{
 						if (kv.Value.JobItem != null)
 						{
-							kv.Value.JobItem.AccountingSetting.Refresh();
+							kv.Value.JobItem.AccountingSetting?.Refresh();
 						}
 
 						if (kv.Value.WorkingTemplate != null)
 						{
-							kv.Value.WorkingTemplate.AccountingSetting.Refresh();
+							kv.Value.WorkingTemplate.AccountingSetting?.Refresh();
 						}
 					}
 				}

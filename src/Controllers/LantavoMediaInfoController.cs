@@ -106,9 +106,9 @@ namespace De.Lantavo.Client.Common.Controllers
         /// <returns>LantavoMediaInfoSubset or null</returns>
         public LantavoMediaInfoSubset GetMediaInfoSubsetForTargetByIdentifier(long targetId, LantavoMediaIdentifier mediaIdentifier)
         {
-            // Only favorite entries are matched, so a non-favorite medium returns null here even
-            // when it is cached. An unknown targetId also returns null.
-            return _mediaInfoSubsetCache.Take(targetId, (current) => current.Identifier.IsSameMedia(mediaIdentifier) && current.IsFavorite);
+            // Favorite or not, every cached medium of the target is matched. An unknown targetId
+            // returns null.
+            return _mediaInfoSubsetCache.Take(targetId, (current) => current.Identifier.IsSameMedia(mediaIdentifier));
         }
 
         /// <summary>

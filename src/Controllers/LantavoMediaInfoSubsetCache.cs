@@ -45,12 +45,14 @@ namespace De.Lantavo.Client.Common.Controllers
             if (_mediaInfoSubsetsPerPrinterId.ContainsKey(key))
             {
                 var currentMediaInfoSubsetsForPrinter = _mediaInfoSubsetsPerPrinterId[key];
+                // The items are read before the clear, as they may come from this collection.
+                var newItems = items.ToList();
 
                 // remove all items
                 currentMediaInfoSubsetsForPrinter.Clear();
 
                 // add new items
-                foreach (var item in items)
+                foreach (var item in newItems)
                 {
                     currentMediaInfoSubsetsForPrinter.Add(item);
                 }

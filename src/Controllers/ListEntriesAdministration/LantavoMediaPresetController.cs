@@ -246,7 +246,7 @@ namespace De.Lantavo.Client.Common.Controllers.ListEntriesAdministration
 
                         // Only host printers show the slot in the name; other printers keep an
                         // empty extension.
-                        if (_installedPrinter.IsHostPrinter)
+                        if (_installedPrinter?.IsHostPrinter == true)
                         {
                             var mediaTypeParameter = mediaTemplateSubset.MediaType.MediaTypeParameter;
 
