@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using De.Lantavo.Client.Common.Controllers;
 using De.Lantavo.Client.Example;
@@ -31,6 +33,38 @@ namespace De.Lantavo.Client.Tests
             }
         }
 
+        /// <summary>
+        /// Calls the function on a thread of its own whose synchronization context posts to that
+        /// thread alone, and then runs what is posted there.
+        /// </summary>
+        private static Task<T> OnOneThreadAsync<T>(Func<Task<T>> function)
+        {
+            var started = new TaskCompletionSource<Task<T>>(TaskCreationOptions.RunContinuationsAsynchronously);
+            var queue = new BlockingCollection<Action>();
+            new Thread(() =>
+            {
+                SynchronizationContext.SetSynchronizationContext(new OneThreadContext(queue));
+                started.SetResult(function());
+                foreach (var action in queue.GetConsumingEnumerable())
+                {
+                    action();
+                }
+            }) { IsBackground = true }.Start();
+            return started.Task.Unwrap();
+        }
+
+        private sealed class OneThreadContext : SynchronizationContext
+        {
+            private readonly BlockingCollection<Action> _queue;
+
+            public OneThreadContext(BlockingCollection<Action> queue)
+            {
+                _queue = queue;
+            }
+
+            public override void Post(SendOrPostCallback callback, object state) => _queue.Add(() => callback(state));
+        }
+
         private static LantavoScanSetting Setting(int resolution) => new LantavoScanSetting { Resolution = resolution, Width = 50, Height = 40, ColorMode = LantavoColorMode.Color };
 
         [Fact]
@@ -41,6 +75,11 @@ namespace De.Lantavo.Client.Tests
             Assert.True(await LantavoExampleClient.WaitForAsync(() => scanners.AvailableScanners.Count == 1));
             scanners.SetActiveScanner(scanners.AvailableScanners[0]);
             Assert.True(await LantavoExampleClient.WaitForAsync(() => scanners.ActiveScanner?.ScannerIndex == 1));
+            var stored = client.SettingController.Setting.ScannerSetting.ScanSpeed;
+            var speed = stored == LantavoScanSpeed.Slow ? LantavoScanSpeed.Fast : LantavoScanSpeed.Slow;
+            scanners.SetScanSpeed(speed, false);
+            Assert.Equal(speed, scanners.ScanSpeed);
+            Assert.Equal(stored, client.SettingController.Setting.ScannerSetting.ScanSpeed);
             var scan = client.CreateScanController(false, _folder);
             try
             {
@@ -82,6 +121,10 @@ namespace De.Lantavo.Client.Tests
                     Task.Run(() => scan.StartScanAsync(Setting(100), false, LantavoDocumentFormatType.Pnm, LantavoScanSpeed.Slow, 0)));
                 Assert.All(scans, x => Assert.True(x.ScanSuccessful));
                 Assert.NotEqual(scans[0].FilePath, scans[1].FilePath);
+                // Started one after the other on one thread that runs their continuations, as a program's UI thread does.
+                scans = await OnOneThreadAsync(() => Task.WhenAll(scan.StartScanAsync(Setting(100), false, LantavoDocumentFormatType.Pnm, LantavoScanSpeed.Fast, 0),
+                    scan.StartScanAsync(Setting(100), false, LantavoDocumentFormatType.Pnm, LantavoScanSpeed.Fast, 0))).WaitAsync(TimeSpan.FromSeconds(60));
+                Assert.All(scans, x => Assert.True(x.ScanSuccessful));
 
                 Assert.False((await scan.StartScanAsync(Setting(0), false, LantavoDocumentFormatType.Pnm, LantavoScanSpeed.Fast, 0)).ScanSuccessful);
             }

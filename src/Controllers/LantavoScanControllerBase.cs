@@ -145,9 +145,9 @@ namespace De.Lantavo.Client.Common.Controllers
 
             LantavoScanResult scanResult = null;
             // Only one scan runs at a time. The semaphore is created with count 1 and is released
-            // in the outer finally even when the scan throws. Wait() is synchronous, so a second
-            // caller blocks its thread until the first scan has finished.
-            _scanServiceSemaphore.Semaphore.Wait();
+            // in the outer finally even when the scan throws. A second caller awaits the first
+            // scan's end without blocking its thread.
+            await _scanServiceSemaphore.Semaphore.WaitAsync();
             try
             {
                 try

@@ -55,8 +55,13 @@ namespace De.Lantavo.Client.Common.Controllers
         /// </summary>
         private void HandleScanServiceCallException()
         {
-            // Any exception from a call marks the service disconnected.
+            // Any exception from a call marks the service disconnected. A faulted channel is
+            // replaced, so that a later call can reach the service again.
             this.ScanServiceConnectionStatus = ConnectionStatus.Disconnected;
+            if (this._channelFactory != null)
+            {
+                this.CreateChannel();
+            }
         }
 
         #endregion
@@ -158,9 +163,11 @@ namespace De.Lantavo.Client.Common.Controllers
         /// </summary>
         private void CreateChannel()
         {
-            // An existing proxy is kept as is. Only a null proxy gets a new channel.
-            if (this.ScanService == null)
+            // An existing proxy is kept as is. Only a null or faulted proxy gets a new channel.
+            var channel = this.ScanService as ICommunicationObject;
+            if (this.ScanService == null || channel?.State == CommunicationState.Faulted)
             {
+                channel?.Abort();
                 this.ScanService = this._channelFactory.CreateChannel();
             }
         }

@@ -289,14 +289,13 @@ namespace De.Lantavo.Client.Common.Controllers
 
         public void SetScanSpeed(LantavoScanSpeed newScanSpeed, bool store)
         {
-            // With store false, the current settings are saved unchanged and the requested speed
-            // is discarded.
+            // The speed applies at once; only with store set is it also saved in the settings.
+            ScanSpeed = newScanSpeed;
             if (store)
             {
                 _settingController.Setting.ScannerSetting.ScanSpeed = newScanSpeed;
+                _settingController.UpdateSetting(_settingController.Setting);
             }
-
-            _settingController.UpdateSetting(_settingController.Setting);
         }
 
         public void SetStartButtonEnabled(bool newStartButtonEnabled)
