@@ -1,6 +1,5 @@
 using De.Lantavo.Common;
 using System;
-using System.Reflection;
 using System.Resources;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
