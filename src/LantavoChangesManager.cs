@@ -5,13 +5,13 @@ namespace De.Lantavo.Client.Common
 {
     public sealed class LantavoChangesManager: LantavoChangesManagerBase<LantavoChanges>, ILantavoChangesManager, ILantavoChangesManagerBase<LantavoChanges>, ILantavoServiceCallbackChanges
 	{
-		public LantavoChangesManager() : base(x=>x != LantavoChanges.None && Enum.IsDefined(typeof(LantavoChanges), x), (y, z) => y.HasFlag(z))
+		public LantavoChangesManager() : base(change => change != LantavoChanges.None && Enum.IsDefined(typeof(LantavoChanges), change), (changes, registeredChange) => changes.HasFlag(registeredChange))
 		{
 		}
 
-        public void ServiceInformChanges(LantavoChanges changesObject)
+        public void ServiceInformChanges(LantavoChanges changes)
         {
-			DoWork(changesObject);
+			DoWork(changes);
         }
 
         public void ServiceCallbackInformAboutServerShutdown(LantavoShutdownReason reason)

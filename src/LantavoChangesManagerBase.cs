@@ -79,11 +79,11 @@ namespace De.Lantavo.Client.Common
         {
             try
             {
-                LantavoTaskExecutionHelper resultChange;
+                LantavoTaskExecutionHelper removedHelper;
                 // The result is true whenever the change is absent afterwards, including when it
                 // was never registered. It is false only if the key is still present after a
                 // failed removal.
-                return (_changesDictionary.TryRemove(change, out resultChange) || !_changesDictionary.ContainsKey(change));
+                return (_changesDictionary.TryRemove(change, out removedHelper) || !_changesDictionary.ContainsKey(change));
             }
             catch (ArgumentNullException)
             {
@@ -101,12 +101,12 @@ namespace De.Lantavo.Client.Common
             // Enumerating a ConcurrentDictionary does not lock it and does not throw on concurrent
             // changes. Registrations made during the loop may or may not be seen, and the order of
             // the helpers is unspecified.
-            foreach (var action in _changesDictionary)
+            foreach (var registration in _changesDictionary)
             {
                 // The incoming changes go first and the registered key second. Each matching
                 // helper is started in turn.
-                if (action.Value != null && _isIncludedIn(changes, action.Key))
-                    action.Value.RunAsync().WaitNot(action.Value.Name);
+                if (registration.Value != null && _isIncludedIn(changes, registration.Key))
+                    registration.Value.RunAsync().WaitNot(registration.Value.Name);
             }
         }
 

@@ -107,10 +107,10 @@ namespace De.Lantavo.Client.Common
 
                 var filePoolPath = Path.GetDirectoryName(filePoolFilePath);
                 bool localFileExists = IsLocallyAccessible(filePoolFilePath);
-                bool localFileIsFaklossModeCompatible = IsComplyingWithLocalFileTransmissionMode(filePoolFilePath, filePoolPath);
+                bool localFileIsTransmissionModeCompatible = IsComplyingWithLocalFileTransmissionMode(filePoolFilePath, filePoolPath);
                 // forceFileUpload bypasses only the given pool file. The original file and the
                 // fingerprint file are still accepted if they qualify.
-                if (localFileExists && localFileIsFaklossModeCompatible && !forceFileUpload)
+                if (localFileExists && localFileIsTransmissionModeCompatible && !forceFileUpload)
                 {
                     pathForAcceptor = filePoolFilePath;
                     AcceptorInformDownloadFinished(interactionId, customId, interactionCategory, false, pathForAcceptor);
@@ -129,8 +129,8 @@ namespace De.Lantavo.Client.Common
                     {
                         originalFileExists = IsLocallyAccessible(fileInfoBasic.FullPath);
                     }
-                    var originalFileIsFaklossModeCompatible = IsComplyingWithLocalFileTransmissionMode(fileInfoBasic.FullPath, filePoolPath);
-                    if (originalFileExists && originalFileIsFaklossModeCompatible)
+                    var originalFileIsTransmissionModeCompatible = IsComplyingWithLocalFileTransmissionMode(fileInfoBasic.FullPath, filePoolPath);
+                    if (originalFileExists && originalFileIsTransmissionModeCompatible)
                     {
                         pathForAcceptor = fileInfoBasic.FullPath;
                         AcceptorInformDownloadFinished(interactionId, customId, interactionCategory, false, pathForAcceptor);
@@ -142,8 +142,8 @@ namespace De.Lantavo.Client.Common
                         // "D:\pool" gives "D:\pool\ab12.PDF".
                         var finalFilePoolFilePath = FinalFilePoolFilePath(fileInfoBasic.FullPath, fileInfoBasic.Fingerprint, filePoolPath);
                         bool finalFileExists = IsLocallyAccessible(finalFilePoolFilePath);
-                        var finalFileIsFaklossModeCompatible = IsComplyingWithLocalFileTransmissionMode(finalFilePoolFilePath, filePoolPath);
-                        if (finalFileExists && finalFileIsFaklossModeCompatible)
+                        var finalFileIsTransmissionModeCompatible = IsComplyingWithLocalFileTransmissionMode(finalFilePoolFilePath, filePoolPath);
+                        if (finalFileExists && finalFileIsTransmissionModeCompatible)
                         {
                             pathForAcceptor = finalFilePoolFilePath;
                             AcceptorInformDownloadFinished(interactionId, customId, interactionCategory, false, pathForAcceptor);
@@ -190,14 +190,14 @@ namespace De.Lantavo.Client.Common
        /// </summary>
        private LantavoLocalFileTransmissionMode LocalFileTransmissionMode()
        {
-            var localFileAccess = _connectionController.ConnectionSetting.LocalFileTransmissionMode;
-            if (localFileAccess == LantavoLocalFileTransmissionMode.Unspecified)
+            var transmissionMode = _connectionController.ConnectionSetting.LocalFileTransmissionMode;
+            if (transmissionMode == LantavoLocalFileTransmissionMode.Unspecified)
             {
-                localFileAccess = LantavoLocalFileTransmissionMode.UploadRemovable;
+                transmissionMode = LantavoLocalFileTransmissionMode.UploadRemovable;
                 LantavoTracer.TraceWarning("{0} of the connection settings is {1}. Using {2} instead.", LantavoNewToolsPortable.GetMemberName(() => _connectionController.ConnectionSetting.LocalFileTransmissionMode), LantavoLocalFileTransmissionMode.Unspecified, LantavoLocalFileTransmissionMode.UploadRemovable);
             }
 
-         return localFileAccess;
+         return transmissionMode;
        }
 
 
@@ -293,14 +293,14 @@ namespace De.Lantavo.Client.Common
             return false;
         }
 
-        private void InitializeFileCopy(string filePoolFilePath, string accessibleFilePath, Guid transferId, Guid? customId, LantavoInteractionCategory uploadCategory)
+        private void InitializeFileCopy(string filePoolFilePath, string accessibleFilePath, Guid interactionId, Guid? customId, LantavoInteractionCategory interactionCategory)
         {
             // The task is created cold so the continuation is attached before it starts.
             var task = new Task<bool>(() => StartCopy(accessibleFilePath, filePoolFilePath));
 
             // With TaskContinuationOptions.None the acceptor is informed on every outcome, with
             // the pool path, and with canceled set when the copy failed or threw.
-            task.ContinueWith(x => AcceptorInformDownloadFinished(transferId, customId, uploadCategory, x.IsFaulted || !x.Result, filePoolFilePath), TaskContinuationOptions.None);
+            task.ContinueWith(x => AcceptorInformDownloadFinished(interactionId, customId, interactionCategory, x.IsFaulted || !x.Result, filePoolFilePath), TaskContinuationOptions.None);
 
             task.Start();
         }

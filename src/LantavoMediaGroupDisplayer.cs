@@ -137,7 +137,7 @@ namespace De.Lantavo.Client.Common
                 {
                     // SingleOrDefault throws InvalidOperationException on two matches; the catch
                     // below traces it instead of failing the whole list.
-                    LantavoMediaGroupDisplayer mediaGroup = result.SingleOrDefault(mediaGroup1 => mediaGroup1.MediaGroupId == mediaGroupId);
+                    LantavoMediaGroupDisplayer mediaGroup = result.SingleOrDefault(mg => mg.MediaGroupId == mediaGroupId);
                     if (mediaGroup != null)
                     {
                         // Names are joined with "/" in the order the printers appear in the input.
@@ -232,7 +232,7 @@ namespace De.Lantavo.Client.Common
                     {
                         // Duplicate ids in oldMediaGroups make SingleOrDefault throw; the catch
                         // below traces it and skips this group.
-                        LantavoMediaGroupDisplayer oldMediaGroup = oldMediaGroups.SingleOrDefault(mg => (mg).MediaGroupId == mediaGroup.MediaGroupId);
+                        LantavoMediaGroupDisplayer oldMediaGroup = oldMediaGroups.SingleOrDefault(mg => mg.MediaGroupId == mediaGroup.MediaGroupId);
                         if (oldMediaGroup == null)
                         {
                             // The instance from newMediaGroups itself is added, so that object is

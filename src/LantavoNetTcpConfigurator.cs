@@ -28,47 +28,47 @@ namespace De.Lantavo.Client.Common
         /// <summary>
         /// Configures the security settings for the binding.
         /// </summary>
-        /// <param name="result">NetTcpBinding object to configure</param>
+        /// <param name="binding">NetTcpBinding object to configure</param>
         /// <param name="setting">Client connection settings</param>
-        private static void ConfigureSecuritySettings(NetTcpBinding result, ILantavoClientConnectionSettingReadOnly setting)
+        private static void ConfigureSecuritySettings(NetTcpBinding binding, ILantavoClientConnectionSettingReadOnly setting)
         {
             // Transport security only when UseSecuredConnection is set. ClientCredentialType None
             // means the client sends no transport credentials. A null setting throws here.
-            result.Security.Mode = setting.UseSecuredConnection ? SecurityMode.Transport : SecurityMode.None;
-            result.Security.Transport.ClientCredentialType = TcpClientCredentialType.None;
+            binding.Security.Mode = setting.UseSecuredConnection ? SecurityMode.Transport : SecurityMode.None;
+            binding.Security.Transport.ClientCredentialType = TcpClientCredentialType.None;
         }
 
         /// <summary>
         /// Configures some general settings for the binding.
         /// </summary>
-        /// <param name="result">NetTcpBinding object to configure</param>
-        private void ConfigureGeneralSettings(NetTcpBinding result)
+        /// <param name="binding">NetTcpBinding object to configure</param>
+        private void ConfigureGeneralSettings(NetTcpBinding binding)
         {
             //important change: it's crucial to configure the max sizes high enough to be
             //able to transmit big objects over the channel (especially DataDeviceList<LantavoFile>)
-            result.MaxReceivedMessageSize = MaxBufferSize;
+            binding.MaxReceivedMessageSize = MaxBufferSize;
             // In buffered transfer mode WCF requires MaxBufferSize to equal
             // MaxReceivedMessageSize; both take the same base value, Int32.MaxValue.
-            result.MaxBufferSize = MaxBufferSize;
-            result.MaxBufferPoolSize = MaxBufferSize;
+            binding.MaxBufferSize = MaxBufferSize;
+            binding.MaxBufferPoolSize = MaxBufferSize;
             // MaxDepth 256 allows deeper XML nesting than the WCF default of 32. MaxBytesPerRead
             // keeps its default of 4096.
-            result.ReaderQuotas.MaxDepth = 256;
-            result.ReaderQuotas.MaxArrayLength = Int32.MaxValue;
-            result.ReaderQuotas.MaxBytesPerRead = 4096;
-            result.ReaderQuotas.MaxStringContentLength = Int32.MaxValue;
-            result.ReaderQuotas.MaxNameTableCharCount = Int32.MaxValue;
+            binding.ReaderQuotas.MaxDepth = 256;
+            binding.ReaderQuotas.MaxArrayLength = Int32.MaxValue;
+            binding.ReaderQuotas.MaxBytesPerRead = 4096;
+            binding.ReaderQuotas.MaxStringContentLength = Int32.MaxValue;
+            binding.ReaderQuotas.MaxNameTableCharCount = Int32.MaxValue;
         }
 
         /// <summary>
         /// Turns session management on and off.
         /// </summary>
-        /// <param name="result">the binding result to configure</param>
-        private void ConfigureSessionManagement(NetTcpBinding result)
+        /// <param name="binding">the binding to configure</param>
+        private void ConfigureSessionManagement(NetTcpBinding binding)
         {
             // TimeSpan.MaxValue from the base class, so an idle session is never dropped by the
             // receive timeout.
-            result.ReceiveTimeout = ReceiveTimeOut;
+            binding.ReceiveTimeout = ReceiveTimeOut;
         }
     }
 }

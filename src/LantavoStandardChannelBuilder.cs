@@ -43,7 +43,7 @@ namespace De.Lantavo.Client.Common
                 if (channelAddress != null && channelBinding != null)
                 {
                     var endpointAddress = new EndpointAddress(channelAddress);
-                    var instanceContex = new InstanceContext(new LantavoServiceCallbackListener(_serviceCallbackHandler));
+                    var instanceContext = new InstanceContext(new LantavoServiceCallbackListener(_serviceCallbackHandler));
 					switch (_channelFactory?.State)
                     {
                         case null:
@@ -61,7 +61,7 @@ namespace De.Lantavo.Client.Common
                             LantavoTracer.TraceInfo("We are about to create a new channel factory, while the old one is {0}.", _channelFactory.State);
                             break;
                     }
-                    _channelFactory = new DuplexChannelFactory<ILantavoService>(instanceContex, channelBinding, endpointAddress);
+                    _channelFactory = new DuplexChannelFactory<ILantavoService>(instanceContext, channelBinding, endpointAddress);
                     if (setting.UseSecuredConnection && setting.ClientConnectionType == LantavoClientConnectionType.NetTcpLocalMachineSecured)
                     {
                         // The local machine's service certificate is accepted from the trusted people store or through a trusted chain.

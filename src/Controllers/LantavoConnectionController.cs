@@ -535,7 +535,7 @@ namespace De.Lantavo.Client.Common.Controllers
          }
          else
          {
-            Exception ex = null;
+            Exception logOnException = null;
 
             try
             {
@@ -572,30 +572,30 @@ namespace De.Lantavo.Client.Common.Controllers
                   }
                }
             }
-            catch (CommunicationException ex2)
+            catch (CommunicationException ex)
             {
-               ex = ex2;
+               logOnException = ex;
             }
-            catch (LantavoConcurrentLogOnException ex2)
+            catch (LantavoConcurrentLogOnException ex)
             {
-               ex = ex2;
+               logOnException = ex;
             }
-            catch (InvalidOperationException ex2)
+            catch (InvalidOperationException ex)
             {
-               ex = ex2;
+               logOnException = ex;
             }
-            catch (TimeoutException ex2)
+            catch (TimeoutException ex)
             {
                // The server may have logged the client on; aborting the channel ends that session.
-               ex = ex2;
+               logOnException = ex;
                CommunicationContext.CommunicationChannel?.Abort();
             }
 
-            if (ex != null)
+            if (logOnException != null)
             {
                ExecuteActionDispatchedIfNecessary(inNewThread, () => ServerStatusTextTuple = new Tuple<string, object[]>(@"ServerStatus_DefaultLogOnException_Format", null));
                _connectionFailed = true;
-               LantavoTracer.TraceInfo("LogOn failed with exception: {0}.", ex.MessageAndType());
+               LantavoTracer.TraceInfo("LogOn failed with exception: {0}.", logOnException.MessageAndType());
                OnLogOnFailed();
             }
             else if (!IsLoggedOn)
@@ -685,7 +685,7 @@ namespace De.Lantavo.Client.Common.Controllers
 
       private void DoLogOffSync(bool inNewThread)
       {
-         Exception exToRethrow = null;
+         Exception logOffException = null;
 
          try
          {
@@ -693,11 +693,11 @@ namespace De.Lantavo.Client.Common.Controllers
          }
          catch (CommunicationException ex)
          {
-            exToRethrow = ex;
+            logOffException = ex;
          }
          catch (TimeoutException ex)
          {
-            exToRethrow = ex;
+            logOffException = ex;
          }
 
          try
@@ -722,9 +722,9 @@ namespace De.Lantavo.Client.Common.Controllers
 
          ExecuteActionDispatchedIfNecessary(inNewThread, () => IsLoggedOn = false);
 
-         if (exToRethrow != null)
+         if (logOffException != null)
          {
-            LantavoTracer.TraceException("LogOff failed with exception: {0}.", exToRethrow.MessageAndType());
+            LantavoTracer.TraceException("LogOff failed with exception: {0}.", logOffException.MessageAndType());
             ExecuteActionDispatchedIfNecessary(inNewThread, () => ServerStatusTextTuple = new Tuple<string, object[]>(@"ServerStatus_DefaultLogOffException_Format", null));
             OnLogOffFailed();
          }
@@ -740,13 +740,11 @@ namespace De.Lantavo.Client.Common.Controllers
       {
          if (IsLoggedOn)
          {
-            string serverStatus;
             var serverStatusResult = await CommunicationContext.ExecuteAsync(
                service => service.ServiceGetStatus(),
                "service.ServiceGetStatus()",
                "UpdateServerStatusViaExecutionHelperAsync");
-            var serverStatusResult2 = serverStatusResult ?? new string[0];
-            serverStatus = string.Join(" ", serverStatusResult2);
+            var serverStatus = string.Join(" ", serverStatusResult ?? new string[0]);
             var serverStatusTextTuple = new Tuple<string, object[]>(@"ServerStatus_LoggedOn_Format", new object[] { serverStatus });
             await LantavoDispatcherHelper.RunNormalPriorityAsync(() => ServerStatusTextTuple = serverStatusTextTuple);
          }
@@ -806,9 +804,9 @@ namespace De.Lantavo.Client.Common.Controllers
       {
          if (!IsLoggedOn && !_pendingOperation && Interlocked.CompareExchange(ref _externalInitializationCounter, 0, 0) == 0)
          {
-            var switchOffTimeout = _clientSettingController.MaximumReconnectIterationNumberBeforeWorkingOffline;
+            var maximumIterationNumber = _clientSettingController.MaximumReconnectIterationNumberBeforeWorkingOffline;
 
-            if (_reconnectTimer.IterationNumber > switchOffTimeout && switchOffTimeout >= 0) // Zero means immediately
+            if (_reconnectTimer.IterationNumber > maximumIterationNumber && maximumIterationNumber >= 0) // Zero means immediately
             {
             var setting = ConnectionSetting;
 

@@ -46,7 +46,7 @@ namespace De.Lantavo.Client.Common.Controllers
         /// when logged on, false when finalization fails. A state of false leaves the task pending
         /// until a later logon change.
         /// </summary>
-        private TaskCompletionSource<Boolean?> _connectionFinalizationTaskTaskCompletionSource;
+        private TaskCompletionSource<Boolean?> _connectionFinalizationTaskCompletionSource;
 
         /// <summary>
         /// A private field for the auto property <see cref="CommunicationContext"/>.
@@ -86,7 +86,7 @@ namespace De.Lantavo.Client.Common.Controllers
         /// Gets a task that is finialized when the <see cref="ConnectionController"/> is finalized. 
         /// The result is <c>true</c> when the connection is established and <c>false</c> when the connection could not be established.
         /// </summary>
-        public Task<Boolean?> ConnectionFinalizationTask { get { return _connectionFinalizationTaskTaskCompletionSource.Task; } }
+        public Task<Boolean?> ConnectionFinalizationTask { get { return _connectionFinalizationTaskCompletionSource.Task; } }
 
         /// <summary>
         /// Initializes a new instance of the <see cref="LantavoController"/> class.
@@ -198,7 +198,7 @@ namespace De.Lantavo.Client.Common.Controllers
             // The list and the completion source are created before the event subscription, so a
             // handler that runs early never sees them as null.
             _executionHelpers = new List<LantavoTaskExecutionHelper>();
-            _connectionFinalizationTaskTaskCompletionSource = new TaskCompletionSource<Boolean?>();
+            _connectionFinalizationTaskCompletionSource = new TaskCompletionSource<Boolean?>();
             // This subscription is removed only in Cleanup; until then the context keeps this
             // controller reachable.
             _communicationContext.PropertyChanged += CommunicationContext_PropertyChanged;
@@ -221,19 +221,19 @@ namespace De.Lantavo.Client.Common.Controllers
         /// registers the given changes and their corresponding execution helper at the change manager and
         /// calls base.FinalizeConstructor(finallyInitializeAsync).
         /// </summary>
-        /// <param name="doSomethingAsync">The parameter <em>finallyInitialize</em> of the method 
+        /// <param name="finallyInitializeAsync">The parameter <em>finallyInitialize</em> of the method 
         /// <see cref="LantavoControllerBase.FinalizeConstructor(Func{Task})"/>.</param>
         /// <param name="changeDictionary"></param>
         /// <param name="additionalExecutionHelpers"></param>
         /// <returns>The parameter <em>finallyInitialize</em> of the method 
         /// <see cref="LantavoControllerBase.FinalizeConstructor(Func{Task})"/>.</returns>
-        protected virtual Boolean FinalizeConstructor(Func<Task> doSomethingAsync, 
+        protected virtual Boolean FinalizeConstructor(Func<Task> finallyInitializeAsync, 
                                               LantavoController.ChangeDictionary changeDictionary, 
                                               params LantavoTaskExecutionHelper[] additionalExecutionHelpers)
         {
             // The base receives a deferred delegate, so registration and helper runs happen inside
             // the base finalization rather than here.
-            return base.FinalizeConstructor(() => FinalizeConstructorCoreAsync(doSomethingAsync, changeDictionary, additionalExecutionHelpers));
+            return base.FinalizeConstructor(() => FinalizeConstructorCoreAsync(finallyInitializeAsync, changeDictionary, additionalExecutionHelpers));
         }
 
         /// <summary>
@@ -254,21 +254,21 @@ namespace De.Lantavo.Client.Common.Controllers
         /// <summary>
         /// Finalizes the construction of the controller.
         /// </summary>
-        /// <param name="doSomethingAsync"></param>
+        /// <param name="finallyInitializeAsync"></param>
         /// <param name="changeDictionary"></param>
         /// <param name="additionalExecutionHelpers"></param>
         /// <returns></returns>
-        private async Task FinalizeConstructorCoreAsync(Func<Task> doSomethingAsync,
+        private async Task FinalizeConstructorCoreAsync(Func<Task> finallyInitializeAsync,
                                                 LantavoController.ChangeDictionary changeDictionary,
                                                 LantavoTaskExecutionHelper[] additionalExecutionHelpers)
         {
             try
             {
-                if(doSomethingAsync != null)
+                if(finallyInitializeAsync != null)
                 {
                     // Runs before any registration, so the caller's initialization is complete
                     // before the first helper can start.
-                    await doSomethingAsync();
+                    await finallyInitializeAsync();
                 }
                 if(changeDictionary != null && changeDictionary.Any())
                 {
@@ -315,7 +315,7 @@ namespace De.Lantavo.Client.Common.Controllers
             {
                 // Any failure above completes the finalization task with false before rethrowing,
                 // so awaiters are not left waiting forever.
-                _connectionFinalizationTaskTaskCompletionSource.TrySetResult(false);
+                _connectionFinalizationTaskCompletionSource.TrySetResult(false);
                 throw;
             }
             // Subscribed outside the try block, so a failure above never leaves a handler
@@ -337,20 +337,20 @@ namespace De.Lantavo.Client.Common.Controllers
         {
             // Captured before the helpers run so the result reflects the state that triggered the
             // run, even if a helper changes it.
-            Boolean? isLoggenOnWhenEnteringMethod = _connectionController?.IsLoggedOn;
+            Boolean? isLoggedOnWhenEnteringMethod = _connectionController?.IsLoggedOn;
             // Helpers run even when not logged on, so they can react to the logged-off state.
             await ExecutionHelpersRunAsync();
             // null means no connection controller or an unknown logon state; either one settles
             // the task as null.
-            if(!isLoggenOnWhenEnteringMethod.HasValue)
+            if(!isLoggedOnWhenEnteringMethod.HasValue)
             {
-                _connectionFinalizationTaskTaskCompletionSource.TrySetResult(null);
+                _connectionFinalizationTaskCompletionSource.TrySetResult(null);
             }
-            else if(isLoggenOnWhenEnteringMethod.Value)
+            else if(isLoggedOnWhenEnteringMethod.Value)
             {
                 // A false logon state sets no result, so ConnectionFinalizationTask keeps waiting
                 // for a later logon.
-                _connectionFinalizationTaskTaskCompletionSource.TrySetResult(true);
+                _connectionFinalizationTaskCompletionSource.TrySetResult(true);
             }
         }
 
@@ -412,9 +412,7 @@ namespace De.Lantavo.Client.Common.Controllers
         {
             try
             {
-                // The string must match the connection controller's property name exactly; a
-                // rename there silently stops the helpers from running again.
-                if(e.PropertyName == "IsLoggedOn")
+                if(e.PropertyName == LantavoConnectionController.IsLoggedOnPropertyName)
                 {
                     await HandleIsLoggedOnOrNot();
                 }

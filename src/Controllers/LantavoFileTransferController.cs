@@ -44,7 +44,7 @@ namespace De.Lantavo.Client.Common.Controllers
         }
 
         public LantavoFileTransferController(ILantavoCommunicationContext communicationContext, ILantavoConnectionController connectionController, ILantavoPreviewController previewController, ILantavoPrintSetController printSetController, ILantavoFileSystemFactory fileSystemFactory,
-            ILantavoMailboxController mailboxController, ILantavoGraphicsEngineController graphicsEngineController, ILantavoJobTransferManager jobTransferController, ILantavoListEntryController<LantavoImageEntry> stampImageController)
+            ILantavoMailboxController mailboxController, ILantavoGraphicsEngineController graphicsEngineController, ILantavoJobTransferManager jobTransferManager, ILantavoListEntryController<LantavoImageEntry> stampImageController)
             : base(communicationContext, connectionController)
         {
             if (fileSystemFactory == null)
@@ -53,7 +53,7 @@ namespace De.Lantavo.Client.Common.Controllers
             }
 
             _clientDownloadManager = new LantavoClientDownloadManager(connectionController, previewController, printSetController, fileSystemFactory, mailboxController,
-                graphicsEngineController, jobTransferController, stampImageController);
+                graphicsEngineController, jobTransferManager, stampImageController);
 
             // The receiver proxy forwards every assistant step to the server through the Call*
             // wiring methods.
@@ -264,7 +264,6 @@ namespace De.Lantavo.Client.Common.Controllers
         /// </summary>
         private void FinishSaveFile(Guid interactionId, Guid? customId, bool canceled, string finalFilePath)
         {
-            var cancelInitiateFileInteraction = false;
             LantavoInteractionCategory interactionCategory;
             if (!_interactionCatalog.TryRemove(interactionId, out interactionCategory))
             {
@@ -272,7 +271,7 @@ namespace De.Lantavo.Client.Common.Controllers
             }
             else
             {
-                cancelInitiateFileInteraction = _clientDownloadManager.AcceptorInformDownloadFinished(interactionId, customId, interactionCategory, canceled, finalFilePath);
+                _clientDownloadManager.AcceptorInformDownloadFinished(interactionId, customId, interactionCategory, canceled, finalFilePath);
             }
         }
 

@@ -82,7 +82,7 @@ namespace De.Lantavo.Client.Common.Controllers
         }
 
         protected override Boolean FinalizeConstructor(
-            Func<Task> doSomethingAsync = null,
+            Func<Task> finallyInitializeAsync = null,
             ChangeDictionary changeDictionary = null,
             params LantavoTaskExecutionHelper[] additionalExecutionHelpers)
         {
@@ -93,7 +93,7 @@ namespace De.Lantavo.Client.Common.Controllers
                 foreach (var changeDictionaryEntry in changeDictionary)
                     realChangeDictionary.Add(changeDictionaryEntry.Key, changeDictionaryEntry.Value);
 
-            return base.FinalizeConstructor(doSomethingAsync, realChangeDictionary, additionalExecutionHelpers);
+            return base.FinalizeConstructor(finallyInitializeAsync, realChangeDictionary, additionalExecutionHelpers);
         }
 
         #endregion
