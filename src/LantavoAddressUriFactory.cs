@@ -14,7 +14,7 @@ namespace De.Lantavo.Client.Common
 
         #endregion
 
-        #region ILantavoAddressFactory members
+        #region ILantavoAddressUriFactory members
 
         /// <summary>
         ///   Creates an address about <see cref="System.Uri" />

@@ -357,13 +357,13 @@ namespace De.Lantavo.Client.Common
             // TemplateSettings must exist before any UpdateFrom call, which clears and refills it.
             DisplayName = string.Empty;
             ClientId = Guid.Empty;
-            ClientType = 0;
-            ClientConnectionType = 0;
+            ClientType = LantavoClientTypes.None;
+            ClientConnectionType = LantavoClientConnectionType.None;
             ServerHost = null;
             ServerPort = NoServerPort;
             ServerMacAddress = null;
             UseSecuredConnection = false;
-            LocalFileTransmissionMode = 0;
+            LocalFileTransmissionMode = LantavoLocalFileTransmissionMode.Unspecified;
             TemplateSettings = new ObservableCollection<LantavoClientTemplateSetting>();
             WorkingOffline = false;
         }

@@ -28,13 +28,11 @@ namespace De.Lantavo.Client.Common
             where T : System.ServiceModel.Channels.Binding
             where U : ILantavoBindingConfigurator<T>
         {
-            var t = typeof(T);
-
             // A new configurator is created on each call. U needs a public parameterless
             // constructor, or Activator.CreateInstance throws MissingMethodException.
             object configurator = Activator.CreateInstance<U>();
             // The indexer replaces any earlier configurator registered for the same binding type.
-            RegisteredConfigurators[t] = configurator;
+            RegisteredConfigurators[typeof(T)] = configurator;
         }
 
         /// <summary>

@@ -352,7 +352,7 @@ namespace De.Lantavo.Client.Common
                 {
                     // The offline setting for scan-only working machines.
 
-                    serverType = setting.DisplayName == "<Standalone: scan-only>" ? LantavoServerType.Scan : LantavoServerType.Full;
+                    serverType = setting.DisplayName == LantavoClientConnectionSetting.DefaultStandaloneDisplayName ? LantavoServerType.Scan : LantavoServerType.Full;
                 }
                 else if (setting.ClientConnectionType != LantavoClientConnectionType.None)
                 {

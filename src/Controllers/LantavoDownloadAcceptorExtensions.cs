@@ -17,7 +17,7 @@ namespace De.Lantavo.Client.Common.Controllers
         public static Tuple<string, bool> GetDownloadPathUnhandled(this ILantavoDownloadAcceptor instance,
                                                                     LantavoInteractionCategory interactionCategory)
         {
-            // Type comment: these are fallbacks for acceptors that do not handle a category. They
+            // These are fallbacks for acceptors that do not handle a category. They
             // only log a warning and return a neutral value.
             TraceUnhandledCategory(instance, interactionCategory, null);
             // Null means the category has no download path. Callers must check for null before

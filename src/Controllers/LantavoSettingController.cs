@@ -335,7 +335,7 @@ namespace De.Lantavo.Client.Common.Controllers
 
             var latestSystemSetting = isLoggedOn
                 ? await CommunicationContext.ExecuteAsync(service => service.ServiceGetServerSetting(),
-                    "service.ServiceGetServerSetting()", $"{nameof(UpdateSystemSettingViaExecutionHelperAsync)}") : null;
+                    "service.ServiceGetServerSetting()", nameof(UpdateSystemSettingViaExecutionHelperAsync)) : null;
             // A null result, when logged off or when the server returns nothing, leaves the
             // current Setting untouched. Merging runs on the dispatcher because bound views
             // observe Setting.
@@ -347,7 +347,7 @@ namespace De.Lantavo.Client.Common.Controllers
                     CommunicationContext.ExecuteAsync(
                         service => service.ServiceGetServerSettingStatic(),
                         "service.ServiceGetServerSettingStatic()",
-                        $"{nameof(UpdateSystemSettingViaExecutionHelperAsync)}") : null;
+                        nameof(UpdateSystemSettingViaExecutionHelperAsync)) : null;
             if (latestSystemSettingStatic != null)
                 await LantavoDispatcherHelper.RunNormalPriorityAsync(() => StaticSetting.Merge(latestSystemSettingStatic));
         } // method: UpdateSystemSettingViaExecutionHelperAsync
@@ -360,7 +360,7 @@ namespace De.Lantavo.Client.Common.Controllers
             // off UpdateFrom empties the collection rather than keeping stale placeholders.
             var latestNotificationPlaceholders = isLoggedOn
                 ? await CommunicationContext.ExecuteAsync(service => service.ServiceGetNotificationPlaceholders(),
-                    "service.ServiceGetNotificationPlaceholders()", $"{nameof(UpdateNotificationPlaceholdersViaExecutionHelperAsync)}") : null;
+                    "service.ServiceGetNotificationPlaceholders()", nameof(UpdateNotificationPlaceholdersViaExecutionHelperAsync)) : null;
 
             // UpdateFrom matches entries by IdComparer and copies content into existing instances,
             // so references held by bindings stay valid.
@@ -377,7 +377,7 @@ namespace De.Lantavo.Client.Common.Controllers
 
             var latestStampPlaceholders = isLoggedOn
                 ? await CommunicationContext.ExecuteAsync(service => service.ServiceGetStampPlaceholders(),
-                    "service.ServiceGetStampPlaceholders()", $"{nameof(UpdateStampPlaceholdersViaExecutionHelperAsync)}") : null;
+                    "service.ServiceGetStampPlaceholders()", nameof(UpdateStampPlaceholdersViaExecutionHelperAsync)) : null;
 
             // Same rule as for notification placeholders: when logged off the collection is
             // cleared, and surviving entries are updated in place.
@@ -394,7 +394,7 @@ namespace De.Lantavo.Client.Common.Controllers
 
             var latestKeyCodeData = isLoggedOn
                 ? await CommunicationContext.ExecuteAsync(service => service.ServiceGetLicenseData(),
-                    "service.ServiceGetLicenseData()", $"{nameof(UpdateKeyCodeDataViaExecutionHelperAsync)}") : null;
+                    "service.ServiceGetLicenseData()", nameof(UpdateKeyCodeDataViaExecutionHelperAsync)) : null;
 
             // KeyCodeData is merged in place rather than replaced, so its setter does not run and
             // no KeyCodeData change notification is raised here.
