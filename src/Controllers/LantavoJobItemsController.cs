@@ -1184,11 +1184,11 @@ namespace De.Lantavo.Client.Common.Controllers
 
 				// A template carries its settings in its single file. The service callback traces
 				// a template without exactly one file.
-				var originalJobFile = jobTemplate.JobItem.JobFiles.First();
+				var templateJobFile = jobTemplate.JobItem.JobFiles.First();
 
 				foreach (var jobPage in pagesToModify)
 				{
-					jobPage.CopyUnitaryContentFrom(originalJobFile);
+					jobPage.CopyUnitaryContentFrom(templateJobFile);
 
 					foreach (var jobArea in jobPage.JobAreas)
 					{
@@ -1206,15 +1206,15 @@ namespace De.Lantavo.Client.Common.Controllers
 
 				foreach (var jobFile in catalogJobInfo.WorkingTemplate.JobFiles)
 				{
-					if (jobFile.ScanSetting != null && originalJobFile.ScanSetting != null)
+					if (jobFile.ScanSetting != null && templateJobFile.ScanSetting != null)
 					{
-						jobFile.ScanSetting.CopyContentFrom(originalJobFile.ScanSetting);
+						jobFile.ScanSetting.CopyContentFrom(templateJobFile.ScanSetting);
 						jobFile.ScanSetting.ClearCalculatedAdaptiveValues();
 					}
 
 					foreach (var jobPage in jobFile.JobPages)
 					{
-						jobPage.CopyUnitaryContentFrom(originalJobFile);
+						jobPage.CopyUnitaryContentFrom(templateJobFile);
 					}
 
 					foreach (var jobArea in jobFile.AllJobAreas())
@@ -1647,12 +1647,12 @@ namespace De.Lantavo.Client.Common.Controllers
 		private void AddOrUpdateJobInfo(Guid jobKey, LantavoJobItem jobItem, Guid templateId, LantavoJobItem workingTemplate, LantavoJobItemResult result)
 		{
 			bool addingJobInfo;
-			LantavoJobItemsControllerJobInfo oldJobInfo;
+			LantavoJobItemsControllerJobInfo jobInfo;
 			LantavoJobItem oldJobItem;
 
 			lock (_jobCatalogLock)
 			{
-				addingJobInfo = !_jobInfoCatalog.TryGetValue(jobKey, out oldJobInfo);
+				addingJobInfo = !_jobInfoCatalog.TryGetValue(jobKey, out jobInfo);
 
 				// The two catalogs must always hold the same keys. JobItems exposes
 				// _jobItemCatalog directly, so a mismatch would show a job with no info, or an
@@ -1665,28 +1665,28 @@ namespace De.Lantavo.Client.Common.Controllers
 
 				if (addingJobInfo)
 				{
-					oldJobInfo = new LantavoJobItemsControllerJobInfo(jobKey, _providers.SecurePrintingValidationProvider);
+					jobInfo = new LantavoJobItemsControllerJobInfo(jobKey, _providers.SecurePrintingValidationProvider);
 
 					try
 					{
-						_jobInfoCatalog.TryAdd(jobKey, oldJobInfo);
+						_jobInfoCatalog.TryAdd(jobKey, jobInfo);
 					}
 					catch (OverflowException)
 					{
 						throw;
 					}
 				}
-				else if (!ReferenceEquals(oldJobInfo.JobItem, jobItem))
+				else if (!ReferenceEquals(jobInfo.JobItem, jobItem))
 				{
-					if (oldJobInfo.WasReopened)
+					if (jobInfo.WasReopened)
 					{
-						var closedSuccessfully = CloseJobItem(oldJobInfo.JobItem);
-						LantavoTracer.TraceInfo("CloseJob={0}, closed={1}.", oldJobInfo.JobItem, closedSuccessfully);
+						var closedSuccessfully = CloseJobItem(jobInfo.JobItem);
+						LantavoTracer.TraceInfo("CloseJob={0}, closed={1}.", jobInfo.JobItem, closedSuccessfully);
 					}
 
-					if (oldJobInfo.JobItem != null)
+					if (jobInfo.JobItem != null)
 					{
-						HandleJobFilesRemoval(oldJobInfo.JobItem.JobFiles);
+						HandleJobFilesRemoval(jobInfo.JobItem.JobFiles);
 					}
 				}
 
@@ -1696,18 +1696,18 @@ namespace De.Lantavo.Client.Common.Controllers
 					{
 						// The target comes from the first area of the working template's first
 						// page. If any level is empty, this sets -1.
-						oldJobInfo.TargetId = workingTemplate.JobFiles.FirstOrDefault()
+						jobInfo.TargetId = workingTemplate.JobFiles.FirstOrDefault()
 							.JobPages.FirstOrDefault()
 							.JobAreas.FirstOrDefault()
 							.TargetId;
 					}
 					catch (NullReferenceException)
 					{
-						oldJobInfo.TargetId = -1;
+						jobInfo.TargetId = -1;
 					}
 				}
 
-				if (jobItem != null && !ReferenceEquals(oldJobInfo.JobItem, jobItem))
+				if (jobItem != null && !ReferenceEquals(jobInfo.JobItem, jobItem))
 				{
 					foreach (var jobFile in jobItem.JobFiles)
 					{
@@ -1723,27 +1723,27 @@ namespace De.Lantavo.Client.Common.Controllers
 					}
 				}
 
-				oldJobInfo.Result = result;
-				oldJobInfo.TemplateId = templateId;
-				oldJobInfo.WorkingTemplate = workingTemplate;
+				jobInfo.Result = result;
+				jobInfo.TemplateId = templateId;
+				jobInfo.WorkingTemplate = workingTemplate;
 				if (jobItem != null && jobItem.AccountingSetting != null)
 				{
 					jobItem.AccountingSetting.Providers = _providers;
 				}
-				oldJobInfo.JobItem = jobItem;
-				_jobItemCatalog[jobKey] = oldJobInfo.JobItem;
+				jobInfo.JobItem = jobItem;
+				_jobItemCatalog[jobKey] = jobInfo.JobItem;
 			}
 
 			// Events are raised outside the catalog lock, so handlers can call back into the
 			// controller without deadlocking.
 			if (addingJobInfo)
 			{
-				OnJobInfoChanged(new LantavoJobInfoChangedEventArgs(LantavoJobInfoChangedAction.Add, jobKey, oldJobInfo));
-				OnJobItemChanged(new LantavoJobItemChangedEventArgs(LantavoJobItemChangedAction.Add, jobKey, oldJobInfo.JobItem, result));
+				OnJobInfoChanged(new LantavoJobInfoChangedEventArgs(LantavoJobInfoChangedAction.Add, jobKey, jobInfo));
+				OnJobItemChanged(new LantavoJobItemChangedEventArgs(LantavoJobItemChangedAction.Add, jobKey, jobInfo.JobItem, result));
 			}
-			else if (!ReferenceEquals(oldJobItem, oldJobInfo.JobItem) || result != LantavoJobItemResult.NoError)
+			else if (!ReferenceEquals(oldJobItem, jobInfo.JobItem) || result != LantavoJobItemResult.NoError)
 			{
-				OnJobItemChanged(new LantavoJobItemChangedEventArgs(LantavoJobItemChangedAction.Replace, jobKey, oldJobItem, oldJobInfo.JobItem, result));
+				OnJobItemChanged(new LantavoJobItemChangedEventArgs(LantavoJobItemChangedAction.Replace, jobKey, oldJobItem, jobInfo.JobItem, result));
 			}
 		}
 
@@ -1810,8 +1810,8 @@ namespace De.Lantavo.Client.Common.Controllers
 
 		private void HandleJobFilesRemoval(IEnumerable<LantavoJobFile> removedJobFiles)
 		{
-			var cancelledCards = 0;
-			var affectedCards = 0;
+			var removedCardCount = 0;
+			var affectedCardCount = 0;
 
 			if (removedJobFiles != null && removedJobFiles.Any())
 			{
@@ -1839,19 +1839,19 @@ namespace De.Lantavo.Client.Common.Controllers
 				}
 
 				var cardsAffected = GetInteractionCards(c => removedJobFiles.Contains(c.JobFile)).ToList();
-				affectedCards = cardsAffected.Count;
+				affectedCardCount = cardsAffected.Count;
 
 				foreach (var card in cardsAffected)
 				{
 					if (RemoveInteractionCard(card.InteractionId))
 					{
 						LantavoTracer.TraceInfo("Removed InteractionCard with Id {0} (File: {1}) from catalog.", card.InteractionId, card.JobFile);
-						cancelledCards++;
+						removedCardCount++;
 					}
 				}
 			}
 
-			LantavoTracer.TraceInfo("Removed {0} out of {1} InteractionCards from catalog.", cancelledCards, affectedCards);
+			LantavoTracer.TraceInfo("Removed {0} out of {1} InteractionCards from catalog.", removedCardCount, affectedCardCount);
 		}
 
 		private void RemoveAllJobInfos(ILantavoTarget printer)
@@ -2050,9 +2050,9 @@ namespace De.Lantavo.Client.Common.Controllers
 							{
 								index += reversed ? 1 : 0;
 							}
-							foreach (var jp in placeholderJobPages)
+							foreach (var placeholder in placeholderJobPages)
 							{
-								catalogJobInfo.JobItem.JobPages.Insert(index, jp.Item2);
+								catalogJobInfo.JobItem.JobPages.Insert(index, placeholder.Item2);
 								index += reversed ? 0 : 1;
 							}
 						});
@@ -2060,9 +2060,9 @@ namespace De.Lantavo.Client.Common.Controllers
 
 					// Interactions start only after the placeholders are inserted, so each card
 					// can stamp its file index on an existing page.
-					foreach (var jp in placeholderJobPages)
+					foreach (var placeholder in placeholderJobPages)
 					{
-						InitiateFileAdding(jobKey, jp.Item1, templateId, jp.Item2);
+						InitiateFileAdding(jobKey, placeholder.Item1, templateId, placeholder.Item2);
 					}
 				}
 			});
@@ -2387,22 +2387,22 @@ namespace De.Lantavo.Client.Common.Controllers
 
 			// The check for each type overrides the one before it, so scanning wins over copying,
 			// and copying wins over printing. If no setting applies, the stored data is reused.
-			var clearAccountingData = true;
+			var reuseStoredAccountingData = true;
 
 			if (jobItem.JobType.HasAny(LantavoJobTypes.JustWaitAndForget))
 			{
-				clearAccountingData = !_userAccountingController.ClearAccountingAfterSubmitPrint;
+				reuseStoredAccountingData = !_userAccountingController.ClearAccountingAfterSubmitPrint;
 			}
 			if (jobItem.JobType.HasAny(LantavoJobTypes.PerformCopying))
 			{
-				clearAccountingData = !_userAccountingController.ClearAccountingAfterSubmitCopy;
+				reuseStoredAccountingData = !_userAccountingController.ClearAccountingAfterSubmitCopy;
 			}
 			if (jobItem.JobType.HasAny(LantavoJobTypes.PerformScanning))
 			{
-				clearAccountingData = !_userAccountingController.ClearAccountingAfterSubmitScan;
+				reuseStoredAccountingData = !_userAccountingController.ClearAccountingAfterSubmitScan;
 			}
 
-			if (clearAccountingData)
+			if (reuseStoredAccountingData)
 			{
 				lock (_jobCatalogLock)
 				{
@@ -2529,9 +2529,9 @@ namespace De.Lantavo.Client.Common.Controllers
 					case NotifyCollectionChangedAction.Replace:
 						if (e.OldItems != null)
 						{
-							foreach (var resetAccountingPossibility in e.OldItems)
+							foreach (var oldItem in e.OldItems)
 							{
-								LantavoAccountingFieldContainer accountingItem = resetAccountingPossibility as LantavoAccountingFieldContainer;
+								LantavoAccountingFieldContainer accountingItem = oldItem as LantavoAccountingFieldContainer;
 								if (accountingItem != null)
 								{
 									accountingItem.PropertyChanged -= AccountingItem_PropertyChanged;
@@ -2540,9 +2540,9 @@ namespace De.Lantavo.Client.Common.Controllers
 						}
 						if (e.NewItems != null)
 						{
-							foreach (var resetAccountingPossibility in e.NewItems)
+							foreach (var newItem in e.NewItems)
 							{
-								LantavoAccountingFieldContainer accountingItem = resetAccountingPossibility as LantavoAccountingFieldContainer;
+								LantavoAccountingFieldContainer accountingItem = newItem as LantavoAccountingFieldContainer;
 								if (accountingItem != null)
 								{
 									accountingItem.PropertyChanged += AccountingItem_PropertyChanged;
