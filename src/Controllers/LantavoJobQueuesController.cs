@@ -107,7 +107,7 @@ namespace De.Lantavo.Client.Common.Controllers
             _providers = providers;
 
             // The field is set directly so that construction raises no PropertyChanged.
-            _pendingJobsQueueStatus = 0;
+            _pendingJobsQueueStatus = LantavoPendingJobsQueueStatus.Running;
             _pendingJobs = new ObservableCollection<LantavoJobItemSubset>();
             _finishedJobs = new ObservableCollection<LantavoJobItemSubset>();
             _storedJobs = new ObservableCollection<LantavoJobItemSubset>();
@@ -324,31 +324,31 @@ namespace De.Lantavo.Client.Common.Controllers
                 await Task.Run(
                     () =>
                     {
-                        int seconds = -1;
-                        DateTime dtStart = DateTime.Now;
+                        int timeoutMilliseconds = -1;
+                        DateTime start = DateTime.Now;
                         TraceTargetsTest("before wait / IsSet: {0} / seconds: {1} /", _waitForTargets.IsSet, 0.0);
                         bool success = _waitForTargets.Wait(100);
-                        double dMillisecond = (DateTime.Now - dtStart).TotalMilliseconds;
-                        TraceTargetsTest("after  wait / IsSet: {0} / seconds: {1} /", _waitForTargets.IsSet, dMillisecond / 1000.0);
+                        double elapsedMilliseconds = (DateTime.Now - start).TotalMilliseconds;
+                        TraceTargetsTest("after  wait / IsSet: {0} / seconds: {1} /", _waitForTargets.IsSet, elapsedMilliseconds / 1000.0);
 
-                        // With seconds at -1 there is no time limit, so the loop only ends once
+                        // With timeoutMilliseconds at -1 there is no time limit, so the loop only ends once
                         // _waitForTargets is set. It waits 100 ms first and then in 1 s steps, and
                         // those waits only set the pace of the tracing.
-                        while (success == false && (seconds == -1 || dMillisecond < seconds))
+                        while (success == false && (timeoutMilliseconds == -1 || elapsedMilliseconds < timeoutMilliseconds))
                         {
-                            TraceTargetsTest("before wait / IsSet: {0} / seconds: {1} /", _waitForTargets.IsSet, dMillisecond / 1000.0);
+                            TraceTargetsTest("before wait / IsSet: {0} / seconds: {1} /", _waitForTargets.IsSet, elapsedMilliseconds / 1000.0);
                             success = _waitForTargets.Wait(1000);
-                            dMillisecond = (DateTime.Now - dtStart).TotalMilliseconds;
-                            TraceTargetsTest("after  wait / IsSet: {0} / seconds: {1} /", _waitForTargets.IsSet, dMillisecond / 1000.0);
+                            elapsedMilliseconds = (DateTime.Now - start).TotalMilliseconds;
+                            TraceTargetsTest("after  wait / IsSet: {0} / seconds: {1} /", _waitForTargets.IsSet, elapsedMilliseconds / 1000.0);
                         }
                         if (!success)
                         {
-                            Lantavo.Common.LantavoTracer.TraceError("unsuccessfully waiting for targets: {0} seconds   =>   shutting down application", dMillisecond / 1000.0);
+                            Lantavo.Common.LantavoTracer.TraceError("unsuccessfully waiting for targets: {0} seconds   =>   shutting down application", elapsedMilliseconds / 1000.0);
                             LantavoDispatcherHelper.RunNormalPriorityAsync(() => Lantavo.Common.LantavoTracer.ShutdownApplication()).WaitSync();
                         }
                         else
                         {
-                            TraceTargetsTest("successfully waiting for targets: {0} seconds", dMillisecond / 1000.0);
+                            TraceTargetsTest("successfully waiting for targets: {0} seconds", elapsedMilliseconds / 1000.0);
                         }
                     }
                     );
@@ -651,7 +651,7 @@ namespace De.Lantavo.Client.Common.Controllers
             TestForTargets();
         }
 
-        public static void TraceTargetsTest(String issue, params object[] parameters)
+        public static void TraceTargetsTest(String format, params object[] parameters)
         {
         }
     }

@@ -145,27 +145,27 @@ namespace De.Lantavo.Client.Common.Controllers
             // stays off it.
             var dispatcherResult = await LantavoDispatcherHelper.RunNormalPriorityAsync(() =>
             {
-                var builder = new LantavoListEntryControllerDispatcherHelperResult();
+                var result = new LantavoListEntryControllerDispatcherHelperResult();
 
                 // Null entries from the server are dropped here, while the unfiltered list is
                 // still passed to the XML writer below.
                 var realRetrievedListEntries = retrievedListEntries.Where(x => x != null).ToList();
                 // Existing entries matched by Id are updated in place through CopyContentFrom, so
                 // references held elsewhere stay valid.
-                builder.AllListEntriesUpdated = this._allListEntries.UpdateFrom(realRetrievedListEntries, LantavoListEntry.IdComparer, (entry, other) => entry.CopyContentFrom(other, false));
+                result.AllListEntriesUpdated = this._allListEntries.UpdateFrom(realRetrievedListEntries, LantavoListEntry.IdComparer, (entry, other) => entry.CopyContentFrom(other, false));
                 this._allListEntries.ReorderCollection(LantavoListEntry.SortComparer);
 
                 // Order matters: visible is derived from all, and active from visible, so an entry
                 // is active only if it is also visible.
                 var visibleListEntries = this._allListEntries.Where(this.IsVisible).ToList();
-                builder.VisibleListEntriesUpdated = this._visibleListEntries.UpdateCollectionFrom(visibleListEntries, LantavoListEntry.IdComparer);
+                result.VisibleListEntriesUpdated = this._visibleListEntries.UpdateCollectionFrom(visibleListEntries, LantavoListEntry.IdComparer);
                 this._visibleListEntries.ReorderCollection(LantavoListEntry.SortComparer);
 
                 var activeListEntries = this._visibleListEntries.Where(x => x.IsActive).ToList();
-                builder.ActiveListEntriesUpdated = this._activeListEntries.UpdateCollectionFrom(activeListEntries, LantavoListEntry.IdComparer);
+                result.ActiveListEntriesUpdated = this._activeListEntries.UpdateCollectionFrom(activeListEntries, LantavoListEntry.IdComparer);
                 this._activeListEntries.ReorderCollection(LantavoListEntry.SortComparer);
 
-                return builder;
+                return result;
             });
 
             // XML files are written only after a real retrieval, never for the empty list used

@@ -41,20 +41,20 @@ namespace De.Lantavo.Client.Common.Controllers
 		/// Matches a separate scaling setting and placement setting against the two halves of each
 		/// preset's setting.
 		/// </summary>
-		public LantavoScalingPlacementPreset FindActiveListEntryBySetting(LantavoUnitaryScalingSetting settingA, LantavoUnitaryPlacementSetting settingB)
+		public LantavoScalingPlacementPreset FindActiveListEntryBySetting(LantavoUnitaryScalingSetting scalingSetting, LantavoUnitaryPlacementSetting placementSetting)
 		{
 	    	// Returns null without searching if either setting is missing.
-	    	if (settingA == null || settingB == null)
+	    	if (scalingSetting == null || placementSetting == null)
 	    		return null;
 
 	    	// Returns null when either setting has any non-unitary part, so only fully unitary
 	    	// settings are compared with presets.
-	    	if (settingA.AnythingNonUnitary() || settingB.AnythingNonUnitary())
+	    	if (scalingSetting.AnythingNonUnitary() || placementSetting.AnythingNonUnitary())
 	    		return null;
 
 	    	// A preset fits only if both its scaling part and its placement part have the same
 	    	// content as the given settings.
-	    	return ActiveListEntries.SingleOrFirstOrDefault(x => settingA.HasSameContent(x.Setting.ScalingSetting) && settingB.HasSameContent(x.Setting.PlacementSetting), 
+	    	return ActiveListEntries.SingleOrFirstOrDefault(x => scalingSetting.HasSameContent(x.Setting.ScalingSetting) && placementSetting.HasSameContent(x.Setting.PlacementSetting), 
 															p => LantavoTracer.TraceThisCannotHappen("More than one preset fits the setting"));
 		}
 	}

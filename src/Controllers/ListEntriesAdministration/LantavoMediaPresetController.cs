@@ -99,15 +99,15 @@ namespace De.Lantavo.Client.Common.Controllers.ListEntriesAdministration
                         {
                             // The source medium has to be among this printer's media; otherwise
                             // cloning is skipped with a warning.
-                            var mediaTemplateSubset =
+                            var sourceMediaSubset =
                                 _mediaInfoController.GetAllMediaInfoSubsetsForTarget(_installedPrinter.Id)
                                                     .FirstOrDefault(
                                                         q => q.Identifier.MediaId == mediaInfoSubset.Identifier.MediaId);
 
-                            if (mediaTemplateSubset != null)
+                            if (sourceMediaSubset != null)
                             {
-                                _mediaInfoController.CreateMediaByCloningMedia(mediaTemplateSubset.Identifier.MediaId,
-                                                                               mediaTemplateSubset.Identifier.MediaGroupId,
+                                _mediaInfoController.CreateMediaByCloningMedia(sourceMediaSubset.Identifier.MediaId,
+                                                                               sourceMediaSubset.Identifier.MediaGroupId,
                                                                                entry.DisplayName,
                                                                                null,
                                                                                entry.IsActive,

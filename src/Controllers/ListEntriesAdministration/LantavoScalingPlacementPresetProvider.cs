@@ -27,18 +27,18 @@ namespace De.Lantavo.Client.Common.Controllers.ListEntriesAdministration
             return ActiveListEntries.SingleOrFirstOrDefault(x => x.Setting.ValueEquals(setting, true), p => LantavoTracer.TraceThisCannotHappen("More than one preset fits the setting"));
         }
 
-        public LantavoScalingPlacementPreset FindActiveListEntryBySetting(LantavoUnitaryScalingSetting settingA, LantavoUnitaryPlacementSetting settingB)
+        public LantavoScalingPlacementPreset FindActiveListEntryBySetting(LantavoUnitaryScalingSetting scalingSetting, LantavoUnitaryPlacementSetting placementSetting)
         {
             // Both halves are needed to match a preset, so a missing one yields null instead of a
             // partial match.
-            if (settingA == null || settingB == null)
+            if (scalingSetting == null || placementSetting == null)
             {
                 return null;
             }
 
             // A preset fits only when both its scaling part and its placement part have the same
             // content as the given settings.
-            return ActiveListEntries.SingleOrFirstOrDefault(x => settingA.HasSameContent(x.Setting.ScalingSetting) && settingB.HasSameContent(x.Setting.PlacementSetting), p => LantavoTracer.TraceThisCannotHappen("More than one preset fits the setting"));
+            return ActiveListEntries.SingleOrFirstOrDefault(x => scalingSetting.HasSameContent(x.Setting.ScalingSetting) && placementSetting.HasSameContent(x.Setting.PlacementSetting), p => LantavoTracer.TraceThisCannotHappen("More than one preset fits the setting"));
         }
     }
 }
