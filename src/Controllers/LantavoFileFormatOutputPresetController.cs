@@ -51,7 +51,7 @@ namespace De.Lantavo.Client.Common.Controllers
 
         #endregion
 
-        #region ILantavoFileOutputPresetController
+        #region ILantavoFileFormatOutputPresetController
 
         /// <summary>
         ///     Creates a default setting.

@@ -18,7 +18,7 @@ namespace De.Lantavo.Client.Common.Controllers
         : LantavoController, ILantavoMediaInfoController, ILantavoMediaInfoSubsetProvider
     {
         /// <summary>
-        /// Type comment: the controller keeps one cache entry per installed printer id and
+        /// The controller keeps one cache entry per installed printer id and
         /// refreshes all of them together; it never refreshes a single printer on its own.
         /// </summary>
         private ILantavoTargetController _targetController;

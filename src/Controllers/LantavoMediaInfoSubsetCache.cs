@@ -13,7 +13,7 @@ namespace De.Lantavo.Client.Common.Controllers
     public class LantavoMediaInfoSubsetCache : ILantavoCache<long, LantavoMediaInfoSubset>
     {
         /// <summary>
-        /// Type comment: the dictionary is plain, not concurrent, so callers must not call Store
+        /// The dictionary is plain, not concurrent, so callers must not call Store
         /// and the Take methods at the same time.
         /// </summary>
         private IDictionary<long, ObservableCollection<LantavoMediaInfoSubset>> _mediaInfoSubsetsPerPrinterId;

@@ -9,7 +9,7 @@ namespace De.Lantavo.Client.Common.Controllers
     #endregion
 
     /// <summary>
-    ///     Implements a list entry controller for power supply presets.
+    ///     Implements a list entry controller for PostScript presets.
     /// </summary>
     public class LantavoPsPresetController : LantavoListEntryController<LantavoPsPreset>, ILantavoPsPresetProvider
     {
