@@ -99,9 +99,9 @@ namespace De.Lantavo.Client.Common.Controllers
         /// <summary>
         /// To be called when authentication via the browser is finished for the specified mailbox.
         /// </summary>
-        /// <param name="mailboxKey">The mailbox key.</param>
+        /// <param name="requestId">The id of the authentication request.</param>
         /// <param name="canceled">if set to <c>true</c> the authentication has been canceled.</param>
-        void FinishMailboxAuthenticationNeeded(Guid mailboxKey, bool canceled);
+        void FinishMailboxAuthenticationNeeded(Guid requestId, bool canceled);
 
         /// <summary>
         /// Hands an authorization code received for the request with this id on to the waiting

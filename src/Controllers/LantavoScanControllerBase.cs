@@ -248,7 +248,7 @@ namespace De.Lantavo.Client.Common.Controllers
 
         private async Task TransferImageDataAsync()
         {
-            var currentState = default(LantavoScanState);
+            var previousState = default(LantavoScanState);
             var transferNotFinished = true;
             while (transferNotFinished)
             {
@@ -259,9 +259,9 @@ namespace De.Lantavo.Client.Common.Controllers
                     case LantavoScanState.ScanCanceled:
                         // Ready or ScanCanceled ends the wait with an exception only when it is
                         // first seen. If the state is still unchanged from the previous poll,
-                        // polling continues. The initial currentState is the default value, so a
+                        // polling continues. The initial previousState is the default value, so a
                         // first poll that returns that default state does not throw.
-                        if (currentState != scanState)
+                        if (previousState != scanState)
                         {
                             var scanException = ExecuteServiceProxyCall(() => ScanService.RetrieveStateException());
                             throw new InvalidOperationException("Scan not possible", scanException);
@@ -272,7 +272,7 @@ namespace De.Lantavo.Client.Common.Controllers
                         // The preview is fetched once, on entry into TransferImageData or
                         // ScanSuccessful. The loop then stops, so _latestScanSize stays unchanged
                         // if the service reports no preview info.
-                        if (currentState != scanState)
+                        if (previousState != scanState)
                         {
                             var previewInfo = ExecuteServiceProxyCall(() => ScanService.RetrievePreviewInfo());
                             if (previewInfo != null)
@@ -284,7 +284,7 @@ namespace De.Lantavo.Client.Common.Controllers
                         }
                         break;
                 }
-                currentState = scanState;
+                previousState = scanState;
 
                 await Task.Delay(100);
             }
@@ -302,16 +302,16 @@ namespace De.Lantavo.Client.Common.Controllers
 
         private LantavoScanResult RetrieveScanResult()
         {
-            ManualResetEvent ev = null;
+            ManualResetEvent waitEvent = null;
             LantavoScanResult scanResult = null;
 
             try
             {
                 var oldState = default(LantavoScanState);
-                var scanResultAvailable = true;
-                ev = new ManualResetEvent(false);
+                var waitingForScanResult = true;
+                waitEvent = new ManualResetEvent(false);
 
-                while (scanResultAvailable)
+                while (waitingForScanResult)
                 {
                     var newState = ExecuteServiceProxyCall(() => ScanService.RetrieveState());
 
@@ -324,18 +324,18 @@ namespace De.Lantavo.Client.Common.Controllers
                         scanResult = ExecuteServiceProxyCall(() => ScanService.RetrieveScanResult());
 
                         if (scanResult != null)
-                            scanResultAvailable = false;
+                            waitingForScanResult = false;
                     }
 
                     oldState = newState;
 
                     // A ManualResetEvent that is never set serves as a 100 ms wait between polls.
-                    ev.WaitOne(100);  // To not use Sleep(), which does its job of passing control over to the next thread.
+                    waitEvent.WaitOne(100);  // To not use Sleep(), which does its job of passing control over to the next thread.
                 }
             }
             finally
             {
-                ev?.Dispose();
+                waitEvent?.Dispose();
             }
 
             return scanResult;

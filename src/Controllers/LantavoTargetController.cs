@@ -333,11 +333,11 @@ namespace De.Lantavo.Client.Common.Controllers
             await LantavoDispatcherHelper.RunNormalPriorityAsync(() =>
             {
                 //Update all targets including the ones from the driver
-                bool raiseTragetsCollectionChangedEvent = false;
+                bool raiseTargetsCollectionChangedEvent = false;
                 // Existing targets are matched by Id and updated in place. Only the two callbacks
                 // that set the flag mark a change in the membership of the collection; property
                 // copies alone do not set it.
-                Targets.UpdateFrom(allTargetsList, LantavoTarget.IdComparer, (target, other) => target.CopyPropertiesFrom(other), (target) => raiseTragetsCollectionChangedEvent = true, (target) => raiseTragetsCollectionChangedEvent = true);
+                Targets.UpdateFrom(allTargetsList, LantavoTarget.IdComparer, (target, other) => target.CopyPropertiesFrom(other), (target) => raiseTargetsCollectionChangedEvent = true, (target) => raiseTargetsCollectionChangedEvent = true);
 
                 // Update only from the server known targets
                 InstalledPrinters.UpdateCollectionFrom(installedPrinters, LantavoTarget.IdComparer);
@@ -349,7 +349,7 @@ namespace De.Lantavo.Client.Common.Controllers
                 // TargetsChanged is raised on every refresh. TargetsCollectionChanged is raised
                 // only when the flag set by the UpdateFrom callbacks is true.
                 OnTargetsChanged();
-                if (raiseTragetsCollectionChangedEvent)
+                if (raiseTargetsCollectionChangedEvent)
                 {
                     LantavoJobQueuesController.TraceTargetsTest("before raising TargetsCollectionChanged");
                     OnTargetsCollectionChanged();
@@ -460,8 +460,8 @@ namespace De.Lantavo.Client.Common.Controllers
             helperList.Add(new LantavoRollSizeInfoHelper(LantavoFeederType.AutoRoll, "Auto"));
 
 
-            var currentRolls = new System.Collections.Generic.List<LantavoRollSizeInfoHelper>();
-            var possibleRolls = new System.Collections.Generic.List<LantavoRollSizeInfoHelper>();
+            var rollSizes = new System.Collections.Generic.List<LantavoRollSizeInfoHelper>();
+            var plotterAndSheetSizes = new System.Collections.Generic.List<LantavoRollSizeInfoHelper>();
 
             bool foundRoll = false;
             if ((_hostPrinter != null))
@@ -482,7 +482,7 @@ namespace De.Lantavo.Client.Common.Controllers
                     // same type leave all three size lists null and add nothing.
                     switch (currentFeeder.Type)
                     {
-                        // For a roll feeder the static possible sizes go to currentRolls, which is
+                        // For a roll feeder the static possible sizes go to rollSizes, which is
                         // only appended when a roll feeder was found.
                         case LantavoFeederType.Roll:
                             if (!foundRoll)
@@ -527,7 +527,7 @@ namespace De.Lantavo.Client.Common.Controllers
                             {
                                 shouldBeChecked = (from x in currentSizes where x.Id == possibleSize.Id select x).FirstOrDefault() != null;
                             }
-                            possibleRolls.Add(new LantavoRollSizeInfoHelper(currentFeeder.Type, possibleSize.Id, shouldBeChecked, possibleSize.Width, possibleSize.Height, possibleSize.DisplayName));
+                            plotterAndSheetSizes.Add(new LantavoRollSizeInfoHelper(currentFeeder.Type, possibleSize.Id, shouldBeChecked, possibleSize.Width, possibleSize.Height, possibleSize.DisplayName));
                         }
                     }
 
@@ -540,7 +540,7 @@ namespace De.Lantavo.Client.Common.Controllers
                             {
                                 shouldBeChecked = (from x in currentSizes where x.Id == possibleSize.Id select x).FirstOrDefault() != null;
                             }
-                            currentRolls.Add(new LantavoRollSizeInfoHelper(currentFeeder.Type, possibleSize.Id, shouldBeChecked, possibleSize.Width, possibleSize.Height, possibleSize.DisplayName));
+                            rollSizes.Add(new LantavoRollSizeInfoHelper(currentFeeder.Type, possibleSize.Id, shouldBeChecked, possibleSize.Width, possibleSize.Height, possibleSize.DisplayName));
                         }
                     }
 
@@ -548,11 +548,11 @@ namespace De.Lantavo.Client.Common.Controllers
             }
             // The order here sets the order in the list: plotter and sheet sizes come before roll
             // sizes.
-            helperList.AddRange(possibleRolls);
+            helperList.AddRange(plotterAndSheetSizes);
 
             if (foundRoll)
             {
-                helperList.AddRange(currentRolls);
+                helperList.AddRange(rollSizes);
             }
 
             // Entries are matched by feeder type and FeederMediaSizeId. Matching entries keep

@@ -642,13 +642,13 @@ namespace De.Lantavo.Client.Common.Controllers
 		{
 			// Null means nothing changed. True means the server-side flag changed, and false means
 			// the client-side flag changed. The value picks which property name gets notified.
-			Boolean? dependentPropertyNameSuffix = null;
+			Boolean? changedByServer = null;
 			if (byServer)
 			{
 				if (_isAnonymousUsageAllowedByServer != value)
 				{
 					_isAnonymousUsageAllowedByServer = value;
-					dependentPropertyNameSuffix = true;
+					changedByServer = true;
 				}
 			}
 			else
@@ -656,7 +656,7 @@ namespace De.Lantavo.Client.Common.Controllers
 				if (_isAnonymousUsageAllowedByClient != value)
 				{
 					_isAnonymousUsageAllowedByClient = value;
-					dependentPropertyNameSuffix = false;
+					changedByServer = false;
 				}
 			}
 
@@ -672,10 +672,10 @@ namespace De.Lantavo.Client.Common.Controllers
 				_isAnonymousUsageAllowed = value;
 				OnPropertyChanged(IsAnonymousUsageAllowedPropertyName);
 			}
-			if (dependentPropertyNameSuffix != null)
+			if (changedByServer != null)
 			{
 				// Change notification is raised only for the side whose stored flag changed.
-				OnPropertyChanged(dependentPropertyNameSuffix.Value ? IsAnonymousUsageAllowedByServerPropertyName : IsAnonymousUsageAllowedByClientPropertyName);
+				OnPropertyChanged(changedByServer.Value ? IsAnonymousUsageAllowedByServerPropertyName : IsAnonymousUsageAllowedByClientPropertyName);
 			}
 		}
 
@@ -730,11 +730,11 @@ namespace De.Lantavo.Client.Common.Controllers
                 // roles and users collections rather than leaving stale entries.
                 latestUsersRolesAndFeatures = latestUsersRolesAndFeatures ?? new Tuple<IEnumerable<LantavoUser>, IEnumerable<LantavoRole>, IEnumerable<LantavoFeature>>(new LantavoUser[0], new LantavoRole[0], new LantavoFeature[0]);
                 //==========================
-                var helperResult = await LantavoDispatcherHelper.RunNormalPriorityAsync(() =>
+                var userPartResult = await LantavoDispatcherHelper.RunNormalPriorityAsync(() =>
                 {
-                    var lhelperResult = new LantavoUserAccountingUserPartControllerDispatcherHelperResult();
+                    var result = new LantavoUserAccountingUserPartControllerDispatcherHelperResult();
 
-                    lhelperResult.AvailableFeaturesUpdated = AvailableFeatures
+                    result.AvailableFeaturesUpdated = AvailableFeatures
                         .UpdateFrom(latestUsersRolesAndFeatures.Item3,
                             LantavoFeature.IdComparer,
                             (entry, otherEntry) =>
@@ -749,7 +749,7 @@ namespace De.Lantavo.Client.Common.Controllers
                                 return isUpdated;
                             });
 
-                    lhelperResult.AvailableRolesUpdated = AvailableRoles
+                    result.AvailableRolesUpdated = AvailableRoles
                         .UpdateFrom(latestUsersRolesAndFeatures.Item2,
                             LantavoRole.IdComparer,
                             (entry, otherEntry) =>
@@ -779,7 +779,7 @@ namespace De.Lantavo.Client.Common.Controllers
                     // ReSharper restore PossibleMultipleEnumeration
 
                     // ReSharper disable AccessToModifiedClosure
-                    lhelperResult.AllUsersUpdated = AllUsers
+                    result.AllUsersUpdated = AllUsers
                         .UpdateFrom(latestUsersRolesAndFeatures.Item1,
                             LantavoPasswordAccountingBase.IdComparer,
                             (entry, otherEntry) =>
@@ -806,38 +806,38 @@ namespace De.Lantavo.Client.Common.Controllers
                     // in VisibleUsers.
                     var visibleUsers = AllUsers.Where(x => !x.IsDeleted);
                     // ReSharper disable PossibleMultipleEnumeration
-                    lhelperResult.VisibleUsersUpdated = VisibleUsers.UpdateCollectionFrom(visibleUsers, LantavoPasswordAccountingBase.IdComparer);
+                    result.VisibleUsersUpdated = VisibleUsers.UpdateCollectionFrom(visibleUsers, LantavoPasswordAccountingBase.IdComparer);
                     // ReSharper restore PossibleMultipleEnumeration
                     var activeUsers = visibleUsers.Where(x => x.IsActive);
-                    lhelperResult.ActiveUsersUpdated = ActiveUsers.UpdateCollectionFrom(activeUsers, LantavoPasswordAccountingBase.IdComparer);
+                    result.ActiveUsersUpdated = ActiveUsers.UpdateCollectionFrom(activeUsers, LantavoPasswordAccountingBase.IdComparer);
                     // ReSharper restore AccessToModifiedClosure
 
-                    return lhelperResult;
+                    return result;
                 });
 
                 // Event order is features, then roles, then the user lists.
                 // UsersUpdatedSuccessfully is raised once at the end if any of the three user
                 // lists changed.
-                if (helperResult.AvailableFeaturesUpdated)
+                if (userPartResult.AvailableFeaturesUpdated)
                 {
                     OnAvailableFeaturesUpdatedSuccessfully();
                 }
-                if (helperResult.AvailableRolesUpdated)
+                if (userPartResult.AvailableRolesUpdated)
                 {
                     OnAvailableRolesUpdatedSuccessfully();
                 }
                 var fireUsersUpdated = false;
-                if (helperResult.AllUsersUpdated)
+                if (userPartResult.AllUsersUpdated)
                 {
                     OnAllUsersUpdatedSuccessfully();
                     fireUsersUpdated = true;
                 }
-                if (helperResult.VisibleUsersUpdated)
+                if (userPartResult.VisibleUsersUpdated)
                 {
                     OnVisibleUsersUpdatedSuccessfully();
                     fireUsersUpdated = true;
                 }
-                if (helperResult.ActiveUsersUpdated)
+                if (userPartResult.ActiveUsersUpdated)
                 {
                     OnActiveUsersUpdatedSuccessfully();
                     fireUsersUpdated = true;
@@ -850,15 +850,15 @@ namespace De.Lantavo.Client.Common.Controllers
                 var latestAccountingFields = latestAccountingFieldsTask != null ? await latestAccountingFieldsTask : null;
                 latestAccountingFields = latestAccountingFields ?? new List<LantavoAccountingFieldContainer>();
                 //==========================
-                var helperResult2 = await LantavoDispatcherHelper.RunNormalPriorityAsync(() =>
+                var accountingPartResult = await LantavoDispatcherHelper.RunNormalPriorityAsync(() =>
                 {
-                    var lHelperResult2 = new LantavoUserAccountingAccountingPartControllerDispatcherResult();
+                    var result = new LantavoUserAccountingAccountingPartControllerDispatcherResult();
 
                     // remove all items with id not present in the new collections
                     foreach (var field in AccountingFields.Where(x => !latestAccountingFields.Any(y => y.TagId == x.TagId)).ToList())
                     {
                         AccountingFields.Remove(field);
-                        lHelperResult2.AccountingFieldsUpdated = true;
+                        result.AccountingFieldsUpdated = true;
                     }
                     // merge all new fields
                     foreach (var accountingField in latestAccountingFields)
@@ -869,22 +869,22 @@ namespace De.Lantavo.Client.Common.Controllers
                         if (field == null)
                         {
                             AccountingFields.Add(accountingField);
-                            lHelperResult2.AccountingFieldsUpdated = true;
+                            result.AccountingFieldsUpdated = true;
                         }
                         else
                         {
                             var mergeResult = field.Merge(accountingField);
-                            lHelperResult2.ContainerResults.Add(new Tuple<LantavoAccountingFieldContainer, LantavoAccountingFieldContainerMergeResult>(field, mergeResult));
-                            lHelperResult2.AccountingFieldsUpdated = lHelperResult2.AccountingFieldsUpdated || mergeResult.ContainerUpdated;
+                            result.ContainerResults.Add(new Tuple<LantavoAccountingFieldContainer, LantavoAccountingFieldContainerMergeResult>(field, mergeResult));
+                            result.AccountingFieldsUpdated = result.AccountingFieldsUpdated || mergeResult.ContainerUpdated;
                         }
                     }
 
-                    return lHelperResult2;
+                    return result;
                 });
 
                 // Per-container item events are raised outside the dispatcher, after the merge has
                 // finished.
-                foreach (var containerResult in helperResult2.ContainerResults)
+                foreach (var containerResult in accountingPartResult.ContainerResults)
                 {
                     if (containerResult.Item2.ItemsUpdated)
                     {
@@ -895,7 +895,7 @@ namespace De.Lantavo.Client.Common.Controllers
                         containerResult.Item1.FireActiveItemsUpdatedSuccessfully();
                     }
                 }
-                if (helperResult2.AccountingFieldsUpdated)
+                if (accountingPartResult.AccountingFieldsUpdated)
                 {
                     OnAccountingFieldsUpdatedSuccessfully();
                 }
@@ -1134,8 +1134,7 @@ namespace De.Lantavo.Client.Common.Controllers
 						// A saved role takes the Id of a deleted role with an equal DisplayName.
 						// The Id check below then keeps that deleted role out of the deletion
 						// list, so the old record is reused rather than deleted.
-						var id = item;
-						var deletedItem = itemsToBeDeleted.FirstOrDefault(x => x.DisplayName == id.DisplayName);
+						var deletedItem = itemsToBeDeleted.FirstOrDefault(x => x.DisplayName == item.DisplayName);
 						if (deletedItem != null)
 						{
 							item.Id = deletedItem.Id;
